@@ -1,0 +1,90 @@
+using eaSie.ViewModels;
+using eaSieAppPlatforms;
+using eaSieAppPlatforms.Interfaces;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace eaSie.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NfcPage : ContentPage
+    {
+        private readonly NfcViewModel vm;
+
+        public NfcPage()
+        {
+
+            InitializeComponent();
+
+            BindingContext = vm = new NfcViewModel(DependencyService.Resolve<INfcService>());
+
+            if (Device.RuntimePlatform == Device.iOS)
+                ReadNfcTagButton.IsVisible = true;
+            else ReadNfcTagButton.IsVisible = false;
+
+            WriteNfcTagButton.Clicked += async (sender, e) =>
+            {
+                var readOnly = false;
+                if (ChkReadOnly.IsChecked)
+                {
+                    var isReadOnly = await DisplayAlert(Resources.AppResources.WarningHeader, Resources.AppResources.NfcReadOnlyConfirmation, Resources.AppResources.Yes, Resources.AppResources.No);
+                    if (!isReadOnly)
+                    {
+                        ChkReadOnly.IsChecked = false;
+                        return;
+                    }
+
+                    readOnly = true;
+                }
+                else readOnly = false;
+                vm.WriteNfc(readOnly);
+            };
+
+            ClearNfcTagButton.Clicked += (sender, e) =>
+            {
+                vm.ClearNfc();
+            };
+
+            ReadNfcTagButton.Clicked += (sender, e) =>
+            {
+                vm.StartManualListeners();
+            };
+
+            vm.NfcWriteFinished += async (sender, e) =>
+            {
+                await DisplayAlert("NFC", Resources.AppResources.NfcWriteSuccess, Resources.AppResources.OK);
+            };
+
+            vm.NfcClearFinished += async (sender, e) =>
+            {
+                await DisplayAlert("NFC", Resources.AppResources.NfcClearSuccess, Resources.AppResources.OK);
+            };
+
+            vm.NfcTagError += async (sender, e) =>
+            {
+                await DisplayAlert("NFC", e.ReadErrorMessage, Resources.AppResources.OK);
+            };
+        }
+
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NfcText.Text = "";
+            if (!vm.NfcAvailable)
+            {
+                NfcErrorLabel.Text = Resources.AppResources.NfcUnavailableLabel;
+                return;
+            }
+
+            if (!vm.NfcEnabled)
+            {
+                NfcErrorLabel.Text = Resources.AppResources.NfcDisabledLabel;
+                return;
+            }
+
+            NfcErrorLabel.Text = "";
+        }
+        
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace eaSie.Services
+{
+	public class NotConverter : IValueConverter
+	{
+		#region IValueConverter implementation
+
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+            object result = value;
+
+			if (result == null)
+				return false;
+
+			return !((bool)result);
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+
+		#endregion
+	}
+}

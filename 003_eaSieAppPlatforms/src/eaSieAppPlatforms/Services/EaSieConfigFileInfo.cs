@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using eaSieAppPlatforms.Interfaces;
+using Microsoft.Extensions.FileProviders;
+
+namespace eaSieAppPlatforms.Services
+{
+    public class EaSieConfigFileInfo : IFileInfo
+    {
+        private readonly IFileAccess resourceFileAccess;
+
+        public EaSieConfigFileInfo(string path, IFileAccess eaSieResourceAccess)
+        {
+            this.PhysicalPath = null;
+            this.Name = path;
+            this.Exists = true;
+            this.LastModified = DateTimeOffset.Now;
+            this.IsDirectory = false;
+
+            this.resourceFileAccess = eaSieResourceAccess;
+        }
+
+        /// <summary>
+        /// Gets an View with which you can ready the resource file embedded.
+        /// </summary>
+        public Stream CreateReadStream()
+        {
+            // call a dependency service
+            try
+            {
+                var s2 = resourceFileAccess.GetResourceStream(this.Name);
+                return s2;
+            }
+            catch (FileNotFoundException)
+            {
+                return null;
+            }
+            catch (NotImplementedException)
+            {
+                return null;
+            }
+            catch (BadImageFormatException)
+            {
+                return null;
+            }
+
+
+        }
+        
+        /// <summary>
+        /// dummy implementations
+        /// </summary>
+        public bool Exists { get; }
+        public long Length { get { return 1L; } }
+        public string PhysicalPath { get; }
+        public string Name { get; }
+        public DateTimeOffset LastModified { get; }
+        public bool IsDirectory { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Siemens.Welrator.eaSie.Core.Enum
+{
+    public enum ComponentStatus
+    {
+        Added,
+        Approved
+    }
+}

@@ -1,0 +1,9 @@
+namespace Siemens.Welrator.eaSie.Core.Enum
+{
+    public enum LifeTime
+    {
+        PerScope,
+        PerContainer,
+        PerRequest
+    }
+}

@@ -1,0 +1,8 @@
+namespace Siemens.Welrator.eaSie.Core.Enum
+{
+    internal enum PolicyKeys
+    {
+        HttpTransientPolicy,
+        HttpCircuitBreakerPolicy
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Extensions.Logging;
+
+namespace selnoVik
+{
+    public interface ILoggingAdapterFactory
+    {
+        ILogger GetILogger(ILoggerFactory loggerFactory, string categoryName);
+    }    
+}
