@@ -1,3 +1,4 @@
+using eaSie.Resources;
 using eaSie.ViewModels;
 using eaSieAppPlatforms;
 using eaSieAppPlatforms.Interfaces;
@@ -27,7 +28,7 @@ namespace eaSie.Views
                 var readOnly = false;
                 if (ChkReadOnly.IsChecked)
                 {
-                    var isReadOnly = await DisplayAlert(Resources.AppResources.WarningHeader, Resources.AppResources.NfcReadOnlyConfirmation, Resources.AppResources.Yes, Resources.AppResources.No);
+                    var isReadOnly = await DisplayAlert(AppResources.WarningHeader, AppResources.NfcReadOnlyConfirmation, AppResources.Yes, AppResources.No);
                     if (!isReadOnly)
                     {
                         ChkReadOnly.IsChecked = false;
@@ -52,17 +53,17 @@ namespace eaSie.Views
 
             vm.NfcWriteFinished += async (sender, e) =>
             {
-                await DisplayAlert("NFC", Resources.AppResources.NfcWriteSuccess, Resources.AppResources.OK);
+                await DisplayAlert("NFC", AppResources.NfcWriteSuccess, AppResources.OK);
             };
 
             vm.NfcClearFinished += async (sender, e) =>
             {
-                await DisplayAlert("NFC", Resources.AppResources.NfcClearSuccess, Resources.AppResources.OK);
+                await DisplayAlert("NFC", AppResources.NfcClearSuccess, AppResources.OK);
             };
 
             vm.NfcTagError += async (sender, e) =>
             {
-                await DisplayAlert("NFC", e.ReadErrorMessage, Resources.AppResources.OK);
+                await DisplayAlert("NFC", e.ReadErrorMessage, AppResources.OK);
             };
         }
 
@@ -73,13 +74,13 @@ namespace eaSie.Views
             NfcText.Text = "";
             if (!vm.NfcAvailable)
             {
-                NfcErrorLabel.Text = Resources.AppResources.NfcUnavailableLabel;
+                NfcErrorLabel.Text = AppResources.NfcUnavailableLabel;
                 return;
             }
 
             if (!vm.NfcEnabled)
             {
-                NfcErrorLabel.Text = Resources.AppResources.NfcDisabledLabel;
+                NfcErrorLabel.Text = AppResources.NfcDisabledLabel;
                 return;
             }
 

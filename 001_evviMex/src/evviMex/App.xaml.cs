@@ -8,11 +8,6 @@ namespace eaSie
 {
     public partial class App : Application, IDisposable
     {
-        public App()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             var resources = new ResourceDictionary();

@@ -8,7 +8,8 @@ namespace selnoVik
         Diagnostic,
         Performance,
         Usability,
-        Telemetry
+        Telemetry,
+        NET
     }
     public enum LogSequenceType
     {

@@ -72,8 +72,6 @@ namespace eaSie
                 NavigationPage.SetHasNavigationBar(loginPage, false);
                 return new NavigationPage(loginPage);
             });
-
-            InitializeComponent();
         }
 
         protected override void OnStart()
@@ -101,6 +99,8 @@ namespace eaSie
 
             var loginProvider = DependencyService.Resolve<ILoginProvider>();
             SubscribeToLoginProviderEvents(loginProvider);
+
+            RequestNotificationPermissionsAsync().ConfigureAwait(false);
 
             UpdateMainPage(lazyLoginPage.Value);
 

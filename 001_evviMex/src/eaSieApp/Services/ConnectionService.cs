@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using eaSie.Interfaces;
 using eaSie.Models;
-using eaSie.Models.Settings;
 using eaSie.Resources;
 using eaSie.ViewModels;
 using eaSieAppPlatforms;
@@ -15,6 +14,7 @@ using eaSieAppPlatforms.Interfaces;
 using eaSieAppPlatforms.Services;
 using Siemens.eaSieClient.Exceptions;
 using selnoVik;
+using EaSieLogState = selnoVik.EvviMexLogState;
 using Microsoft.Extensions.Logging;
 using Siemens.evviMex.ClientServices.Contracts;
 using Siemens.evviMex.ClientServices.EventArguments;
@@ -87,7 +87,7 @@ namespace eaSie.Services
 
                     if (await ConnectInternal(token))
                     {
-                        ConnectionState.SetSseState(true);
+                        Models.Settings.ConnectionState.SetSseState(true);
                         connectionCode = ConnectionCodeEnum.Connected;
                         allowReconnect = true;
                     }
@@ -221,12 +221,12 @@ namespace eaSie.Services
             var checkBasicPrerequisitesForReconnect = allowReconnect;
             if (useConnectionStateReconnectPeriod)
             {
-                checkBasicPrerequisitesForReconnect = checkBasicPrerequisitesForReconnect && ConnectionState.ReconnectIsNecessary;
+                checkBasicPrerequisitesForReconnect = checkBasicPrerequisitesForReconnect && Models.Settings.ConnectionState.ReconnectIsNecessary;
             }
             if (checkBasicPrerequisitesForReconnect)
             {
-                ConnectionState.SetSseState(false);
-                if (ConnectionState.IsConnectionOnHold == false) OnConnectionStateChanged(ConnectionCodeEnum.ServiceCommunicationError, string.Empty);
+                Models.Settings.ConnectionState.SetSseState(false);
+                if (Models.Settings.ConnectionState.IsConnectionOnHold == false) OnConnectionStateChanged(ConnectionCodeEnum.ServiceCommunicationError, string.Empty);
                 RemoveApiConnectionListeners();
             
                 _connectionEstablished = false;
@@ -258,7 +258,7 @@ namespace eaSie.Services
         public async Task<bool> PingAsync()
         {
             await SendAsync(string.Empty);
-            return ConnectionState.IsSseConnected;
+            return Models.Settings.ConnectionState.IsSseConnected;
         }
 
         private Func<Task<HttpResponseMessage>, object, Task<Tuple<string, string, string>>> GetDocumentStorageTask(IMessage message)
@@ -367,7 +367,7 @@ namespace eaSie.Services
             {
                 succeededReconnect = await ConnectInternal(token);
 
-                if (succeededReconnect == true && ConnectionState.IsConnectionOnHold == false)
+                if (succeededReconnect == true && Models.Settings.ConnectionState.IsConnectionOnHold == false)
                 {
                     OnConnectionStateChanged(ConnectionCodeEnum.ConnectionRestored, string.Empty);
                 }
@@ -483,7 +483,7 @@ namespace eaSie.Services
             }
             finally
             {
-                ConnectionState.SetSseState(false);
+                Models.Settings.ConnectionState.SetSseState(false);
             }
         }
 
@@ -515,7 +515,7 @@ namespace eaSie.Services
 
             if (e.ChatCommandAnswer.IsNotification)
             {
-                ConnectionState.SetSseState(true);
+                Models.Settings.ConnectionState.SetSseState(true);
             }
             AliveNotificationReceived?.Invoke(this, EventArgs.Empty);
         }
@@ -535,7 +535,7 @@ namespace eaSie.Services
 
         static void UpdateSseStatus()
         {
-            ConnectionState.SetSseState(true);
+            Models.Settings.ConnectionState.SetSseState(true);
         }
 
         private void OnSSEConnectionClosed(object sender, SSEConnectionClosedEventArgs e)

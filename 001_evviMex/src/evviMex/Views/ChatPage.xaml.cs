@@ -500,7 +500,7 @@ namespace eaSie.Views
             }
 
             var actionButton = viewModel.ActionButtons[button];
-            bool isButtonTextWanted = actionButton.ActionButtonTextContent == Siemens.eaSieClient.DataModel.Selection.ButtonTextContent;
+            bool isButtonTextWanted = actionButton.ActionButtonTextContent == Siemens.eaSieClient.DataModel.Selection.Text;
             string messageDisplayText = actionButton.DisplayText;
             if (!isButtonTextWanted)
             {

@@ -1,5 +1,6 @@
 namespace eaSie.Views {
   using Microsoft.Extensions.Logging;
+  using eaSie.Resources;
   using Xamarin.Forms;
 
   /// <summary>
@@ -66,7 +67,7 @@ namespace eaSie.Views {
       };
       listView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, source);
 
-      Title = Resources.AppResources.MenuTitle;
+      Title = AppResources.MenuTitle;
       Padding = new Thickness(PageLeftSideThickness, PageTopSideThickness, 0, 0);
 
       var flyoutMenuStackLayout = new StackLayout();

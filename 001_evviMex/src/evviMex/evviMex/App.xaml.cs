@@ -6,6 +6,11 @@ namespace eaSie
     public partial class App : Application
     {
         #region DataProviders
+        private static object LoadChatMessageTemplate()
+        {
+            return new j().LoadDataTemplate();
+        }
+
         private sealed partial class j
         {
             internal object LoadDataTemplate()

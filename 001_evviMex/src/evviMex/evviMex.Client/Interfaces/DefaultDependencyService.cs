@@ -326,7 +326,7 @@ namespace eaSie.Services
                 this.container.JoinContainerRegistry(AppInitiator.PlatformContainer);
             }
 
-            DependencyResolver.ResolveUsing((type, objects) =>
+            Xamarin.Forms.Internals.DependencyResolver.ResolveUsing((type, objects) =>
                 {
                     try
                     {

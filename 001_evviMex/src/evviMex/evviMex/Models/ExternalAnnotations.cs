@@ -98,4 +98,15 @@ namespace eaSie.Annotations
     {
         public PureAttribute() { }
     }
+
+    /// <summary>
+    /// NotifyPropertyChangedInvocator Attribute
+    /// http://www.jetbrains.com/resharper/help/Code_Analysis__Code_Annotations.html
+    /// </summary>
+
+    [AttributeUsage(System.AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : System.Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() { }
+    }
 }

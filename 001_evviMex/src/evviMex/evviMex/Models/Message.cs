@@ -84,6 +84,23 @@ namespace eaSie.Models
         public Document DocumentDetails { get; set; }
         public IList<IActionButton> ActionButtons { get; }
         public bool IsLoading { get => IsBusy; set => IsBusy = value; }
+        public Guid AdapterUuid => GetDocumentUriGuid(1);
+        public Guid DocumentId => GetDocumentUriGuid(0);
+
+        // The document URI details end with the ids of the adapter and of the document: .../{adapterUuid}/.../{documentId}
+        private Guid GetDocumentUriGuid(int positionFromEnd)
+        {
+            var guids = new List<Guid>();
+            foreach (var segment in (DocumentDetails?.DocumentUriDetails ?? string.Empty).Split('/', '?', '#'))
+            {
+                if (Guid.TryParse(segment, out var guid))
+                {
+                    guids.Add(guid);
+                }
+            }
+
+            return guids.Count > positionFromEnd ? guids[guids.Count - 1 - positionFromEnd] : Guid.Empty;
+        }
 
         private static IList<IActionButton> GetActionButtonsFromAnswer(IEnumerable<ChatActionButton> actionButtons)
         {
@@ -101,7 +118,7 @@ namespace eaSie.Models
                     continue;
                 }
 
-                adaptiveCards.Add(new ActionButton(actionButton.Text, actionButton.Content, Selection.Single));
+                adaptiveCards.Add(new ActionButton(actionButton.Text, actionButton.Content, Selection.Text));
             }
             return adaptiveCards;
         }

@@ -1,6 +1,7 @@
 using eaSieAppPlatforms;
 using eaSieAppPlatforms.Interfaces;
 using selnoVik;
+using EaSieLogState = selnoVik.EvviMexLogState;
 using Microsoft.Extensions.Logging;
 using Plugin.NFC;
 using System;

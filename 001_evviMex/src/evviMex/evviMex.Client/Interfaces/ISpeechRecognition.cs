@@ -1,0 +1,10 @@
+namespace eaSie.Interfaces
+{
+    /// <summary>
+    ///     Speech to text of the platform.
+    /// </summary>
+    public interface ISpeechRecognition
+    {
+        void StartSpeechRecognition();
+    }
+}
