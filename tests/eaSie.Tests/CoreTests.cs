@@ -1,9 +1,12 @@
 namespace eaSie.Tests
 {
     using System;
+    using System.Diagnostics;
     using System.IO;
+    using System.IO.IsolatedStorage;
     using System.Net;
     using System.Net.Http;
+    using System.Threading;
     using System.Threading.Tasks;
 
     using LightInject;
@@ -21,6 +24,8 @@ namespace eaSie.Tests
     using Siemens.Welrator.eaSie.Core;
     using Siemens.Welrator.eaSie.Core.Contracts;
     using Siemens.Welrator.eaSie.Core.Enum;
+    using Siemens.Welrator.eaSie.Core.Extensions;
+    using Siemens.Welrator.eaSie.Core.Services;
 
     using Xunit;
 
@@ -171,6 +176,113 @@ namespace eaSie.Tests
                 Assert.Equal(sameInScope, ReferenceEquals(first, second));
                 Assert.Equal(sameAcrossScopes, ReferenceEquals(first, third));
             }
+        }
+
+        [Fact]
+        public void CORE_STORAGE_StoresFilesOnDisk()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            try
+            {
+                var storage = new ServiceFileStorage(dir, "documents", NullLogger.Instance);
+                using (var writer = new StreamWriter(storage.CreateStorageFile("inbox/report.txt")))
+                {
+                    writer.Write("report");
+                }
+
+                Assert.True(storage.StorageFileExists("inbox/report.txt"));
+                Assert.Equal(new[] { "inbox/report.txt" }, storage.GetFiles("inbox", "*.txt"));
+                Assert.True(storage.MoveFileToFolder("inbox/report.txt", "archive/report.txt"));
+                using (var reader = new StreamReader(storage.GetStorageFile("archive/report.txt")))
+                {
+                    Assert.Equal("report", reader.ReadToEnd());
+                }
+
+                Assert.True(storage.DeleteStorageFile("archive/report.txt"));
+                Assert.False(storage.DeleteStorageFile("archive/report.txt"));
+                Assert.Empty(storage.GetFiles("archive", "*.txt"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void StorageInIsolatedStorageCreatesReadsAndDeletesBelowItsSubDirectory()
+        {
+            var subDirectory = Path.GetRandomFileName();
+            var isolated = new ServiceIsolatedStorage(subDirectory, NullLogger.Instance);
+            var storage = new ServiceFileStorage(null, subDirectory, NullLogger.Instance);
+            try
+            {
+                Assert.Equal(isolated.IsolatedStorageRoot.GetUserRootDirectory() + subDirectory, storage.GetStorageDirectory());
+                using (var stream = storage.CreateStorageFile("inbox/note.txt"))
+                {
+                    stream.WriteByte(42);
+                }
+
+                Assert.True(isolated.StorageDirectoryExists("inbox"));
+                Assert.True(File.Exists(Path.Combine(isolated.GetStorageDirectory(), "inbox", "note.txt")));
+                using (var stream = isolated.GetStorageFile("inbox/note.txt"))
+                {
+                    Assert.Equal(42, stream.ReadByte());
+                }
+
+                Assert.True(storage.DeleteStorageFile("inbox/note.txt"));
+                Assert.False(isolated.StorageFileExists("inbox/note.txt"));
+                Assert.Null(isolated.GetStorageFile("inbox/note.txt"));
+            }
+            finally
+            {
+                isolated.DeleteStorage();
+            }
+
+            Assert.False(Directory.Exists(isolated.IsolatedStorageRoot.GetIdentityRootDirectory()));
+        }
+
+        [Fact]
+        public void CORE_LOCK_TakesAndFreesTheLockFile()
+        {
+            var isf = IsolatedStorageFile.GetUserStoreForApplication();
+            var lockFile = Path.GetRandomFileName() + ".lck";
+
+            using (new IsolatedStorageLockFileScope(NullLogger.Instance, lockFile, isf))
+            {
+                Assert.True(isf.FileExists(lockFile));
+            }
+
+            Assert.False(isf.FileExists(lockFile));
+        }
+
+        [Fact]
+        public void LockIsRefusedWhileAnotherProcessHoldsItAndTakenOnceFreed()
+        {
+            var isf = IsolatedStorageFile.GetUserStoreForApplication();
+            var lockFile = Path.GetRandomFileName() + ".lck";
+            var holder = Process.Start(new ProcessStartInfo("python3")
+            {
+                ArgumentList = { "-c", "import fcntl, sys; f = open(sys.argv[1], 'a'); fcntl.lockf(f, fcntl.LOCK_EX); print('locked', flush=True); sys.stdin.read()", isf.GetUserRootDirectory() + lockFile },
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            try
+            {
+                Assert.Equal("locked", holder.StandardOutput.ReadLine());
+                Assert.Throws<SynchronizationLockException>(() => new IsolatedStorageLockFileScope(NullLogger.Instance, lockFile, isf));
+            }
+            finally
+            {
+                holder.StandardInput.Close();
+                holder.WaitForExit();
+            }
+
+            using (new IsolatedStorageLockFileScope(NullLogger.Instance, lockFile, isf))
+            {
+                Assert.True(isf.FileExists(lockFile));
+            }
+
+            Assert.False(isf.FileExists(lockFile));
         }
     }
 }

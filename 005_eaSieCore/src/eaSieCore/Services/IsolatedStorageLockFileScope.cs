@@ -46,7 +46,7 @@ namespace Siemens.Welrator.eaSie.Core.Services
                 _lockFilename = lockFilename;
                 _isolatedContext = isf;
 
-                Mutex systemFileSync = new Mutex(true, @"Global\" + SYSTEM_FILE_SYNC_MUTEX_NAME, out _isLocked);
+                Mutex systemFileSync = new Mutex(false, @"Global\" + SYSTEM_FILE_SYNC_MUTEX_NAME);
 
                 try
                 {

@@ -153,7 +153,7 @@ namespace Siemens.Welrator.eaSie.Core.Services
         public bool DeleteStorageFile(String fileName)
         {
             var path = isolatedSubDirectoryPath + fileName;
-            path = path.Replace('/', '\\');
+            path = path.Replace('\\', '/');
             if (IsolatedStorageRoot.FileExists(path))
             {
                 IsolatedStorageRoot.DeleteFile(path);
