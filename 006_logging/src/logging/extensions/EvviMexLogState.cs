@@ -122,6 +122,7 @@ namespace selnoVik {
 			Category = category;
 			Method = memberName;
 			Message = logMessage ?? string.Empty;
+			SetPropertyInternal("{OriginalFormat}", _messageTemplateWithoutArgs);
 		}
 
 		/// <summary>
