@@ -107,12 +107,12 @@ namespace eaSieAppPlatforms
                     return new EasieServiceProvider(
                         loggerFactoryCreator,
                         resourceFileLoggingConfig,
-                        configBuilder);
+                        configBuilder, null);
                 });
 
                 tCont.Register<IEasieServiceProvider>((cont, p) => eaSieServices.Value);
 
-                tCont.Register(typeof(ILogger<>), typeof(LoggingAdapter<>), LifeTime.Singleton);
+                tCont.Register(typeof(ILogger<>), typeof(LoggingAdapter<>)).AsSingleton();
 
                 tCont.Register<IConfiguration>((cont, p) => LazyConfig.Value);
 

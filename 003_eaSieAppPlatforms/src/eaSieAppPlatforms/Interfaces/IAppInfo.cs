@@ -1,0 +1,9 @@
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface IAppInfo
+    {
+        string Version { get; }
+
+        string Build { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface IAppStateService
+    {
+        int MessageCount { get; }
+
+        Task<bool> SaveUser(IUserSettings userSettings, bool isLogout);
+    }
+}

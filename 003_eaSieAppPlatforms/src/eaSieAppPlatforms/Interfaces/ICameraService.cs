@@ -1,0 +1,7 @@
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface ICameraService
+    {
+        bool IsCameraAvailable();
+    }
+}

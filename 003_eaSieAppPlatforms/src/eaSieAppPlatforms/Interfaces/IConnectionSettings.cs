@@ -1,0 +1,11 @@
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface IConnectionSettings
+    {
+        string ClientId { get; set; }
+
+        string ServerAddress { get; set; }
+
+        int Port { get; set; }
+    }
+}

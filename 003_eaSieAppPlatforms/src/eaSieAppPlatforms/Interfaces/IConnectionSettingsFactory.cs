@@ -1,0 +1,9 @@
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface IConnectionSettingsFactory
+    {
+        IConnectionSettings CreateConnectionSettings(string clientId, string server, int port);
+
+        IConnectionSettings ReadConnectionSettings();
+    }
+}

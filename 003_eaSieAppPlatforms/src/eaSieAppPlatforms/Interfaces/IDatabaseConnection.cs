@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface IDatabaseConnection
+    {
+        SQLiteConnection DbConnection();
+    }
+}

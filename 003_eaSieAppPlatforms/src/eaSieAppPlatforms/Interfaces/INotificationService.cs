@@ -1,0 +1,7 @@
+namespace eaSieAppPlatforms.Interfaces
+{
+    public interface INotificationService
+    {
+        void Notify(string sender, string message);
+    }
+}

@@ -1,0 +1,11 @@
+namespace eaSieAppPlatforms
+{
+    /// <summary>
+    /// Network failure of an authentication.
+    /// </summary>
+    public enum NetworkCodeEnum
+    {
+        ConnectionNotEstablished,
+        Timeout
+    }
+}
