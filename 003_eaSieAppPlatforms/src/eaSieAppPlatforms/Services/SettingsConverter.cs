@@ -28,7 +28,7 @@ namespace eaSieAppPlatforms.Services
         /// "en-US" => ("en","US")</example>
         /// <param name="locale"></param>
         /// <returns></returns>
-        public static  (string language, string countryOrRegion) GetLocaleParts(string locale)
+        public static  (string language, string countryOrRegion) GetLocaleParts(this string locale)
         {
             var parts = locale?.Split('-');
             if (parts != null && parts.Length == 2)
