@@ -172,7 +172,7 @@ namespace Siemens.eaSieClient.eaSieClient.eaSieLicenseChecker
             else
             {
                 result = true;
-                InitializeBackgroundLicenseHandling(diff);
+                InitializeBackgroundLicenseHandling(TimeSpan.FromDays(DemoDays) - diff);
             }
 
             return result;

@@ -19,7 +19,7 @@ namespace Siemens.eaSieClient.eaSieClient.eaSieLicenseChecker
         {
             if (timeTillEnd != TimeSpan.Zero)
             {
-                timEndOfDemo = new Timer(DemoExpired, this, (int)timeTillEnd.TotalSeconds * ScalerForSecond, 0);
+                timEndOfDemo = new Timer(DemoExpired, this, (long)timeTillEnd.TotalSeconds * ScalerForSecond, 0);
                 previousTimeStamp = DateTime.Now;
                 timTimeCheck = new Timer(CyclicTimerExpired, this, Cycle * ScalerForSecond, 0);
             }

@@ -87,7 +87,7 @@ namespace Siemens.eaSieClient.Common
 
         public async Task SendAsync(Uri requestUri, CancellationTokenSource cancellationTokenSource)
         {
-            using (var longPollClient = new HttpClient(HttpClientHandler))
+            using (var longPollClient = new HttpClient(HttpClientHandler, false))
             {
                 longPollClient.SetBearerToken(_accessToken);
 
