@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Siemens.evviMex.ClientServices.Contracts;
 
 namespace eaSieAppPlatforms.Interfaces
 {
@@ -32,6 +33,8 @@ namespace eaSieAppPlatforms.Interfaces
         string DocumentName { get; set; }
 
         bool IsDocument { get; set; }
+
+        Document DocumentDetails { get; set; }
 
         Guid AdapterUuid { get; }
 
