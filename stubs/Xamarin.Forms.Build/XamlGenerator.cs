@@ -260,7 +260,7 @@ namespace Xamarin.Forms.Build
                     var colon = argumentName.IndexOf(':');
                     var prefix = colon < 0 ? "" : argumentName.Substring(0, colon);
                     var localName = colon < 0 ? argumentName : argumentName.Substring(colon + 1);
-                    var argumentNamespace = scope.GetNamespaceOfPrefix(prefix) ?? (prefix == "" ? scope.GetDefaultNamespace() : XNamespace.None);
+                    var argumentNamespace = prefix == "" ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(prefix) ?? XNamespace.None;
                     var argumentType = ResolveType(compilation, scope, argumentNamespace + localName, null);
                     if (argumentType == null)
                         return null;

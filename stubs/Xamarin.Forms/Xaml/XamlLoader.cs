@@ -553,6 +553,12 @@ namespace Xamarin.Forms.Xaml
                 bindable.SetValue(bindableProperty, ConvertValue(value, bindableProperty.ReturnType, ConverterSource(ownerType, name, property), element));
                 return;
             }
+            if (property == null && bindableProperty == null && instance.GetType().IsGenericType && instance.GetType().Name == "OnPlatform`1" && value is string platformValue)
+            {
+                // The older form <OnPlatform iOS="..." Android="...">: a value for the platform of that name.
+                AddToCollection(instance.GetType().GetProperty("Platforms").GetValue(instance), CreateOn(name, ConvertFromString(platformValue, instance.GetType().GetGenericArguments()[0], null, element)), element);
+                return;
+            }
             if (property == null)
                 throw new MissingMemberException($"No property, bindable property, or event found for '{name}' on {ownerType.Name}");
             if (value is DynamicResourceReference reference)
@@ -568,6 +574,14 @@ namespace Xamarin.Forms.Xaml
                     value = ConvertFromString(text, parent.GetGenericArguments()[0], null, element);
             }
             setter.Invoke(instance, new[] { ConvertValue(value, property.PropertyType, property, element) });
+        }
+
+        private static object CreateOn(string platform, object value)
+        {
+            var on = Activator.CreateInstance(typeof(BindableObject).Assembly.GetType("Xamarin.Forms.On", true));
+            on.GetType().GetProperty("Platform").SetValue(on, new List<string> { platform });
+            on.GetType().GetProperty("Value").SetValue(on, value);
+            return on;
         }
 
         private static void SetDynamicResource(BindableObject bindable, BindableProperty bindableProperty, string key)
@@ -808,6 +822,9 @@ namespace Xamarin.Forms.Xaml
             }
             foreach (var argument in named)
                 SetMarkupProperty(instance, argument.Key, argument.Value, scope);
+            // {Binding} without a path binds to the binding context itself, as its path "." says.
+            if (instance is Binding binding && binding.Path == null)
+                binding.Path = ".";
             if (instance is IMarkupExtension extension && !(instance is BindingBase))
                 return extension.ProvideValue(new XamlServiceProvider());
             return instance;
