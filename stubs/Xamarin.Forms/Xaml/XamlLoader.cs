@@ -128,6 +128,7 @@ namespace Xamarin.Forms.Xaml
                     return type == typeof(string) ? element.Value : Activator.CreateInstance(type);
 
                 object instance;
+                var consumedAttributes = new HashSet<string>();
                 var factoryMethod = XamlDirective(element, "FactoryMethod");
                 var argumentsElement = element.Elements().FirstOrDefault(child => IsXamlNamespace(child.Name.NamespaceName) && child.Name.LocalName == "Arguments");
                 var arguments = argumentsElement == null ? new object[0] : argumentsElement.Elements().Select(CreateValue).ToArray();
@@ -137,11 +138,13 @@ namespace Xamarin.Forms.Xaml
                     instance = InvokeFactoryMethod(type, factoryMethod, arguments, element);
                 else if (arguments.Length > 0)
                     instance = InvokeConstructor(type, arguments, element);
-                else
+                else if (type.IsValueType || type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null) != null)
                     instance = Activator.CreateInstance(type, true);
+                else
+                    instance = InvokeConstructorFromAttributes(type, element, consumedAttributes);
 
                 // A template's content element is loaded each time the template is realised.
-                Fill(element, instance, !IsTemplateType(type));
+                Fill(element, instance, !IsTemplateType(type), consumedAttributes);
                 return instance;
             }
             catch (XamlParseException)
@@ -184,6 +187,23 @@ namespace Xamarin.Forms.Xaml
             throw new MissingMethodException($"No constructor of {type.Name} takes ({string.Join(", ", arguments.Select(argument => argument?.GetType().Name ?? "null"))})");
         }
 
+        // A type without a default constructor, such as Style(Type targetType): its parameters are the element's attributes of the same name.
+        private object InvokeConstructorFromAttributes(Type type, XElement element, HashSet<string> consumedAttributes)
+        {
+            foreach (var constructor in type.GetConstructors().OrderByDescending(candidate => candidate.GetParameters().Length))
+            {
+                var parameters = constructor.GetParameters();
+                var attributes = parameters.Select(parameter => element.Attributes().FirstOrDefault(attribute => attribute.Name.Namespace == XNamespace.None && string.Equals(attribute.Name.LocalName, parameter.Name, StringComparison.OrdinalIgnoreCase))).ToList();
+                if (attributes.Any(attribute => attribute == null))
+                    continue;
+                var values = attributes.Select((attribute, index) => ConvertValue(MarkupExpression.IsMarkup(attribute.Value) ? ProvideMarkupValue(MarkupExpression.Parse(attribute.Value), element, null) : attribute.Value, parameters[index].ParameterType, null, element)).ToArray();
+                foreach (var attribute in attributes)
+                    consumedAttributes.Add(attribute.Name.LocalName);
+                return constructor.Invoke(values);
+            }
+            throw new MissingMethodException($"{type.Name} has no default constructor, and no constructor takes the element's attributes");
+        }
+
         private static bool TryConvertArguments(ParameterInfo[] parameters, object[] arguments, out object[] converted)
         {
             converted = new object[parameters.Length];
@@ -198,7 +218,7 @@ namespace Xamarin.Forms.Xaml
         }
 
         // Sets the attributes and the children of an element onto its object.
-        private void Fill(XElement element, object instance, bool applyContent = true)
+        private void Fill(XElement element, object instance, bool applyContent = true, HashSet<string> consumedAttributes = null)
         {
             ancestors.Add(instance);
             try
@@ -212,7 +232,8 @@ namespace Xamarin.Forms.Xaml
                 foreach (var child in children.Where(child => child.Name.LocalName.EndsWith(".Resources", StringComparison.Ordinal)))
                     ApplyPropertyElement(child, instance);
 
-                var attributes = element.Attributes().Where(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName) && !IsIgnored(attribute.Name.NamespaceName)).ToList();
+                var attributes = element.Attributes().Where(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName) && !IsIgnored(attribute.Name.NamespaceName)
+                    && (consumedAttributes == null || !consumedAttributes.Contains(attribute.Name.LocalName))).ToList();
                 // A setter's Property decides the type of its Value.
                 foreach (var attribute in attributes.OrderBy(attribute => instance is Setter && attribute.Name.LocalName == "Property" ? 0 : 1))
                     ApplyAttribute(attribute, instance);
@@ -285,7 +306,8 @@ namespace Xamarin.Forms.Xaml
                     }
                 }
 
-                if (instance is Setter setter && dot < 0 && propertyName == "Property")
+                var setter = instance as Setter;
+                if (setter != null && dot < 0 && propertyName == "Property")
                 {
                     setter.Property = ResolveSetterProperty(attribute.Value.Trim(), attribute.Parent);
                     return;
@@ -296,6 +318,11 @@ namespace Xamarin.Forms.Xaml
                     value = ProvideMarkupValue(MarkupExpression.Parse(attribute.Value), attribute.Parent, instance);
                 else if (attribute.Value.StartsWith("{}", StringComparison.Ordinal))
                     value = attribute.Value.Substring(2);
+                if (setter != null && dot < 0 && propertyName == "Value")
+                {
+                    setter.Value = ConvertSetterValue(setter, value, attribute.Parent);
+                    return;
+                }
                 SetProperty(instance, ownerType, propertyName, value, attribute.Parent);
             }
             catch (XamlParseException)
@@ -636,8 +663,9 @@ namespace Xamarin.Forms.Xaml
                 return new DynamicResource(reference.Key);
             if (setter.Property == null || value is BindingBase || value is DynamicResource)
                 return value;
-            var declaringProperty = setter.Property.DeclaringType?.GetProperty(setter.Property.PropertyName, BindingFlags.Public | BindingFlags.Instance);
-            return ConvertValue(value, setter.Property.ReturnType, declaringProperty, element);
+            var declaringType = setter.Property.DeclaringType;
+            var declaringProperty = declaringType?.GetProperty(setter.Property.PropertyName, BindingFlags.Public | BindingFlags.Instance);
+            return ConvertValue(value, setter.Property.ReturnType, declaringType == null ? null : ConverterSource(declaringType, setter.Property.PropertyName, declaringProperty), element);
         }
 
         // ---- Values and conversions ----
@@ -767,7 +795,7 @@ namespace Xamarin.Forms.Xaml
             var colon = expression.Name.IndexOf(':');
             var prefix = colon < 0 ? "" : expression.Name.Substring(0, colon);
             var localName = colon < 0 ? expression.Name : expression.Name.Substring(colon + 1);
-            var namespaceUri = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(prefix) ?? throw new XamlParseException($"{fileName}: the prefix \"{prefix}\" of {{{expression.Name}}} is not declared", scope);
+            var namespaceUri = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(prefix) ?? throw new XmlException($"The prefix \"{prefix}\" of {{{expression.Name}}} is not declared");
             var positional = expression.Positional.Select(argument => argument is MarkupExpression nested ? ProvideMarkupValue(nested, scope, target) : argument).ToList();
             var named = expression.Named.Select(argument => new KeyValuePair<string, object>(argument.Key, argument.Value is MarkupExpression nested ? ProvideMarkupValue(nested, scope, target) : argument.Value is string text ? text.Trim() : argument.Value)).ToList();
             string Argument(string name) => (named.FirstOrDefault(argument => argument.Key == name).Value ?? positional.FirstOrDefault()) as string;
@@ -789,7 +817,7 @@ namespace Xamarin.Forms.Xaml
                     case "TypeExtension":
                         return ResolveTypeName(Argument("TypeName"), scope);
                 }
-                throw new XamlParseException($"{fileName}: unknown markup extension {{{expression.Name}}}", scope);
+                throw new TypeLoadException($"Unknown markup extension {{{expression.Name}}}");
             }
 
             if (namespaceUri.NamespaceName == XamarinFormsNamespaceUri)
@@ -817,7 +845,7 @@ namespace Xamarin.Forms.Xaml
             var instance = Activator.CreateInstance(type);
             if (positional.Count > 0)
             {
-                var positionalProperty = instance is BindingBase ? "Path" : ContentPropertyName(type) ?? throw new XamlParseException($"{fileName}: {{{expression.Name}}} takes no positional argument", scope);
+                var positionalProperty = instance is BindingBase ? "Path" : ContentPropertyName(type) ?? throw new ArgumentException($"{{{expression.Name}}} takes no positional argument");
                 SetMarkupProperty(instance, positionalProperty, positional[0], scope);
             }
             foreach (var argument in named)
@@ -833,7 +861,7 @@ namespace Xamarin.Forms.Xaml
         private void SetMarkupProperty(object instance, string name, object value, XElement scope)
         {
             var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance)
-                ?? throw new XamlParseException($"{fileName}: {instance.GetType().Name} has no property {name}", scope);
+                ?? throw new MissingMemberException($"{instance.GetType().Name} has no property {name}");
             property.SetValue(instance, ConvertValue(value is DynamicResourceReference reference ? new DynamicResource(reference.Key) : value, property.PropertyType, property, scope));
         }
 
@@ -841,7 +869,7 @@ namespace Xamarin.Forms.Xaml
         {
             var dot = member?.LastIndexOf('.') ?? -1;
             if (dot <= 0)
-                throw new XamlParseException($"{fileName}: x:Static needs Type.Member, not \"{member}\"", scope);
+                throw new ArgumentException($"x:Static needs Type.Member, not \"{member}\"");
             var type = ResolveTypeName(member.Substring(0, dot), scope);
             var name = member.Substring(dot + 1);
             const BindingFlags flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
@@ -851,7 +879,7 @@ namespace Xamarin.Forms.Xaml
             var field = type.GetField(name, flags);
             if (field != null)
                 return field.IsLiteral ? field.GetRawConstantValue() : field.GetValue(null);
-            throw new XamlParseException($"{fileName}: no static member {name} on {type.FullName}", scope);
+            throw new MissingMemberException($"No static member {name} on {type.FullName}");
         }
 
         private object FindReference(string name)
@@ -862,7 +890,7 @@ namespace Xamarin.Forms.Xaml
                 if (found != null)
                     return found;
             }
-            throw new XamlParseException($"{fileName}: x:Reference \"{name}\" names nothing", null);
+            throw new KeyNotFoundException($"x:Reference \"{name}\" names nothing");
         }
 
         private object FindStaticResource(string key, object target)
@@ -882,7 +910,7 @@ namespace Xamarin.Forms.Xaml
             }
             if (Application.Current != null && TryGetResource(Application.Current, key, out var applicationValue))
                 return applicationValue;
-            throw new XamlParseException($"{fileName}: StaticResource not found for key {key}", null);
+            throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
 
         private static bool TryGetResource(object owner, string key, out object value)
@@ -906,7 +934,7 @@ namespace Xamarin.Forms.Xaml
             var colon = typeName.IndexOf(':');
             var typeNamespace = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(typeName.Substring(0, colon));
             if (typeNamespace == null)
-                throw new XamlParseException($"{fileName}: the prefix of \"{typeName}\" is not declared", scope);
+                throw new XmlException($"The prefix of \"{typeName}\" is not declared");
             return ResolveType(typeNamespace + typeName.Substring(colon + 1), null, scope);
         }
 
