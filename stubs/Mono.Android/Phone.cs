@@ -343,6 +343,9 @@ namespace Android.StandIn
             return true;
         }
 
+        /// <summary>Hands the intent to the activity on top through OnNewIntent, as NFC's foreground dispatch does.</summary>
+        public static void DispatchToForeground(Intent intent) => Post(() => CurrentActivity?.PerformNewIntent(intent));
+
         public static bool IsGranted(string permission)
         {
             if (declaredPermissions != null && !declaredPermissions.Contains(permission))
