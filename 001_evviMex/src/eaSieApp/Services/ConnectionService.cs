@@ -18,7 +18,6 @@ using EaSieLogState = selnoVik.EvviMexLogState;
 using Microsoft.Extensions.Logging;
 using Siemens.evviMex.ClientServices.Contracts;
 using Siemens.evviMex.ClientServices.EventArguments;
-using Siemens.Welrator.eaSie.BackendContracts;
 using Siemens.Welrator.eaSie.XamarinRESTServiceClient.Contracts;
 using Xam.Plugin.LocalNotifications.Abstractions;
 using Xamarin.Forms;

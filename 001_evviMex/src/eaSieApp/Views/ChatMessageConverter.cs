@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using eaSieClientViewModels;
 using Xamarin.Forms;
 
 namespace eaSie.Views

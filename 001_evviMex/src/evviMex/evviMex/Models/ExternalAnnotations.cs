@@ -62,6 +62,17 @@ namespace eaSie.Annotations
     }
 
     /// <summary>
+    /// NotNull Attribute
+    /// http://www.jetbrains.com/resharper/help/Code_Analysis__Value_Analysis__Null_Values.html
+    /// </summary>
+
+    [AttributeUsage(AttributeTargets.Delegate | Field | Method | Parameter | Property)]
+    public sealed class NotNullAttribute : Attribute
+    {
+        public NotNullAttribute() { }
+    }
+
+    /// <summary>
     /// BaseTypeRequired Attribute
     /// http://www.jetbrains.com/resharper/help/Code_Analysis__Code_Annotations.html
     /// </summary>
