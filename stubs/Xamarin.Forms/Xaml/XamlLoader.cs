@@ -122,7 +122,7 @@ namespace Xamarin.Forms.Xaml
                 var type = ResolveType(element.Name, XamlDirective(element, "TypeArguments"), element);
 
                 // A value written as element text: <x:Double>50</x:Double>, <KeyboardFlags>Suggestions</KeyboardFlags>.
-                if (!element.HasElements && !element.Attributes().Any(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName)) && !string.IsNullOrWhiteSpace(element.Value))
+                if (!element.HasElements && !element.Attributes().Any(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName)) && !string.IsNullOrWhiteSpace(element.Value) && ContentPropertyName(type) == null)
                     return ConvertFromString(element.Value.Trim(), type, null, element);
                 if (XamlPrimitiveTypes.ContainsValue(type) && type != typeof(object) && type != typeof(Array))
                     return type == typeof(string) ? element.Value : Activator.CreateInstance(type);
@@ -318,11 +318,6 @@ namespace Xamarin.Forms.Xaml
                     value = ProvideMarkupValue(MarkupExpression.Parse(attribute.Value), attribute.Parent, instance);
                 else if (attribute.Value.StartsWith("{}", StringComparison.Ordinal))
                     value = attribute.Value.Substring(2);
-                if (setter != null && dot < 0 && propertyName == "Value")
-                {
-                    setter.Value = ConvertSetterValue(setter, value, attribute.Parent);
-                    return;
-                }
                 SetProperty(instance, ownerType, propertyName, value, attribute.Parent);
             }
             catch (XamlParseException)
@@ -373,11 +368,6 @@ namespace Xamarin.Forms.Xaml
                 {
                     if (!string.IsNullOrWhiteSpace(element.Value))
                         SetProperty(instance, ownerType, propertyName, element.Value.Trim(), element);
-                    return;
-                }
-                if (instance is Setter setter && propertyName == "Value")
-                {
-                    setter.Value = ConvertSetterValue(setter, CreateValue(children[0]), children[0]);
                     return;
                 }
                 SetOrAddChildren(instance, ownerType, propertyName, children, element);
@@ -563,6 +553,11 @@ namespace Xamarin.Forms.Xaml
 
         private void SetProperty(object instance, Type ownerType, string name, object value, XElement element)
         {
+            if (instance is Setter styleSetter && name == "Value")
+            {
+                styleSetter.Value = ConvertSetterValue(styleSetter, value, element);
+                return;
+            }
             var property = FindProperty(instance, ownerType, name, out var bindableProperty);
             var bindable = instance as BindableObject;
             if (bindableProperty != null && bindable != null)
