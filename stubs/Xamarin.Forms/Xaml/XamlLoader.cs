@@ -163,7 +163,7 @@ namespace Xamarin.Forms.Xaml
         {
             var value = CreateObject(element);
             if (value is IMarkupExtension extension && !(value is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider());
+                return extension.ProvideValue(new XamlServiceProvider(this, ancestors.LastOrDefault(), element));
             return value;
         }
 
@@ -849,7 +849,7 @@ namespace Xamarin.Forms.Xaml
             if (instance is Binding binding && binding.Path == null)
                 binding.Path = ".";
             if (instance is IMarkupExtension extension && !(instance is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider());
+                return extension.ProvideValue(new XamlServiceProvider(this, target, scope));
             return instance;
         }
 
@@ -982,11 +982,47 @@ namespace Xamarin.Forms.Xaml
             public string Key { get; }
         }
 
-        private sealed class XamlServiceProvider : IServiceProvider
+        // What a markup extension of the app may ask for: the object it sets, the root object, the types of the file.
+        private sealed class XamlServiceProvider : IServiceProvider, IProvideValueTarget, IRootObjectProvider, IXamlTypeResolver
         {
+            private readonly XamlLoader loader;
+            private readonly XElement scope;
+
+            public XamlServiceProvider(XamlLoader loader, object targetObject, XElement scope)
+            {
+                this.loader = loader;
+                this.scope = scope;
+                TargetObject = targetObject;
+            }
+
+            public object TargetObject { get; }
+
+            public object TargetProperty => null;
+
+            public object RootObject => loader.root;
+
             public object GetService(Type serviceType)
             {
-                return null;
+                return serviceType.IsInstanceOfType(this) ? this : null;
+            }
+
+            public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null)
+            {
+                return loader.ResolveTypeName(qualifiedTypeName, scope);
+            }
+
+            public bool TryResolve(string qualifiedTypeName, out Type type)
+            {
+                try
+                {
+                    type = Resolve(qualifiedTypeName);
+                    return true;
+                }
+                catch (Exception exception) when (exception is TypeLoadException || exception is XmlException)
+                {
+                    type = null;
+                    return false;
+                }
             }
         }
     }
