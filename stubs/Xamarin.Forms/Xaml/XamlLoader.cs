@@ -532,9 +532,13 @@ namespace Xamarin.Forms.Xaml
                 if (field != null && typeof(BindableProperty).IsAssignableFrom(field.FieldType))
                     bindableProperty = (BindableProperty)field.GetValue(null);
             }
-            if (!ownerType.IsInstanceOfType(instance))
-                return null;
-            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            return ownerType.IsInstanceOfType(instance) ? FindClrProperty(instance.GetType(), name) : null;
+        }
+
+        // The most derived public property of that name (a property hidden with 'new' is not ambiguous here).
+        private static PropertyInfo FindClrProperty(Type instanceType, string name)
+        {
+            for (var type = instanceType; type != null; type = type.BaseType)
             {
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 if (property != null)
@@ -628,7 +632,7 @@ namespace Xamarin.Forms.Xaml
                 if (ancestors[index] is Style style)
                     targetType = style.TargetType;
                 else
-                    targetType = ancestors[index].GetType().GetProperty("TargetType")?.GetValue(ancestors[index]) as Type;
+                    targetType = FindClrProperty(ancestors[index].GetType(), "TargetType")?.GetValue(ancestors[index]) as Type;
             }
             var ownerType = targetType;
             var propertyName = name;
@@ -659,7 +663,7 @@ namespace Xamarin.Forms.Xaml
             if (setter.Property == null || value is BindingBase || value is DynamicResource)
                 return value;
             var declaringType = setter.Property.DeclaringType;
-            var declaringProperty = declaringType?.GetProperty(setter.Property.PropertyName, BindingFlags.Public | BindingFlags.Instance);
+            var declaringProperty = declaringType == null ? null : FindClrProperty(declaringType, setter.Property.PropertyName);
             return ConvertValue(value, setter.Property.ReturnType, declaringType == null ? null : ConverterSource(declaringType, setter.Property.PropertyName, declaringProperty), element);
         }
 
@@ -855,7 +859,7 @@ namespace Xamarin.Forms.Xaml
 
         private void SetMarkupProperty(object instance, string name, object value, XElement scope)
         {
-            var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance)
+            var property = FindClrProperty(instance.GetType(), name)
                 ?? throw new MissingMemberException($"{instance.GetType().Name} has no property {name}");
             property.SetValue(instance, ConvertValue(value is DynamicResourceReference reference ? new DynamicResource(reference.Key) : value, property.PropertyType, property, scope));
         }
@@ -914,7 +918,7 @@ namespace Xamarin.Forms.Xaml
             var dictionary = owner as ResourceDictionary;
             if (dictionary == null)
             {
-                var resources = owner.GetType().GetProperty("Resources", BindingFlags.Public | BindingFlags.Instance);
+                var resources = FindClrProperty(owner.GetType(), "Resources");
                 if (resources == null || !typeof(ResourceDictionary).IsAssignableFrom(resources.PropertyType))
                     return false;
                 dictionary = (ResourceDictionary)resources.GetValue(owner);
