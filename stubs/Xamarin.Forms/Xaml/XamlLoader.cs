@@ -74,9 +74,13 @@ namespace Xamarin.Forms.Xaml
                 }
             }
 
-            var nameScope = new NameScope();
+            // One name scope per object, also when a base class's XAML was applied to it before.
+            INameScope nameScope = new NameScope();
             if (view is BindableObject bindable)
+            {
+                nameScope = NameScope.GetNameScope(bindable) ?? nameScope;
                 NameScope.SetNameScope(bindable, nameScope);
+            }
             var loader = new XamlLoader(attribute.Path, resourceAssembly, view, nameScope, null, new List<object>(), IgnoredNamespaces(document.Root));
             loader.Fill(document.Root, view);
         }
