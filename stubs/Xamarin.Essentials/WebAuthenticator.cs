@@ -23,7 +23,7 @@ namespace Xamarin.Essentials
         {
             Phone.Print("browser opens " + url);
             var callback = await FollowRedirects(url, callbackUrl).ConfigureAwait(false);
-            Phone.Print("browser returns to " + callbackUrl.Scheme + "://" + callbackUrl.Authority + callbackUrl.AbsolutePath);
+            Phone.Print("browser returns to " + callbackUrl.OriginalString);
 
             var completion = new TaskCompletionSource<Uri>(TaskCreationOptions.RunContinuationsAsynchronously);
             pendingCallback = completion;
