@@ -319,6 +319,24 @@ namespace Android.StandIn
             Answer(request, text);
         }
 
+        /// <summary>The user taps a notification: its content intent starts, and an auto-cancel notification goes.</summary>
+        public static bool TapNotification(int id)
+        {
+            var notification = Notifications.LastOrDefault(shown => shown.Id == id);
+            if (notification == null)
+            {
+                return false;
+            }
+
+            if (notification.AutoCancel)
+            {
+                CancelNotification(id);
+            }
+
+            notification.ContentIntent?.Send();
+            return true;
+        }
+
         /// <summary>The phone opens something for the app (a browser, a file viewer, a settings screen).</summary>
         public static void Open(string what)
         {
