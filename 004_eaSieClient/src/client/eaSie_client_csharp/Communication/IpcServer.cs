@@ -137,7 +137,7 @@ namespace Siemens.eaSieClient.Communication
                 {
                     pipeStream.EndWrite(result);
                     pipeStream.Flush();
-                    pipeStream.WaitForPipeDrain();
+                    if (OperatingSystem.IsWindows()) pipeStream.WaitForPipeDrain();
                     pipeStream.Disconnect();
                     pipeStream.Close();
                 }
