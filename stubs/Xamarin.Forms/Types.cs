@@ -216,6 +216,10 @@ namespace Xamarin.Forms
 
         public override int GetHashCode() => HashCode.Combine(Alignment, Expands);
 
+        public static bool operator ==(LayoutOptions left, LayoutOptions right) => left.Equals(right);
+
+        public static bool operator !=(LayoutOptions left, LayoutOptions right) => !left.Equals(right);
+
         public override string ToString() => Alignment + (Expands ? "AndExpand" : string.Empty);
     }
 
@@ -262,6 +266,10 @@ namespace Xamarin.Forms
 
         public override int GetHashCode() => HashCode.Combine(Value, GridUnitType);
 
+        public static bool operator ==(GridLength left, GridLength right) => left.Equals(right);
+
+        public static bool operator !=(GridLength left, GridLength right) => !left.Equals(right);
+
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0}.{1}", Value, GridUnitType);
     }
 
@@ -289,6 +297,10 @@ namespace Xamarin.Forms
         public override bool Equals(object obj) => obj is Rectangle other && Equals(other);
 
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
+
+        public static bool operator ==(Rectangle left, Rectangle right) => left.Equals(right);
+
+        public static bool operator !=(Rectangle left, Rectangle right) => !left.Equals(right);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{X={0} Y={1} Width={2} Height={3}}}", X, Y, Width, Height);
     }
