@@ -46,12 +46,7 @@ namespace Xamarin.Forms
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (ResourcesCore == null)
-                    SetResources(new ResourceDictionary());
-                return ResourcesCore;
-            }
+            get => GetOrCreateResources();
             set => SetResources(value);
         }
 

@@ -132,6 +132,17 @@ namespace Xamarin.Forms
             return null;
         }
 
+        // The element's own resources, made empty on first use (which changes no lookup).
+        internal ResourceDictionary GetOrCreateResources()
+        {
+            if (ResourcesCore == null)
+            {
+                ResourcesCore = new ResourceDictionary();
+                ResourcesCore.ValuesChanged += OnOwnResourcesChanged;
+            }
+            return ResourcesCore;
+        }
+
         internal void SetResources(ResourceDictionary resources)
         {
             if (ResourcesCore == resources)
@@ -654,12 +665,7 @@ namespace Xamarin.Forms
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (ResourcesCore == null)
-                    SetResources(new ResourceDictionary());
-                return ResourcesCore;
-            }
+            get => GetOrCreateResources();
             set => SetResources(value);
         }
 
