@@ -102,7 +102,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label), null,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
-                if (newValue != null)
+                if (newValue != null && ((Label)bindable).FormattedText != null)
                     bindable.SetValue(FormattedTextProperty, null);
             });
 
@@ -112,7 +112,7 @@ namespace Xamarin.Forms
                 var label = (Label)bindable;
                 label.RemoveInheritingChild((FormattedString)oldValue);
                 label.AddInheritingChild((FormattedString)newValue);
-                if (newValue != null)
+                if (newValue != null && label.Text != null)
                     label.SetValue(TextProperty, null);
             });
 
@@ -367,7 +367,6 @@ namespace Xamarin.Forms
         }
     }
 
-    [ContentProperty(nameof(Text))]
     public class Button : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Button), null);
