@@ -308,7 +308,7 @@ namespace Xamarin.Forms
             {
                 if (!string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != part && !e.PropertyName.StartsWith(part + "[", StringComparison.Ordinal))
                     return;
-                if (applying > 0 && sender == target)
+                if (applying > 0)
                     return;
                 lock (gate)
                 {
