@@ -583,12 +583,6 @@ namespace Xamarin.Forms.Xaml
                 bindable.SetValue(bindableProperty, ConvertValue(value, bindableProperty.ReturnType, ConverterSource(ownerType, name, property), element));
                 return;
             }
-            if (property == null && bindableProperty == null && instance.GetType().IsGenericType && instance.GetType().Name == "OnPlatform`1" && value is string platformValue)
-            {
-                // The older form <OnPlatform iOS="..." Android="...">: a value for the platform of that name.
-                AddToCollection(instance.GetType().GetProperty("Platforms").GetValue(instance), CreateOn(name, ConvertFromString(platformValue, instance.GetType().GetGenericArguments()[0], null, element)), element);
-                return;
-            }
             if (property == null)
                 throw new MissingMemberException($"No property, bindable property, or event found for '{name}' on {ownerType.Name}");
             if (value is DynamicResourceReference reference)
@@ -604,14 +598,6 @@ namespace Xamarin.Forms.Xaml
                     value = ConvertFromString(text, parent.GetGenericArguments()[0], null, element);
             }
             setter.Invoke(instance, new[] { ConvertValue(value, property.PropertyType, property, element) });
-        }
-
-        private static object CreateOn(string platform, object value)
-        {
-            var on = Activator.CreateInstance(typeof(BindableObject).Assembly.GetType("Xamarin.Forms.On", true));
-            on.GetType().GetProperty("Platform").SetValue(on, new List<string> { platform });
-            on.GetType().GetProperty("Value").SetValue(on, value);
-            return on;
         }
 
         private static void SetDynamicResource(BindableObject bindable, BindableProperty bindableProperty, string key)
