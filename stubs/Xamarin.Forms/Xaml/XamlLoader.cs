@@ -139,9 +139,9 @@ namespace Xamarin.Forms.Xaml
                 if (IsTemplateType(type))
                     instance = CreateTemplate(element, type);
                 else if (factoryMethod != null)
-                    instance = InvokeFactoryMethod(type, factoryMethod, arguments, element);
+                    instance = InvokeFactoryMethod(type, factoryMethod, arguments);
                 else if (arguments.Length > 0)
-                    instance = InvokeConstructor(type, arguments, element);
+                    instance = InvokeConstructor(type, arguments);
                 else if (type.IsValueType || type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null) != null)
                     instance = Activator.CreateInstance(type, true);
                 else
@@ -171,7 +171,7 @@ namespace Xamarin.Forms.Xaml
             return value;
         }
 
-        private static object InvokeFactoryMethod(Type type, string name, object[] arguments, XElement element)
+        private static object InvokeFactoryMethod(Type type, string name, object[] arguments)
         {
             foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(method => method.Name == name))
             {
@@ -181,7 +181,7 @@ namespace Xamarin.Forms.Xaml
             throw new MissingMethodException($"No static method {type.Name}.{name} takes ({string.Join(", ", arguments.Select(argument => argument?.GetType().Name ?? "null"))})");
         }
 
-        private static object InvokeConstructor(Type type, object[] arguments, XElement element)
+        private static object InvokeConstructor(Type type, object[] arguments)
         {
             foreach (var constructor in type.GetConstructors())
             {
@@ -302,7 +302,7 @@ namespace Xamarin.Forms.Xaml
                 }
                 else
                 {
-                    var eventInfo = instance.GetType().GetEvent(propertyName, BindingFlags.Public | BindingFlags.Instance);
+                    var eventInfo = FindEvent(instance.GetType(), propertyName);
                     if (eventInfo != null)
                     {
                         ConnectEvent(instance, eventInfo, attribute.Value.Trim());
@@ -333,6 +333,18 @@ namespace Xamarin.Forms.Xaml
                 var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
                 throw Error(attribute, innerException.Message, innerException);
             }
+        }
+
+        // The most derived public event of that name (an event hidden with 'new' is not ambiguous here).
+        private static EventInfo FindEvent(Type instanceType, string name)
+        {
+            for (var type = instanceType; type != null; type = type.BaseType)
+            {
+                var eventInfo = type.GetEvent(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (eventInfo != null)
+                    return eventInfo;
+            }
+            return null;
         }
 
         private void ConnectEvent(object instance, EventInfo eventInfo, string handlerName)
