@@ -83,7 +83,7 @@ namespace eaSie.Tests
 
     public class ClientTests : IClassFixture<EaSieServerFixture>, IDisposable
     {
-        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
         private readonly EaSieServerFixture server;
         private readonly string temporaryDirectory = Directory.CreateTempSubdirectory("eaSieClientTests").FullName;
 

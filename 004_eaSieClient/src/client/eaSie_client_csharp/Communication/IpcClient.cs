@@ -60,7 +60,7 @@ namespace Siemens.eaSieClient.Communication
             }
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
-                logger.LogCritical(ex.Message, ex);
+                logger?.LogCritical(ex.Message, ex);
                 responseHandler?.Invoke(string.Empty, new IpcException(ex.Message, ex));
             }
         }
@@ -85,7 +85,7 @@ namespace Siemens.eaSieClient.Communication
             }
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
-                logger.LogCritical(ex.Message, ex);
+                logger?.LogCritical(ex.Message, ex);
                 responseHandler?.Invoke(string.Empty, new IpcException(ex.Message, ex));
             }
         }

@@ -70,6 +70,7 @@ namespace Siemens.eaSieClient.Communication
             {
                 lock (_mutex)
                 {
+                    if (disposedValue) return;
                     server = _createServer();
                     server.BeginWaitForConnection(ConnectionCallback, server);
                 }
@@ -81,7 +82,7 @@ namespace Siemens.eaSieClient.Communication
                                        ex is System.IO.IOException ||
                                        ex is InvalidOperationException)
             {
-                _logger.LogCritical(ex, ex.Message);
+                _logger?.LogCritical(ex, ex.Message);
                 throw new IpcException(message: ex.Message,
                                         inner: ex);
             }
@@ -118,8 +119,8 @@ namespace Siemens.eaSieClient.Communication
                                        ex is System.IO.IOException ||
                                        ex is InvalidOperationException)
             {
-                _logger.LogCritical(ex, ex.Message);
-                if (pipeStream != null && pipeStream.IsConnected)
+                _logger?.LogCritical(ex, ex.Message);
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
@@ -142,11 +143,12 @@ namespace Siemens.eaSieClient.Communication
                     pipeStream.Close();
                 }
 
+                pipeStream?.Close();
                 Listen();
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex.InnerException != null && ex.InnerException is System.IO.IOException)
             {
-                if (pipeStream != null && pipeStream.IsConnected)
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
@@ -156,8 +158,8 @@ namespace Siemens.eaSieClient.Communication
             }
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
-                _logger.LogCritical(ex, ex.Message);
-                if (pipeStream != null && pipeStream.IsConnected)
+                _logger?.LogCritical(ex, ex.Message);
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
