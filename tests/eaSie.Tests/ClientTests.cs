@@ -159,6 +159,25 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public async Task LongPollingClientListensAgainAfterItsStreamEnded()
+        {
+            var token = await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync();
+            var api = server.ApiClient(token);
+            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            using var alive = new SemaphoreSlim(0);
+            using var longPollingClient = api.HttpHelperFactory.GetLongPollingClient<ChatCommandAnswer>(null, answer => alive.Release(),
+                (reader, logger) => new SseContext<ChatCommandAnswer>(reader, logger), "received", token, CancellationToken.None);
+
+            foreach (var round in new[] { 1, 2 })
+            {
+                var listening = longPollingClient.SendAsync(new Uri($"{server.BaseAddress}api/chat/sessions/{session.Id}/stream"), new CancellationTokenSource());
+                Assert.True(await alive.WaitAsync(Patience));
+                await api.StopSseStream(session.Id, CancellationToken.None);
+                await listening.WaitAsync(Patience);
+            }
+        }
+
+        [Fact]
         public async Task DocumentDownloadGivesItsNameAndETagThenNotModifiedForThatETag()
         {
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
