@@ -396,7 +396,7 @@ namespace eaSie.Tests
         public async Task RunningDemoRaisesExpiryWhenItsThirtyDaysAreOver()
         {
             Directory.CreateDirectory(Path.Combine(temporaryDirectory, "Siemens", "eaSie"));
-            using var checker = new LicenseChecker(new DemoRegistry(DateTime.UtcNow.AddDays(-30).AddSeconds(2)), new TemporaryRootFileManager(temporaryDirectory));
+            using var checker = new LicenseChecker(new DemoRegistry(DateTime.UtcNow.AddDays(-30).AddSeconds(3)), new TemporaryRootFileManager(temporaryDirectory));
             var expired = new TaskCompletionSource<DemoExpiredEventArgs>();
             checker.DemoExpireHandler += (sender, e) => expired.TrySetResult(e);
 
