@@ -140,11 +140,14 @@ namespace Siemens.eaSieClient.Communication
                     pipeStream.Flush();
                     if (OperatingSystem.IsWindows()) pipeStream.WaitForPipeDrain();
                     pipeStream.Disconnect();
-                    pipeStream.Close();
+                    // The same pipe waits for the next client: a new one would drop a client connecting meanwhile (Linux).
+                    pipeStream.BeginWaitForConnection(ConnectionCallback, pipeStream);
                 }
-
-                pipeStream?.Close();
-                Listen();
+                else
+                {
+                    pipeStream?.Close();
+                    Listen();
+                }
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex.InnerException != null && ex.InnerException is System.IO.IOException)
             {
