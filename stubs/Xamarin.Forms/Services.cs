@@ -348,14 +348,21 @@ namespace Xamarin.Forms
 
         public static Task InvokeOnMainThreadAsync(Action action)
         {
-            return InvokeOnMainThreadAsync<object>(() =>
+            return InvokeCore<object>(() =>
             {
                 action();
                 return null;
             });
         }
 
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => InvokeCore(func);
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => InvokeCore(funcTask).Unwrap();
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => InvokeCore(funcTask).Unwrap();
+
+        // Runs at once when already on the main thread (or when there is no main-thread dispatcher), else posts.
+        private static Task<T> InvokeCore<T>(Func<T> func)
         {
             if (!IsInvokeRequired)
             {
@@ -381,16 +388,6 @@ namespace Xamarin.Forms
                 }
             });
             return completion.Task;
-        }
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
-        {
-            return InvokeOnMainThreadAsync<Task>(funcTask).Unwrap();
-        }
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
-        {
-            return InvokeOnMainThreadAsync<Task<T>>(funcTask).Unwrap();
         }
 
         // Calls back on the main thread after each interval for as long as the callback returns true.
