@@ -92,12 +92,13 @@ namespace Xamarin.Forms.Internals
 
         public string Cancel { get; }
 
-        public TaskCompletionSource<bool> Result { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        public TaskCompletionSource<bool> Result { get; } = new TaskCompletionSource<bool>();
 
+        // The alert closes, then the code awaiting it goes on.
         public void SetResult(bool result)
         {
-            if (Result.TrySetResult(result))
-                Page.RemovePendingRequest(this);
+            Page.RemovePendingRequest(this);
+            Result.TrySetResult(result);
         }
     }
 
@@ -120,12 +121,12 @@ namespace Xamarin.Forms.Internals
 
         public IEnumerable<string> Buttons { get; }
 
-        public TaskCompletionSource<string> Result { get; } = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        public TaskCompletionSource<string> Result { get; } = new TaskCompletionSource<string>();
 
         public void SetResult(string result)
         {
-            if (Result.TrySetResult(result))
-                Page.RemovePendingRequest(this);
+            Page.RemovePendingRequest(this);
+            Result.TrySetResult(result);
         }
     }
 }
