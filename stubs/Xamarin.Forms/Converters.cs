@@ -1,7 +1,6 @@
 // Part of the stand-in for Xamarin.Forms (NuGet package Xamarin.Forms): the type converters that turn XAML attribute
 // text into values (found through [TypeConverter] on the type or the property, e.g. by TypeDescriptor).
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;

@@ -1,6 +1,5 @@
 // Part of the stand-in for Xamarin.Forms (NuGet package Xamarin.Forms): platform-specifics (Element.On<T>() and the iOS
 // safe area of a page). Only Page lives in iOSSpecific, so that files importing it beside Xamarin.Forms see no clashes.
-using System;
 
 namespace Xamarin.Forms
 {
