@@ -2,7 +2,6 @@
 // the screen: it appears when set), the application-wide resources, and the lifecycle the platform drives through
 // SendStart, SendSleep and SendResume.
 using System;
-using System.Collections.Generic;
 
 namespace Xamarin.Forms
 {
@@ -18,8 +17,6 @@ namespace Xamarin.Forms
         public static Application Current { get; set; }
 
         public event EventHandler<Page> PageAppearing;
-
-        public event EventHandler<Page> PageDisappearing;
 
         public Page MainPage
         {
@@ -50,8 +47,6 @@ namespace Xamarin.Forms
             set => SetResources(value);
         }
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-
         // Called by the platform when the app starts, goes to the background and comes back.
         public void SendStart() => OnStart();
 
@@ -72,7 +67,5 @@ namespace Xamarin.Forms
         }
 
         internal void OnPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
-
-        internal void OnPageDisappearing(Page page) => PageDisappearing?.Invoke(this, page);
     }
 }

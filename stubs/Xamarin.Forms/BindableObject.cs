@@ -168,12 +168,6 @@ namespace Xamarin.Forms
             SetValueCore(property, restored, slot.HasStyleValue ? slot.StylePriority : ValuePriority.Default, SetValueFlags.None);
         }
 
-        public bool IsSet(BindableProperty property)
-        {
-            lock (slots)
-                return slots.TryGetValue(property, out var slot) && slot.HasValue && slot.Priority > ValuePriority.Default;
-        }
-
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             if (targetProperty == null)
@@ -187,29 +181,11 @@ namespace Xamarin.Forms
             slot.Expression.Apply();
         }
 
-        public void RemoveBinding(BindableProperty property)
-        {
-            Slot slot;
-            lock (slots)
-            {
-                if (!slots.TryGetValue(property, out slot))
-                    return;
-            }
-            slot.Expression?.Unapply();
-            slot.Expression = null;
-        }
-
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
             if (bindable == null)
                 return;
             bindable.SetValueCore(BindingContextProperty, value, ValuePriority.Inherited, SetValueFlags.None);
-        }
-
-        public void UnapplyBindings()
-        {
-            foreach (var slot in SnapshotSlots())
-                slot.Expression?.Unapply();
         }
 
         protected void ApplyBindings()

@@ -30,10 +30,6 @@ namespace Xamarin.Forms
 
         public string StringFormat { get; set; }
 
-        public object TargetNullValue { get; set; }
-
-        public object FallbackValue { get; set; }
-
         internal abstract string BindingPath { get; }
 
         internal abstract IValueConverter BindingConverter { get; }
@@ -47,13 +43,6 @@ namespace Xamarin.Forms
             if (callback == null)
                 throw new ArgumentNullException(nameof(callback));
             synchronizedCollections.AddOrUpdate(collection, new CollectionSynchronization(context, callback));
-        }
-
-        public static void DisableCollectionSynchronization(IEnumerable collection)
-        {
-            if (collection == null)
-                throw new ArgumentNullException(nameof(collection));
-            synchronizedCollections.Remove(collection);
         }
 
         // Reads a collection the way a list view does: through the callback its owner registered, if any.
@@ -245,7 +234,7 @@ namespace Xamarin.Forms
             object value;
             if (!resolved || (root == null && parts.Length > 0))
             {
-                value = binding.FallbackValue ?? property.DefaultValue;
+                value = property.DefaultValue;
             }
             else
             {
@@ -255,8 +244,6 @@ namespace Xamarin.Forms
                     value = converter.Convert(value, property.ReturnType, binding.BindingConverterParameter, CultureInfo.CurrentUICulture);
                 if (binding.StringFormat != null && value != null)
                     value = string.Format(CultureInfo.CurrentCulture, binding.StringFormat, value);
-                if (value == null && binding.TargetNullValue != null)
-                    value = binding.TargetNullValue;
                 if (!TypeConversion.TryConvert(ref value, property.ReturnType, true))
                     return;
             }

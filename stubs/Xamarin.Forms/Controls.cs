@@ -127,8 +127,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
 
-        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
-
         public static readonly BindableProperty LineBreakModeProperty = BindableProperty.Create(nameof(LineBreakMode), typeof(LineBreakMode), typeof(Label), LineBreakMode.WordWrap);
 
         public static readonly BindableProperty TextTypeProperty = BindableProperty.Create(nameof(TextType), typeof(TextType), typeof(Label), TextType.Text);
@@ -136,8 +134,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextDecorationsProperty = BindableProperty.Create(nameof(TextDecorations), typeof(TextDecorations), typeof(Label), TextDecorations.None);
 
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Label), default(Thickness));
-
-        public static readonly BindableProperty MaxLinesProperty = BindableProperty.Create(nameof(MaxLines), typeof(int), typeof(Label), -1);
 
         public string Text
         {
@@ -182,12 +178,6 @@ namespace Xamarin.Forms
             set => SetValue(HorizontalTextAlignmentProperty, value);
         }
 
-        public TextAlignment VerticalTextAlignment
-        {
-            get => (TextAlignment)GetValue(VerticalTextAlignmentProperty);
-            set => SetValue(VerticalTextAlignmentProperty, value);
-        }
-
         public LineBreakMode LineBreakMode
         {
             get => (LineBreakMode)GetValue(LineBreakModeProperty);
@@ -211,12 +201,6 @@ namespace Xamarin.Forms
             get => (Thickness)GetValue(PaddingProperty);
             set => SetValue(PaddingProperty, value);
         }
-
-        public int MaxLines
-        {
-            get => (int)GetValue(MaxLinesProperty);
-            set => SetValue(MaxLinesProperty, value);
-        }
     }
 
     public class GestureElement : Element
@@ -236,23 +220,9 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Span), Color.Default);
 
-        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(Span), Color.Default);
-
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(Span), null);
 
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Span), -1d,
-            defaultValueCreator: FontElement.DefaultFontSize);
-
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Span), FontAttributes.None);
-
         public static readonly BindableProperty TextDecorationsProperty = BindableProperty.Create(nameof(TextDecorations), typeof(TextDecorations), typeof(Span), TextDecorations.None);
-
-        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(Span), null,
-            propertyChanged: (bindable, oldValue, newValue) =>
-            {
-                ((Style)oldValue)?.Unapply(bindable, ValuePriority.Style);
-                ((Style)newValue)?.Apply(bindable, ValuePriority.Style);
-            });
 
         public string Text
         {
@@ -266,41 +236,16 @@ namespace Xamarin.Forms
             set => SetValue(TextColorProperty, value);
         }
 
-        public Color BackgroundColor
-        {
-            get => (Color)GetValue(BackgroundColorProperty);
-            set => SetValue(BackgroundColorProperty, value);
-        }
-
         public string FontFamily
         {
             get => (string)GetValue(FontFamilyProperty);
             set => SetValue(FontFamilyProperty, value);
         }
 
-        [TypeConverter(typeof(FontSizeConverter))]
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
-        public FontAttributes FontAttributes
-        {
-            get => (FontAttributes)GetValue(FontAttributesProperty);
-            set => SetValue(FontAttributesProperty, value);
-        }
-
         public TextDecorations TextDecorations
         {
             get => (TextDecorations)GetValue(TextDecorationsProperty);
             set => SetValue(TextDecorationsProperty, value);
-        }
-
-        public Style Style
-        {
-            get => (Style)GetValue(StyleProperty);
-            set => SetValue(StyleProperty, value);
         }
     }
 
@@ -335,8 +280,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
 
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
-
         public event EventHandler Tapped;
 
         public ICommand Command
@@ -349,12 +292,6 @@ namespace Xamarin.Forms
         {
             get => GetValue(CommandParameterProperty);
             set => SetValue(CommandParameterProperty, value);
-        }
-
-        public int NumberOfTapsRequired
-        {
-            get => (int)GetValue(NumberOfTapsRequiredProperty);
-            set => SetValue(NumberOfTapsRequiredProperty, value);
         }
 
         // The user tapped the element (a view or a span) this recognizer belongs to.
@@ -378,8 +315,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), -1d,
             defaultValueCreator: FontElement.DefaultFontSize);
 
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Button), FontAttributes.None);
-
         public static readonly BindableProperty TextTransformProperty = BindableProperty.Create(nameof(TextTransform), typeof(TextTransform), typeof(Button), TextTransform.Default);
 
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
@@ -389,8 +324,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
 
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
-
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(Button), null);
 
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button), null);
 
@@ -427,12 +360,6 @@ namespace Xamarin.Forms
             set => SetValue(FontSizeProperty, value);
         }
 
-        public FontAttributes FontAttributes
-        {
-            get => (FontAttributes)GetValue(FontAttributesProperty);
-            set => SetValue(FontAttributesProperty, value);
-        }
-
         public TextTransform TextTransform
         {
             get => (TextTransform)GetValue(TextTransformProperty);
@@ -463,12 +390,6 @@ namespace Xamarin.Forms
             set => SetValue(PaddingProperty, value);
         }
 
-        public ImageSource ImageSource
-        {
-            get => (ImageSource)GetValue(ImageSourceProperty);
-            set => SetValue(ImageSourceProperty, value);
-        }
-
         public ICommand Command
         {
             get => (ICommand)GetValue(CommandProperty);
@@ -481,21 +402,17 @@ namespace Xamarin.Forms
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public bool IsPressed { get; private set; }
-
         // The user's finger went down on the button.
         public void SendPressed()
         {
             if (!ButtonActions.CanAct(this, Command, CommandParameter))
                 return;
-            IsPressed = true;
             Pressed?.Invoke(this, EventArgs.Empty);
         }
 
         // The finger came up again.
         public void SendReleased()
         {
-            IsPressed = false;
             Released?.Invoke(this, EventArgs.Empty);
         }
 
@@ -526,19 +443,9 @@ namespace Xamarin.Forms
                 button.AddInheritingChild((ImageSource)newValue);
             });
 
-        public static readonly BindableProperty AspectProperty = BindableProperty.Create(nameof(Aspect), typeof(Aspect), typeof(ImageButton), Aspect.AspectFit);
-
-        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(ImageButton), Color.Default);
-
         public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(ImageButton), -1d);
 
-        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(ImageButton), 0);
-
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(ImageButton), default(Thickness));
-
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ImageButton), null);
-
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageButton), null);
 
         public event EventHandler Clicked;
 
@@ -552,28 +459,10 @@ namespace Xamarin.Forms
             set => SetValue(SourceProperty, value);
         }
 
-        public Aspect Aspect
-        {
-            get => (Aspect)GetValue(AspectProperty);
-            set => SetValue(AspectProperty, value);
-        }
-
-        public Color BorderColor
-        {
-            get => (Color)GetValue(BorderColorProperty);
-            set => SetValue(BorderColorProperty, value);
-        }
-
         public double BorderWidth
         {
             get => (double)GetValue(BorderWidthProperty);
             set => SetValue(BorderWidthProperty, value);
-        }
-
-        public int CornerRadius
-        {
-            get => (int)GetValue(CornerRadiusProperty);
-            set => SetValue(CornerRadiusProperty, value);
         }
 
         public Thickness Padding
@@ -582,40 +471,21 @@ namespace Xamarin.Forms
             set => SetValue(PaddingProperty, value);
         }
 
-        public ICommand Command
-        {
-            get => (ICommand)GetValue(CommandProperty);
-            set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
-        public bool IsPressed { get; private set; }
-
         public void SendPressed()
         {
-            if (!ButtonActions.CanAct(this, Command, CommandParameter))
-                return;
-            IsPressed = true;
-            Pressed?.Invoke(this, EventArgs.Empty);
+            if (IsEnabled)
+                Pressed?.Invoke(this, EventArgs.Empty);
         }
 
         public void SendReleased()
         {
-            IsPressed = false;
             Released?.Invoke(this, EventArgs.Empty);
         }
 
         public void SendClicked()
         {
-            if (!ButtonActions.CanAct(this, Command, CommandParameter))
-                return;
-            Command?.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
+            if (IsEnabled)
+                Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -656,20 +526,7 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(InputView), Color.Default);
 
-        public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(InputView), null);
-
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(InputView), -1d,
-            defaultValueCreator: FontElement.DefaultFontSize);
-
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(InputView), FontAttributes.None);
-
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(InputView), Keyboard.Default);
-
-        public static readonly BindableProperty IsSpellCheckEnabledProperty = BindableProperty.Create(nameof(IsSpellCheckEnabled), typeof(bool), typeof(InputView), true);
-
-        public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(InputView), int.MaxValue);
-
-        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(InputView), false);
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -697,47 +554,10 @@ namespace Xamarin.Forms
             set => SetValue(TextColorProperty, value);
         }
 
-        public string FontFamily
-        {
-            get => (string)GetValue(FontFamilyProperty);
-            set => SetValue(FontFamilyProperty, value);
-        }
-
-        [TypeConverter(typeof(FontSizeConverter))]
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
-        public FontAttributes FontAttributes
-        {
-            get => (FontAttributes)GetValue(FontAttributesProperty);
-            set => SetValue(FontAttributesProperty, value);
-        }
-
         public Keyboard Keyboard
         {
             get => (Keyboard)GetValue(KeyboardProperty);
             set => SetValue(KeyboardProperty, value);
-        }
-
-        public bool IsSpellCheckEnabled
-        {
-            get => (bool)GetValue(IsSpellCheckEnabledProperty);
-            set => SetValue(IsSpellCheckEnabledProperty, value);
-        }
-
-        public int MaxLength
-        {
-            get => (int)GetValue(MaxLengthProperty);
-            set => SetValue(MaxLengthProperty, value);
-        }
-
-        public bool IsReadOnly
-        {
-            get => (bool)GetValue(IsReadOnlyProperty);
-            set => SetValue(IsReadOnlyProperty, value);
         }
     }
 
@@ -745,10 +565,6 @@ namespace Xamarin.Forms
     public class Entry : InputView
     {
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
-
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Entry), TextAlignment.Start);
-
-        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Entry), TextAlignment.Center);
 
         public static readonly BindableProperty ClearButtonVisibilityProperty = BindableProperty.Create(nameof(ClearButtonVisibility), typeof(ClearButtonVisibility), typeof(Entry), ClearButtonVisibility.Never);
 
@@ -766,18 +582,6 @@ namespace Xamarin.Forms
         {
             get => (bool)GetValue(IsPasswordProperty);
             set => SetValue(IsPasswordProperty, value);
-        }
-
-        public TextAlignment HorizontalTextAlignment
-        {
-            get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty);
-            set => SetValue(HorizontalTextAlignmentProperty, value);
-        }
-
-        public TextAlignment VerticalTextAlignment
-        {
-            get => (TextAlignment)GetValue(VerticalTextAlignmentProperty);
-            set => SetValue(VerticalTextAlignmentProperty, value);
         }
 
         public ClearButtonVisibility ClearButtonVisibility
@@ -881,8 +685,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Picker), null);
 
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Picker), Color.Default);
-
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker), null,
             propertyChanged: (bindable, oldValue, newValue) => ((Picker)bindable).OnItemsSourceChanged((IList)oldValue, (IList)newValue));
 
@@ -913,12 +715,6 @@ namespace Xamarin.Forms
             set => SetValue(TitleProperty, value);
         }
 
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
-        }
-
         public IList<string> Items => items;
 
         public IList ItemsSource
@@ -938,8 +734,6 @@ namespace Xamarin.Forms
             get => GetValue(SelectedItemProperty);
             set => SetValue(SelectedItemProperty, value);
         }
-
-        public BindingBase ItemDisplayBinding { get; set; }
 
         private IList Source => (IList)ItemsSource ?? items;
 
@@ -964,7 +758,7 @@ namespace Xamarin.Forms
                 if (source != null)
                 {
                     foreach (var item in source)
-                        items.Add(DisplayText(item));
+                        items.Add(item?.ToString());
                 }
             }
             finally
@@ -972,14 +766,6 @@ namespace Xamarin.Forms
                 syncing = false;
             }
             SelectedIndex = SelectedItem == null ? -1 : Source.IndexOf(SelectedItem);
-        }
-
-        private string DisplayText(object item)
-        {
-            var path = (ItemDisplayBinding as Binding)?.Path;
-            if (item != null && !string.IsNullOrEmpty(path) && BindingExpression.TryGetMember(item, path, out var value))
-                return value?.ToString();
-            return item?.ToString();
         }
 
         private int CoerceSelectedIndex(int value)
@@ -1057,19 +843,9 @@ namespace Xamarin.Forms
                 webView.AddInheritingChild((WebViewSource)newValue);
             });
 
-        public static readonly BindableProperty CanGoBackProperty = BindableProperty.Create(nameof(CanGoBack), typeof(bool), typeof(WebView), false);
-
-        public static readonly BindableProperty CanGoForwardProperty = BindableProperty.Create(nameof(CanGoForward), typeof(bool), typeof(WebView), false);
-
         public event EventHandler<WebNavigatingEventArgs> Navigating;
 
         public event EventHandler<WebNavigatedEventArgs> Navigated;
-
-        public event EventHandler GoBackRequested;
-
-        public event EventHandler GoForwardRequested;
-
-        public event EventHandler ReloadRequested;
 
         [TypeConverter(typeof(WebViewSourceTypeConverter))]
         public WebViewSource Source
@@ -1077,16 +853,6 @@ namespace Xamarin.Forms
             get => (WebViewSource)GetValue(SourceProperty);
             set => SetValue(SourceProperty, value);
         }
-
-        public bool CanGoBack => (bool)GetValue(CanGoBackProperty);
-
-        public bool CanGoForward => (bool)GetValue(CanGoForwardProperty);
-
-        public void GoBack() => GoBackRequested?.Invoke(this, EventArgs.Empty);
-
-        public void GoForward() => GoForwardRequested?.Invoke(this, EventArgs.Empty);
-
-        public void Reload() => ReloadRequested?.Invoke(this, EventArgs.Empty);
 
         public void SendNavigating(WebNavigatingEventArgs args)
         {
@@ -1110,8 +876,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
 
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(MenuItem), true);
-
-        public static readonly BindableProperty IsDestructiveProperty = BindableProperty.Create(nameof(IsDestructive), typeof(bool), typeof(MenuItem), false);
 
         public event EventHandler Clicked;
 
@@ -1145,12 +909,6 @@ namespace Xamarin.Forms
             set => SetValue(IsEnabledProperty, value);
         }
 
-        public bool IsDestructive
-        {
-            get => (bool)GetValue(IsDestructiveProperty);
-            set => SetValue(IsDestructiveProperty, value);
-        }
-
         // The user tapped the item: its command runs, then Clicked is raised.
         public void Activate()
         {
@@ -1165,20 +923,6 @@ namespace Xamarin.Forms
 
     public class ToolbarItem : MenuItem
     {
-        public ToolbarItem()
-        {
-        }
-
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
-        {
-            Text = name;
-            IconImageSource = icon;
-            if (activated != null)
-                Clicked += (sender, e) => activated();
-            Order = order;
-            Priority = priority;
-        }
-
         public ToolbarItemOrder Order { get; set; }
 
         public int Priority { get; set; }

@@ -20,25 +20,11 @@ namespace Xamarin.Forms
         public string Name { get; }
     }
 
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element)
-        {
-            Element = element ?? throw new ArgumentNullException(nameof(element));
-        }
-
-        public Element Element { get; }
-    }
-
     public abstract class Element : BindableObject
     {
         private readonly List<Element> logicalChildren = new List<Element>();
         private readonly List<BindableObject> inheritingChildren = new List<BindableObject>();
         private Element parent;
-
-        public event EventHandler<ElementEventArgs> ChildAdded;
-
-        public event EventHandler<ElementEventArgs> ChildRemoved;
 
         public Element Parent
         {
@@ -55,10 +41,6 @@ namespace Xamarin.Forms
         }
 
         public string StyleId { get; set; }
-
-        public string AutomationId { get; set; }
-
-        public string ClassId { get; set; }
 
         // The children that make up what this element shows, in order.
         public IReadOnlyList<Element> LogicalChildren
@@ -166,7 +148,6 @@ namespace Xamarin.Forms
             }
             child.Parent = this;
             SetInheritedBindingContext(child, BindingContext);
-            OnChildAdded(child);
         }
 
         internal void RemoveLogicalChild(Element child)
@@ -176,11 +157,8 @@ namespace Xamarin.Forms
             bool removed;
             lock (logicalChildren)
                 removed = logicalChildren.Remove(child);
-            if (!removed)
-                return;
-            if (child.Parent == this)
+            if (removed && child.Parent == this)
                 child.Parent = null;
-            OnChildRemoved(child);
         }
 
         internal void AddInheritingChild(BindableObject child)
@@ -202,16 +180,6 @@ namespace Xamarin.Forms
                 inheritingChildren.Remove(child);
             if (child is Element element && element.Parent == this)
                 element.Parent = null;
-        }
-
-        protected virtual void OnChildAdded(Element child)
-        {
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        }
-
-        protected virtual void OnChildRemoved(Element child)
-        {
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnParentSet()
@@ -500,24 +468,9 @@ namespace Xamarin.Forms
         }
     }
 
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
-        }
-
-        public VisualElement VisualElement { get; }
-
-        public bool IsFocused { get; }
-    }
-
     public class VisualElement : Element
     {
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
-
-        public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
 
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
 
@@ -529,19 +482,7 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
 
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
-
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
 
         public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement), FlowDirection.MatchParent);
 
@@ -557,22 +498,10 @@ namespace Xamarin.Forms
         private Style implicitStyle;
         private Rectangle bounds = new Rectangle(0, 0, -1, -1);
 
-        public event EventHandler<FocusEventArgs> Focused;
-
-        public event EventHandler<FocusEventArgs> Unfocused;
-
-        public event EventHandler SizeChanged;
-
         public Color BackgroundColor
         {
             get => (Color)GetValue(BackgroundColorProperty);
             set => SetValue(BackgroundColorProperty, value);
-        }
-
-        public Brush Background
-        {
-            get => (Brush)GetValue(BackgroundProperty);
-            set => SetValue(BackgroundProperty, value);
         }
 
         public bool IsVisible
@@ -605,46 +534,10 @@ namespace Xamarin.Forms
             set => SetValue(HeightRequestProperty, value);
         }
 
-        public double MinimumWidthRequest
-        {
-            get => (double)GetValue(MinimumWidthRequestProperty);
-            set => SetValue(MinimumWidthRequestProperty, value);
-        }
-
-        public double MinimumHeightRequest
-        {
-            get => (double)GetValue(MinimumHeightRequestProperty);
-            set => SetValue(MinimumHeightRequestProperty, value);
-        }
-
         public double Scale
         {
             get => (double)GetValue(ScaleProperty);
             set => SetValue(ScaleProperty, value);
-        }
-
-        public double Rotation
-        {
-            get => (double)GetValue(RotationProperty);
-            set => SetValue(RotationProperty, value);
-        }
-
-        public double TranslationX
-        {
-            get => (double)GetValue(TranslationXProperty);
-            set => SetValue(TranslationXProperty, value);
-        }
-
-        public double TranslationY
-        {
-            get => (double)GetValue(TranslationYProperty);
-            set => SetValue(TranslationYProperty, value);
-        }
-
-        public bool InputTransparent
-        {
-            get => (bool)GetValue(InputTransparentProperty);
-            set => SetValue(InputTransparentProperty, value);
         }
 
         public FlowDirection FlowDirection
@@ -667,12 +560,6 @@ namespace Xamarin.Forms
             set => SetResources(value);
         }
 
-        public Rectangle Bounds => bounds;
-
-        public double X => bounds.X;
-
-        public double Y => bounds.Y;
-
         public double Width => bounds.Width;
 
         public double Height => bounds.Height;
@@ -680,41 +567,17 @@ namespace Xamarin.Forms
         // Where the platform placed the element (nothing is drawn: the size only feeds code that reads Width/Height).
         public void Layout(Rectangle bounds)
         {
-            var resized = this.bounds.Width != bounds.Width || this.bounds.Height != bounds.Height;
             this.bounds = bounds;
-            OnPropertyChanged(nameof(X));
-            OnPropertyChanged(nameof(Y));
             OnPropertyChanged(nameof(Width));
             OnPropertyChanged(nameof(Height));
-            if (resized)
-            {
-                OnSizeAllocated(bounds.Width, bounds.Height);
-                SizeChanged?.Invoke(this, EventArgs.Empty);
-            }
         }
 
         public bool Focus()
         {
             if (!IsEnabled || !IsVisible)
                 return false;
-            if (!IsFocused)
-            {
-                SetValueCore(IsFocusedProperty, true, ValuePriority.Local, SetValueFlags.None);
-                Focused?.Invoke(this, new FocusEventArgs(this, true));
-            }
+            SetValueCore(IsFocusedProperty, true, ValuePriority.Local, SetValueFlags.None);
             return true;
-        }
-
-        public void Unfocus()
-        {
-            if (!IsFocused)
-                return;
-            SetValueCore(IsFocusedProperty, false, ValuePriority.Local, SetValueFlags.None);
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
-        }
-
-        protected virtual void OnSizeAllocated(double width, double height)
-        {
         }
 
         // The style keyed by this element's type in the resources above it (a base type's only if it applies to derived types).

@@ -12,8 +12,6 @@ namespace Xamarin.Forms.Internals
         object FindByName(string name);
 
         void RegisterName(string name, object scopedElement);
-
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -38,8 +36,6 @@ namespace Xamarin.Forms.Internals
                 throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope", nameof(name));
             names[name] = scopedElement;
         }
-
-        void INameScope.UnregisterName(string name) => names.Remove(name);
     }
 
     // A Setter value that stands for the resource of that key, followed as it changes.
@@ -60,11 +56,6 @@ namespace Xamarin.Forms.Internals
         public static void ResolveUsing(Func<Type, object[], object> resolver)
         {
             DependencyResolver.resolver = resolver;
-        }
-
-        public static void ResolveUsing(Func<Type, object> resolver)
-        {
-            DependencyResolver.resolver = (type, arguments) => resolver(type);
         }
 
         public static object Resolve(Type type, params object[] args)

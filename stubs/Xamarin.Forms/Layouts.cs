@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
@@ -17,13 +16,6 @@ namespace Xamarin.Forms
 
         internal ElementTemplate()
         {
-        }
-
-        internal ElementTemplate(Type type)
-        {
-            if (type == null)
-                throw new ArgumentNullException(nameof(type));
-            loadTemplate = () => Activator.CreateInstance(type);
         }
 
         internal ElementTemplate(Func<object> loadTemplate)
@@ -45,10 +37,6 @@ namespace Xamarin.Forms
         {
         }
 
-        public DataTemplate(Type type) : base(type)
-        {
-        }
-
         public DataTemplate(Func<object> loadTemplate) : base(loadTemplate)
         {
         }
@@ -57,10 +45,6 @@ namespace Xamarin.Forms
     public class ControlTemplate : ElementTemplate
     {
         public ControlTemplate()
-        {
-        }
-
-        public ControlTemplate(Type type) : base(type)
         {
         }
 
@@ -73,18 +57,10 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
 
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-
         public Thickness Padding
         {
             get => (Thickness)GetValue(PaddingProperty);
             set => SetValue(PaddingProperty, value);
-        }
-
-        public bool IsClippedToBounds
-        {
-            get => (bool)GetValue(IsClippedToBoundsProperty);
-            set => SetValue(IsClippedToBoundsProperty, value);
         }
     }
 
@@ -125,26 +101,11 @@ namespace Xamarin.Forms
     public interface IGridList<T> : IList<T> where T : View
     {
         void Add(View view, int left, int top);
-
-        void Add(View view, int left, int right, int top, int bottom);
-
-        void AddHorizontal(View view);
-
-        void AddVertical(View view);
     }
 
     public sealed class RowDefinition : BindableObject
     {
         public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
-
-        public RowDefinition()
-        {
-        }
-
-        public RowDefinition(GridLength height)
-        {
-            Height = height;
-        }
 
         public GridLength Height
         {
@@ -156,15 +117,6 @@ namespace Xamarin.Forms
     public sealed class ColumnDefinition : BindableObject
     {
         public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
-
-        public ColumnDefinition()
-        {
-        }
-
-        public ColumnDefinition(GridLength width)
-        {
-            Width = width;
-        }
 
         public GridLength Width
         {
@@ -188,12 +140,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0,
             validateValue: (bindable, value) => (int)value >= 0);
-
-        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1,
-            validateValue: (bindable, value) => (int)value >= 1);
-
-        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1,
-            validateValue: (bindable, value) => (int)value >= 1);
 
         public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 6d);
 
@@ -243,14 +189,6 @@ namespace Xamarin.Forms
 
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
 
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-
-        public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
-
-        public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
-
         internal override OwnedCollection<View> CreateChildren() => new GridChildren(this);
 
         private TCollection ReplaceDefinitions<TCollection>(TCollection old, TCollection value) where TCollection : class, INotifyCollectionChanged, IEnumerable<BindableObject>
@@ -290,31 +228,6 @@ namespace Xamarin.Forms
                 SetColumn(view, left);
                 Add(view);
             }
-
-            public void Add(View view, int left, int right, int top, int bottom)
-            {
-                SetRow(view, top);
-                SetColumn(view, left);
-                SetRowSpan(view, Math.Max(1, bottom - top));
-                SetColumnSpan(view, Math.Max(1, right - left));
-                Add(view);
-            }
-
-            public void AddHorizontal(View view)
-            {
-                var column = 0;
-                foreach (var child in this)
-                    column = Math.Max(column, GetColumn(child) + GetColumnSpan(child));
-                Add(view, column, 0);
-            }
-
-            public void AddVertical(View view)
-            {
-                var row = 0;
-                foreach (var child in this)
-                    row = Math.Max(row, GetRow(child) + GetRowSpan(child));
-                Add(view, 0, row);
-            }
         }
     }
 
@@ -323,12 +236,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(FlexDirection), typeof(FlexLayout), FlexDirection.Row);
 
         public static readonly BindableProperty WrapProperty = BindableProperty.Create(nameof(Wrap), typeof(FlexWrap), typeof(FlexLayout), FlexWrap.NoWrap);
-
-        public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(FlexJustify), typeof(FlexLayout), FlexJustify.Start);
-
-        public static readonly BindableProperty AlignItemsProperty = BindableProperty.Create(nameof(AlignItems), typeof(FlexAlignItems), typeof(FlexLayout), FlexAlignItems.Stretch);
-
-        public static readonly BindableProperty AlignContentProperty = BindableProperty.Create(nameof(AlignContent), typeof(FlexAlignContent), typeof(FlexLayout), FlexAlignContent.Stretch);
 
         public FlexDirection Direction
         {
@@ -340,24 +247,6 @@ namespace Xamarin.Forms
         {
             get => (FlexWrap)GetValue(WrapProperty);
             set => SetValue(WrapProperty, value);
-        }
-
-        public FlexJustify JustifyContent
-        {
-            get => (FlexJustify)GetValue(JustifyContentProperty);
-            set => SetValue(JustifyContentProperty, value);
-        }
-
-        public FlexAlignItems AlignItems
-        {
-            get => (FlexAlignItems)GetValue(AlignItemsProperty);
-            set => SetValue(AlignItemsProperty, value);
-        }
-
-        public FlexAlignContent AlignContent
-        {
-            get => (FlexAlignContent)GetValue(AlignContentProperty);
-            set => SetValue(AlignContentProperty, value);
         }
     }
 
@@ -392,9 +281,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
 
-        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility),
-            typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
-
         public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility),
             typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
 
@@ -410,32 +296,14 @@ namespace Xamarin.Forms
             set => SetValue(OrientationProperty, value);
         }
 
-        public ScrollBarVisibility HorizontalScrollBarVisibility
-        {
-            get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty);
-            set => SetValue(HorizontalScrollBarVisibilityProperty, value);
-        }
-
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
             get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty);
             set => SetValue(VerticalScrollBarVisibilityProperty, value);
         }
-
-        public double ScrollX { get; private set; }
-
-        public double ScrollY { get; private set; }
-
-        public Task ScrollToAsync(double x, double y, bool animated)
-        {
-            ScrollX = x;
-            ScrollY = y;
-            return Task.CompletedTask;
-        }
     }
 
-    // A view that shows its ControlTemplate's content when it has one (its Content then appears in the template's
-    // ContentPresenter), else its Content.
+    // A view that shows its ControlTemplate's content when it has one, else its Content.
     public class TemplatedView : Layout
     {
         public static readonly BindableProperty ControlTemplateProperty = BindableProperty.Create(nameof(ControlTemplate), typeof(ControlTemplate), typeof(TemplatedView), null,
@@ -475,11 +343,6 @@ namespace Xamarin.Forms
                 shown = UntemplatedContent;
                 AddLogicalChild(shown);
             }
-            OnApplyTemplate();
-        }
-
-        protected virtual void OnApplyTemplate()
-        {
         }
     }
 
@@ -501,30 +364,6 @@ namespace Xamarin.Forms
         }
 
         internal override View UntemplatedContent => Content;
-    }
-
-    // Inside a ControlTemplate: shows the templated view's Content.
-    [ContentProperty(nameof(Content))]
-    public class ContentPresenter : Layout
-    {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPresenter), null,
-            propertyChanged: (bindable, oldValue, newValue) =>
-            {
-                var presenter = (ContentPresenter)bindable;
-                presenter.RemoveLogicalChild((View)oldValue);
-                presenter.AddLogicalChild((View)newValue);
-            });
-
-        public ContentPresenter()
-        {
-            SetBinding(ContentProperty, new TemplateBinding(nameof(ContentView.Content)));
-        }
-
-        public View Content
-        {
-            get => (View)GetValue(ContentProperty);
-            set => SetValue(ContentProperty, value);
-        }
     }
 
     public class Frame : ContentView

@@ -39,40 +39,8 @@ namespace Xamarin.Forms
         public int ItemIndex { get; }
     }
 
-    public class ScrollToRequestedEventArgs : EventArgs
-    {
-        public ScrollToRequestedEventArgs(object item, ScrollToPosition position, bool shouldAnimate)
-        {
-            Item = item;
-            Position = position;
-            ShouldAnimate = shouldAnimate;
-        }
-
-        public object Item { get; }
-
-        public ScrollToPosition Position { get; }
-
-        public bool ShouldAnimate { get; }
-    }
-
     public abstract class Cell : Element
     {
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-
-        public event EventHandler Tapped;
-
-        public bool IsEnabled
-        {
-            get => (bool)GetValue(IsEnabledProperty);
-            set => SetValue(IsEnabledProperty, value);
-        }
-
-        public double Height { get; set; } = -1;
-
-        protected internal virtual void OnTapped()
-        {
-            Tapped?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     [ContentProperty(nameof(View))]
@@ -102,8 +70,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
 
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
-
         public string Text
         {
             get => (string)GetValue(TextProperty);
@@ -116,11 +82,6 @@ namespace Xamarin.Forms
             set => SetValue(DetailProperty, value);
         }
 
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
-        }
     }
 
     public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
@@ -252,12 +213,8 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
 
-        public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
-
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView),
             SeparatorVisibility.Default);
-
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
 
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
 
@@ -268,10 +225,6 @@ namespace Xamarin.Forms
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-
-        public event EventHandler Refreshing;
-
-        public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
 
         public object SelectedItem
         {
@@ -291,22 +244,10 @@ namespace Xamarin.Forms
             set => SetValue(HasUnevenRowsProperty, value);
         }
 
-        public int RowHeight
-        {
-            get => (int)GetValue(RowHeightProperty);
-            set => SetValue(RowHeightProperty, value);
-        }
-
         public SeparatorVisibility SeparatorVisibility
         {
             get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty);
             set => SetValue(SeparatorVisibilityProperty, value);
-        }
-
-        public Color SeparatorColor
-        {
-            get => (Color)GetValue(SeparatorColorProperty);
-            set => SetValue(SeparatorColorProperty, value);
         }
 
         public bool IsPullToRefreshEnabled
@@ -333,33 +274,10 @@ namespace Xamarin.Forms
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {
             ScrolledToItem = item;
-            ScrollToRequested?.Invoke(this, new ScrollToRequestedEventArgs(item, position, animated));
         }
 
-        public void BeginRefresh()
-        {
-            var command = RefreshCommand;
-            if (command != null && !command.CanExecute(null))
-                return;
-            SetValueCore(IsRefreshingProperty, true, ValuePriority.Local, SetValueFlags.None);
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            command?.Execute(null);
-        }
-
-        public void EndRefresh()
-        {
-            SetValueCore(IsRefreshingProperty, false, ValuePriority.Local, SetValueFlags.None);
-        }
-
-        // The user pulled the list down.
-        public void SendRefreshing()
-        {
-            if (IsPullToRefreshEnabled)
-                BeginRefresh();
-        }
-
-        // The user tapped the row at that index: it becomes the selected item (unless selection is off), the cell's
-        // Tapped and then ItemTapped are raised.
+        // The user tapped the row at that index: it becomes the selected item (unless selection is off), then ItemTapped
+        // is raised.
         public void NotifyRowTapped(int index, Cell cell = null)
         {
             cell = cell ?? TemplatedItems[index];
@@ -371,7 +289,6 @@ namespace Xamarin.Forms
                 else
                     SetValueCore(SelectedItemProperty, item, ValuePriority.Local, SetValueFlags.ClearOneWayBindings | SetValueFlags.ClearDynamicResource);
             }
-            cell.OnTapped();
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
         }
 

@@ -11,8 +11,6 @@ namespace Xamarin.Forms
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
-
         Task PushAsync(Page page);
 
         Task PushAsync(Page page, bool animated);
@@ -24,20 +22,6 @@ namespace Xamarin.Forms
         Task PopToRootAsync();
 
         Task PopToRootAsync(bool animated);
-
-        void InsertPageBefore(Page page, Page before);
-
-        void RemovePage(Page page);
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page ?? throw new ArgumentNullException(nameof(page));
-        }
-
-        public Page Page { get; }
     }
 
     public class Page : VisualElement, IElementConfiguration<Page>
@@ -106,7 +90,7 @@ namespace Xamarin.Forms
         public INavigation Navigation { get; }
 
         // Whether the page is on the screen now (between Appearing and Disappearing).
-        public bool IsAppeared => hasAppeared;
+        internal bool IsAppeared => hasAppeared;
 
         // The alerts and action sheets the app is waiting on, the oldest first; the device answers them with SetResult.
         public static IReadOnlyList<object> PendingRequests
@@ -180,7 +164,6 @@ namespace Xamarin.Forms
             hasAppeared = false;
             OnDisappearing();
             Disappearing?.Invoke(this, EventArgs.Empty);
-            FindApplication()?.OnPageDisappearing(this);
         }
 
         // The device's back button; true when the page handled it (e.g. a navigation page popped a page).
@@ -230,34 +213,26 @@ namespace Xamarin.Forms
                 this.owner = owner;
             }
 
-            public IReadOnlyList<Page> NavigationStack => Find(false)?.Pages ?? new Page[0];
-
             public Task PushAsync(Page page) => PushAsync(page, true);
 
-            public Task PushAsync(Page page, bool animated) => Find(true).PushAsync(page, animated);
+            public Task PushAsync(Page page, bool animated) => Find().PushAsync(page, animated);
 
             public Task<Page> PopAsync() => PopAsync(true);
 
-            public Task<Page> PopAsync(bool animated) => Find(true).PopAsync(animated);
+            public Task<Page> PopAsync(bool animated) => Find().PopAsync(animated);
 
             public Task PopToRootAsync() => PopToRootAsync(true);
 
-            public Task PopToRootAsync(bool animated) => Find(true).PopToRootAsync(animated);
+            public Task PopToRootAsync(bool animated) => Find().PopToRootAsync(animated);
 
-            public void InsertPageBefore(Page page, Page before) => Find(true).InsertPageBefore(page, before);
-
-            public void RemovePage(Page page) => Find(true).RemovePage(page);
-
-            private NavigationPage Find(bool required)
+            private NavigationPage Find()
             {
                 for (Element element = owner; element != null; element = element.Parent)
                 {
                     if (element is NavigationPage navigationPage)
                         return navigationPage;
                 }
-                if (required)
-                    throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-                return null;
+                throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
             }
         }
     }
@@ -284,15 +259,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
 
-        public static readonly BindableProperty BarBackgroundProperty = BindableProperty.Create(nameof(BarBackground), typeof(Brush), typeof(NavigationPage), null);
-
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
 
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
 
         public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null,
             propertyChanged: (bindable, oldValue, newValue) =>
@@ -315,22 +284,10 @@ namespace Xamarin.Forms
             PushPage(root);
         }
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-
-        public event EventHandler<NavigationEventArgs> Popped;
-
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
-
         public Color BarBackgroundColor
         {
             get => (Color)GetValue(BarBackgroundColorProperty);
             set => SetValue(BarBackgroundColorProperty, value);
-        }
-
-        public Brush BarBackground
-        {
-            get => (Brush)GetValue(BarBackgroundProperty);
-            set => SetValue(BarBackgroundProperty, value);
         }
 
         public Color BarTextColor
@@ -370,14 +327,6 @@ namespace Xamarin.Forms
 
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-
         public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
 
         public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
@@ -394,7 +343,6 @@ namespace Xamarin.Forms
                 page.SendAppearing();
             }
             OnPropertyChanged(nameof(CurrentPage));
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -417,7 +365,6 @@ namespace Xamarin.Forms
                 CurrentPage?.SendAppearing();
             }
             OnPropertyChanged(nameof(CurrentPage));
-            Popped?.Invoke(this, new NavigationEventArgs(popped));
             return Task.FromResult(popped);
         }
 
@@ -442,35 +389,7 @@ namespace Xamarin.Forms
                 CurrentPage?.SendAppearing();
             }
             OnPropertyChanged(nameof(CurrentPage));
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             return Task.CompletedTask;
-        }
-
-        internal void InsertPageBefore(Page page, Page before)
-        {
-            lock (pages)
-            {
-                var index = pages.IndexOf(before);
-                if (index < 0)
-                    throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-                pages.Insert(index, page);
-            }
-            AddLogicalChild(page);
-        }
-
-        internal void RemovePage(Page page)
-        {
-            if (page == CurrentPage)
-            {
-                PopAsync();
-                return;
-            }
-            lock (pages)
-            {
-                if (!pages.Remove(page))
-                    throw new ArgumentException("Page to remove must be contained on this Navigation Page");
-            }
-            RemoveLogicalChild(page);
         }
 
         protected override bool OnBackButtonPressed()
@@ -506,10 +425,7 @@ namespace Xamarin.Forms
 
     public class FlyoutPage : Page
     {
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false,
-            propertyChanged: (bindable, oldValue, newValue) => ((FlyoutPage)bindable).IsPresentedChanged?.Invoke(bindable, EventArgs.Empty));
-
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(FlyoutPage), true);
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false);
 
         public static readonly BindableProperty FlyoutLayoutBehaviorProperty = BindableProperty.Create(nameof(FlyoutLayoutBehavior), typeof(FlyoutLayoutBehavior),
             typeof(FlyoutPage), FlyoutLayoutBehavior.Default);
@@ -517,18 +433,10 @@ namespace Xamarin.Forms
         private Page flyout;
         private Page detail;
 
-        public event EventHandler IsPresentedChanged;
-
         public bool IsPresented
         {
             get => (bool)GetValue(IsPresentedProperty);
             set => SetValue(IsPresentedProperty, value);
-        }
-
-        public bool IsGestureEnabled
-        {
-            get => (bool)GetValue(IsGestureEnabledProperty);
-            set => SetValue(IsGestureEnabledProperty, value);
         }
 
         public FlyoutLayoutBehavior FlyoutLayoutBehavior

@@ -41,14 +41,6 @@ namespace Xamarin.Forms.PlatformConfiguration
     public sealed class iOS : IConfigPlatform
     {
     }
-
-    public sealed class Android : IConfigPlatform
-    {
-    }
-
-    public sealed class Windows : IConfigPlatform
-    {
-    }
 }
 
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
@@ -59,11 +51,7 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.Create("UseSafeArea", typeof(bool), typeof(Page), false);
 
-        public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
-
         public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
-
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config) => GetUseSafeArea(config.Element);
 
         public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
         {

@@ -112,15 +112,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public static void RegisterSingleton<T>(T instance) where T : class
-        {
-            lock (gate)
-            {
-                registrations[typeof(T)] = instance.GetType();
-                globalInstances[typeof(T)] = instance;
-            }
-        }
-
         private static void ScanAssemblies()
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -153,13 +144,6 @@ namespace Xamarin.Forms
             Deliver(message, typeof(TSender), typeof(TArgs), sender, args);
         }
 
-        public static void Send<TSender>(TSender sender, string message) where TSender : class
-        {
-            if (sender == null)
-                throw new ArgumentNullException(nameof(sender));
-            Deliver(message, typeof(TSender), null, sender, null);
-        }
-
         public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null)
             where TSender : class
         {
@@ -184,11 +168,6 @@ namespace Xamarin.Forms
         public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
         {
             Remove(subscriber, message, typeof(TSender), typeof(TArgs));
-        }
-
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-        {
-            Remove(subscriber, message, typeof(TSender), null);
         }
 
         private static void Add(Subscription subscription)
@@ -248,7 +227,6 @@ namespace Xamarin.Forms
     public class Command : ICommand
     {
         private readonly Action<object> execute;
-        private readonly Func<object, bool> canExecute;
 
         public Command(Action<object> execute)
         {
@@ -259,58 +237,13 @@ namespace Xamarin.Forms
         {
         }
 
-        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute)
-        {
-            this.canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
-        }
-
-        public Command(Action execute, Func<bool> canExecute)
-            : this(execute == null ? null : new Action<object>(parameter => execute()),
-                canExecute == null ? null : new Func<object, bool>(parameter => canExecute()))
-        {
-        }
-
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
+        public bool CanExecute(object parameter) => true;
 
         public void Execute(object parameter) => execute(parameter);
 
         public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    public sealed class Command<T> : Command
-    {
-        public Command(Action<T> execute)
-            : base(parameter =>
-            {
-                if (IsValidParameter(parameter))
-                    execute((T)parameter);
-            })
-        {
-            if (execute == null)
-                throw new ArgumentNullException(nameof(execute));
-        }
-
-        public Command(Action<T> execute, Func<T, bool> canExecute)
-            : base(parameter =>
-            {
-                if (IsValidParameter(parameter))
-                    execute((T)parameter);
-            }, parameter => IsValidParameter(parameter) && canExecute((T)parameter))
-        {
-            if (execute == null)
-                throw new ArgumentNullException(nameof(execute));
-            if (canExecute == null)
-                throw new ArgumentNullException(nameof(canExecute));
-        }
-
-        private static bool IsValidParameter(object parameter)
-        {
-            if (parameter != null)
-                return parameter is T;
-            return !typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null;
-        }
     }
 
     public static class Device
@@ -318,19 +251,12 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
         public const string WPF = "WPF";
 
         private static readonly HashSet<Timer> timers = new HashSet<Timer>();
 
         // Set by the platform that runs the app.
         public static string RuntimePlatform { get; set; } = Android;
-
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
-
-        public static FlowDirection FlowDirection { get; set; } = FlowDirection.LeftToRight;
 
         // The main (UI) thread's dispatcher, installed by the platform or launcher. Without one, work for the main thread
         // runs at once on the calling thread.

@@ -23,14 +23,6 @@ namespace Xamarin.Forms
             isDefault = false;
         }
 
-        public Color(double r, double g, double b) : this(r, g, b, 1)
-        {
-        }
-
-        public Color(double value) : this(value, value, value, 1)
-        {
-        }
-
         private Color(bool isDefault)
         {
             R = G = B = A = -1;
@@ -53,42 +45,10 @@ namespace Xamarin.Forms
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color White = FromRgb(255, 255, 255);
         public static readonly Color Red = FromRgb(255, 0, 0);
-        public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Lime = FromRgb(0, 255, 0);
-        public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
-        public static readonly Color Purple = FromRgb(128, 0, 128);
-        public static readonly Color Pink = FromRgb(255, 192, 203);
-        public static readonly Color Brown = FromRgb(165, 42, 42);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
-        public static readonly Color DarkGray = FromRgb(169, 169, 169);
-        public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color Navy = FromRgb(0, 0, 128);
-        public static readonly Color Teal = FromRgb(0, 128, 128);
-        public static readonly Color Aqua = FromRgb(0, 255, 255);
-        public static readonly Color Cyan = FromRgb(0, 255, 255);
-        public static readonly Color Maroon = FromRgb(128, 0, 0);
-        public static readonly Color Olive = FromRgb(128, 128, 0);
-        public static readonly Color Fuchsia = FromRgb(255, 0, 255);
-        public static readonly Color Magenta = FromRgb(255, 0, 255);
-        public static readonly Color Gold = FromRgb(255, 215, 0);
-        public static readonly Color DarkRed = FromRgb(139, 0, 0);
-        public static readonly Color DarkGreen = FromRgb(0, 100, 0);
-        public static readonly Color DarkBlue = FromRgb(0, 0, 139);
-        public static readonly Color LightBlue = FromRgb(173, 216, 230);
-        public static readonly Color LightGreen = FromRgb(144, 238, 144);
-        public static readonly Color WhiteSmoke = FromRgb(245, 245, 245);
-        public static readonly Color Accent = FromRgb(51, 153, 255);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255d, g / 255d, b / 255d, a / 255d);
-
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
-
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
 
         // #RGB, #ARGB, #RRGGBB or #AARRGGBB.
         public static Color FromHex(string hex)
@@ -103,10 +63,6 @@ namespace Xamarin.Forms
             var alpha = digits.Length == 8 ? (int)(value >> 24) : 255;
             return FromRgba((int)((value >> 16) & 0xFF), (int)((value >> 8) & 0xFF), (int)(value & 0xFF), alpha);
         }
-
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
-
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
 
         public string ToHex()
         {
@@ -159,10 +115,6 @@ namespace Xamarin.Forms
         public double Bottom { get; set; }
 
         public double HorizontalThickness => Left + Right;
-
-        public double VerticalThickness => Top + Bottom;
-
-        public bool IsDefault => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
 
@@ -251,12 +203,6 @@ namespace Xamarin.Forms
 
         public GridUnitType GridUnitType { get; }
 
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-
-        public bool IsStar => GridUnitType == GridUnitType.Star;
-
         public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
 
         public bool Equals(GridLength other) => Value == other.Value && GridUnitType == other.GridUnitType;
@@ -322,19 +268,11 @@ namespace Xamarin.Forms
     {
         public static Keyboard Default { get; } = new Keyboard(nameof(Default));
 
-        public static Keyboard Plain { get; } = new Keyboard(nameof(Plain));
-
-        public static Keyboard Chat { get; } = new Keyboard(nameof(Chat));
-
         public static Keyboard Email { get; } = new Keyboard(nameof(Email));
 
         public static Keyboard Numeric { get; } = new Keyboard(nameof(Numeric));
 
-        public static Keyboard Telephone { get; } = new Keyboard(nameof(Telephone));
-
         public static Keyboard Text { get; } = new Keyboard(nameof(Text));
-
-        public static Keyboard Url { get; } = new Keyboard(nameof(Url));
 
         private readonly string name;
 
@@ -361,32 +299,9 @@ namespace Xamarin.Forms
     [TypeConverter(typeof(ImageSourceConverter))]
     public abstract class ImageSource : Element
     {
-        public virtual bool IsEmpty => false;
-
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
 
-        public static ImageSource FromUri(Uri uri)
-        {
-            if (uri == null)
-                throw new ArgumentNullException(nameof(uri));
-            if (!uri.IsAbsoluteUri)
-                throw new ArgumentException("uri is relative");
-            return new UriImageSource { Uri = uri };
-        }
-
-        public static implicit operator ImageSource(string source)
-        {
-            return Uri.TryCreate(source, UriKind.Absolute, out var uri) && (uri.Scheme == "http" || uri.Scheme == "https")
-                ? FromUri(uri)
-                : FromFile(source);
-        }
-
-        public static implicit operator ImageSource(Uri uri)
-        {
-            if (uri == null)
-                return null;
-            return FromUri(uri);
-        }
+        public static implicit operator ImageSource(string source) => FromFile(source);
     }
 
     public sealed class FileImageSource : ImageSource
@@ -399,8 +314,6 @@ namespace Xamarin.Forms
             set => SetValue(FileProperty, value);
         }
 
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
-
         public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
 
         public static implicit operator string(FileImageSource file) => file?.File;
@@ -408,27 +321,10 @@ namespace Xamarin.Forms
         public override string ToString() => File;
     }
 
-    public sealed class UriImageSource : ImageSource
-    {
-        public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), null);
-
-        public Uri Uri
-        {
-            get => (Uri)GetValue(UriProperty);
-            set => SetValue(UriProperty, value);
-        }
-
-        public override bool IsEmpty => Uri == null;
-
-        public override string ToString() => Uri?.ToString();
-    }
-
     [TypeConverter(typeof(WebViewSourceTypeConverter))]
     public abstract class WebViewSource : BindableObject
     {
         public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
-
-        public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
     }
 
     public class UrlWebViewSource : WebViewSource
@@ -465,15 +361,7 @@ namespace Xamarin.Forms
 
     public abstract class Brush : Element
     {
-        public static Brush Default => new SolidColorBrush(Color.Default);
-
-        public static SolidColorBrush Transparent => new SolidColorBrush(Color.Transparent);
-
         public static SolidColorBrush Black => new SolidColorBrush(Color.Black);
-
-        public static SolidColorBrush White => new SolidColorBrush(Color.White);
-
-        public abstract bool IsEmpty { get; }
     }
 
     public class SolidColorBrush : Brush
@@ -495,8 +383,6 @@ namespace Xamarin.Forms
             set => SetValue(ColorProperty, value);
         }
 
-        public override bool IsEmpty => Color.IsDefault;
-
         public override string ToString() => Color.ToString();
     }
 
@@ -505,11 +391,7 @@ namespace Xamarin.Forms
     public class OnPlatform<T>
     {
         private T iOSValue;
-        private T androidValue;
-        private T winPhoneValue;
         private bool iOSSet;
-        private bool androidSet;
-        private bool winPhoneSet;
 
         public IList<On> Platforms { get; } = new List<On>();
 
@@ -526,28 +408,6 @@ namespace Xamarin.Forms
             }
         }
 
-        [Obsolete("Use Platforms")]
-        public T Android
-        {
-            get => androidValue;
-            set
-            {
-                androidValue = value;
-                androidSet = true;
-            }
-        }
-
-        [Obsolete("Use Platforms")]
-        public T WinPhone
-        {
-            get => winPhoneValue;
-            set
-            {
-                winPhoneValue = value;
-                winPhoneSet = true;
-            }
-        }
-
         public static implicit operator T(OnPlatform<T> onPlatform)
         {
             var platform = Device.RuntimePlatform;
@@ -558,10 +418,6 @@ namespace Xamarin.Forms
             }
             if (platform == Device.iOS && onPlatform.iOSSet)
                 return onPlatform.iOSValue;
-            if (platform == Device.Android && onPlatform.androidSet)
-                return onPlatform.androidValue;
-            if (platform == Device.UWP && onPlatform.winPhoneSet)
-                return onPlatform.winPhoneValue;
             return onPlatform.Default;
         }
 
@@ -653,12 +509,6 @@ namespace Xamarin.Forms
 
     public enum FlexWrap { NoWrap, Wrap, Reverse }
 
-    public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
-
-    public enum FlexAlignItems { Stretch, Center, Start, End }
-
-    public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
-
     public enum FlyoutLayoutBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }
 
     public enum ToolbarItemOrder { Default, Primary, Secondary }
@@ -666,6 +516,4 @@ namespace Xamarin.Forms
     public enum WebNavigationEvent { Back = 1, Forward = 2, NewPage = 3, Refresh = 4 }
 
     public enum WebNavigationResult { Success = 1, Cancel = 2, Timeout = 3, Failure = 4 }
-
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
 }

@@ -27,11 +27,6 @@ namespace Xamarin.Forms.Xaml
         object ProvideValue(IServiceProvider serviceProvider);
     }
 
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
-    }
-
     public interface IProvideValueTarget
     {
         object TargetObject { get; }
