@@ -9,6 +9,7 @@ using Xamarin.Forms.Platform.Android;
 using eaSie.Models;
 using eaSie.Views.CustomElements;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(EaSieIconButton), typeof(eaSie.Droid.EaSieIconButtonRenderer))]
 namespace eaSie.Droid
 {
     public class EaSieIconButtonRenderer : ViewRenderer<EaSieIconButton, ShapeableImageView>

@@ -1,4 +1,4 @@
-using evviMexAppPlatforms.Interfaces;
+using eaSieAppPlatforms.Interfaces;
 using System;
 using System.IO;
 using System.Threading.Tasks;

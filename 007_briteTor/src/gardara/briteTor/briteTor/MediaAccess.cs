@@ -1,4 +1,4 @@
-using evviMexAppPlatforms.Interfaces;
+using eaSieAppPlatforms.Interfaces;
 using Plugin.Media;
 
 namespace briteTor

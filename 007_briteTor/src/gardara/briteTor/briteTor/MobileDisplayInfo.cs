@@ -1,4 +1,4 @@
-using evviMexAppPlatforms.Interfaces;
+using eaSieAppPlatforms.Interfaces;
 using Xamarin.Essentials;
 
 namespace briteTor

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using evviMexAppPlatforms.Interfaces;
+using eaSieAppPlatforms.Interfaces;
 using Plugin.LocalNotifications;
 
 namespace briteTor
