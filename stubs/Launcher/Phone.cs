@@ -1,0 +1,382 @@
+// Stand-in for the phone the app runs on, its screen and the user's hands (used by Program and by the app's tests):
+// it starts the app as Android does (Android.StandIn.Phone.Launch: MainApplication, then the main launcher activity),
+// prints the current page, and carries out the user's commands the way the platform's renderers pass them on.
+namespace Launcher
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using System.Threading;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Platform.Android;
+    using AndroidPhone = Android.StandIn.Phone;
+    using Looper = Android.OS.Looper;
+    using MotionEvent = Android.Views.MotionEvent;
+    using MotionEventActions = Android.Views.MotionEventActions;
+
+    public sealed class Phone : IDisposable
+    {
+        /// <summary>The environment variable that names the phone's data folder (the apps' folders, settings, databases, downloads).</summary>
+        public const string DataFolderVariable = "EASIE_PHONE_DATA";
+
+        public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+
+        private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
+
+        /// <summary>Starts the phone with its data in <paramref name="dataFolder"/> (null: the default folder); it prints what the device shows or says on <paramref name="terminal"/>.</summary>
+        public Phone(string dataFolder = null, TextWriter terminal = null)
+        {
+            if (!string.IsNullOrEmpty(dataFolder))
+            {
+                AndroidPhone.UserDataFolder = dataFolder;
+            }
+
+            AndroidPhone.Terminal = terminal;
+        }
+
+        /// <summary>How long a command may keep the app busy before its screen is shown anyway.</summary>
+        public TimeSpan CommandTimeout { get; set; } = TimeSpan.FromSeconds(10);
+
+        /// <summary>Installs and starts the app; returns its first screen once the app shows a page and is idle.</summary>
+        public string Start()
+        {
+            AndroidPhone.Launch(typeof(eaSie.Droid.MainApplication).Assembly);
+            return WaitFor(screen => Application.Current?.MainPage != null && AndroidPhone.CurrentActivity is FormsAppCompatActivity, TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>Carries out one command line and returns the screen once the app is idle again.</summary>
+        public string Execute(string command)
+        {
+            var parts = command.Trim().Split(' ', 2);
+            var argument = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            string error = null;
+            switch (parts[0])
+            {
+                case "tap":
+                    error = AndroidPhone.Run(() => Tap(argument));
+                    break;
+                case "type":
+                    error = AndroidPhone.Run(() => Type(argument));
+                    break;
+                case "back":
+                    AndroidPhone.PressBack();
+                    break;
+                case "say":
+                    AndroidPhone.Hear(argument);
+                    break;
+                case "scan":
+                    error = ZXing.Net.Mobile.Android.ScannerCamera.Show(argument) ? null : "no scanner looks through the camera";
+                    break;
+                case "nfc":
+                    Plugin.NFC.NfcAntenna.Hold(argument);
+                    break;
+                case "sleep":
+                    AndroidPhone.GoToBackground();
+                    break;
+                case "resume":
+                    AndroidPhone.BringToForeground();
+                    break;
+                default:
+                    error = "unknown command: " + command + "\n" + Help;
+                    break;
+            }
+
+            WaitForIdle(CommandTimeout);
+            var screen = Screen();
+            return error == null ? screen : "! " + error + "\n" + screen;
+        }
+
+        /// <summary>Waits until the screen meets the condition (checked whenever the app is idle); TimeoutException otherwise.</summary>
+        public string WaitFor(Func<string, bool> screenCondition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (true)
+            {
+                WaitForIdle(end - DateTime.UtcNow);
+                var screen = Screen();
+                if (screenCondition(screen))
+                {
+                    return screen;
+                }
+
+                if (DateTime.UtcNow >= end)
+                {
+                    throw new TimeoutException("The screen did not show what was awaited:\n" + screen + string.Join("\n", AndroidPhone.Crashes));
+                }
+
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>What the screen shows: the current page's title, its visible elements, toolbar items and a pending alert.</summary>
+        public string Screen() => AndroidPhone.Run(() =>
+        {
+            var text = new StringBuilder();
+            if (!(AndroidPhone.CurrentActivity is FormsAppCompatActivity) || Application.Current?.MainPage == null)
+            {
+                return $"[{AndroidPhone.CurrentActivity?.GetType().Name ?? "home screen"}]\n";
+            }
+
+            var page = CurrentPage(Application.Current.MainPage);
+            text.Append("== ").Append(page.Title).AppendLine(" ==");
+            foreach (var element in Visible(page))
+            {
+                var line = Describe(element);
+                if (line != null)
+                {
+                    text.AppendLine(line);
+                }
+            }
+
+            var toolbarItems = page.ToolbarItems.Select(item => item.Text).ToList();
+            if (toolbarItems.Count > 0)
+            {
+                text.Append("toolbar: ").AppendLine(string.Join(" | ", toolbarItems));
+            }
+
+            // TODO: the pending alert
+            return text.ToString();
+        });
+
+        public void Dispose()
+        {
+            AndroidPhone.Terminal = null;
+        }
+
+        private static Page CurrentPage(Page page)
+        {
+            var modal = page.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                return CurrentPage(modal);
+            }
+
+            return page switch
+            {
+                NavigationPage navigationPage => CurrentPage(navigationPage.CurrentPage),
+                FlyoutPage flyoutPage => flyoutPage.IsPresented ? flyoutPage.Flyout : CurrentPage(flyoutPage.Detail),
+                _ => page,
+            };
+        }
+
+        // The page's visible elements in order: its title view, then its content.
+        private static IEnumerable<Element> Visible(Element root)
+        {
+            if (root is Page page && NavigationPage.GetTitleView(page) is View titleView)
+            {
+                foreach (var element in Visible(titleView))
+                {
+                    yield return element;
+                }
+            }
+
+            if (root is VisualElement visual && !visual.IsVisible)
+            {
+                yield break;
+            }
+
+            yield return root;
+            if (root is ListView)
+            {
+                yield break;
+            }
+
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                foreach (var element in Visible(child))
+                {
+                    yield return element;
+                }
+            }
+        }
+
+        private static string Describe(Element element)
+        {
+            var name = string.IsNullOrEmpty(element.StyleId) ? string.Empty : " " + element.StyleId;
+            var disabled = element is VisualElement visual && !visual.IsEnabled ? " (disabled)" : string.Empty;
+            return element switch
+            {
+                Label label => $"Label{name} \"{LabelText(label)}\"",
+                Button button => $"Button{name} \"{button.Text}\"{disabled}",
+                eaSie.Views.CustomElements.EaSieIconButton iconButton => $"IconButton{name} {iconButton.Source}{disabled}",
+                Entry entry => $"Entry{name} " + (string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})" : $"\"{(entry.IsPassword ? new string('*', entry.Text.Length) : entry.Text)}\"") + disabled,
+                Editor editor => $"Editor{name} " + (string.IsNullOrEmpty(editor.Text) ? $"({editor.Placeholder})" : $"\"{editor.Text}\"") + disabled,
+                Switch toggle => $"Switch{name} " + (toggle.IsToggled ? "on" : "off") + disabled,
+                CheckBox checkBox => $"CheckBox{name} " + (checkBox.IsChecked ? "checked" : "unchecked") + disabled,
+                Picker picker => $"Picker{name} \"{picker.SelectedItem}\" ({string.Join(" | ", PickerItems(picker))})" + disabled,
+                ListView list => $"List{name}" + string.Concat(ListItems(list).Select(item => "\n  - " + item.Text)),
+                WebView webView => $"WebView{name} " + (webView.Source is UrlWebViewSource url ? url.Url : "(page)"),
+                ActivityIndicator indicator => indicator.IsRunning ? $"(busy{name})" : null,
+                _ => null,
+            };
+        }
+
+        private static string LabelText(Label label) =>
+            label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text)) : label.Text;
+
+        private static IEnumerable<string> PickerItems(Picker picker) =>
+            picker.ItemsSource == null ? picker.Items : picker.ItemsSource.Cast<object>().Select(item => item?.ToString());
+
+        // The list's realised cells with the text they show.
+        private static IEnumerable<(Cell Cell, int Index, string Text)> ListItems(ListView list) =>
+            ((ITemplatedItemsView<Cell>)list).TemplatedItems.Select((cell, index) => (cell, index, CellText(cell)));
+
+        private static string CellText(Cell cell) => cell switch
+        {
+            TextCell textCell => string.Join(" ", new[] { textCell.Text, textCell.Detail }.Where(text => !string.IsNullOrEmpty(text))),
+            ViewCell viewCell => string.Join(" ", Visible(viewCell.View).Select(ElementText).Where(text => !string.IsNullOrEmpty(text))),
+            _ => cell.BindingContext?.ToString(),
+        };
+
+        private static string ElementText(Element element) => element switch
+        {
+            Label label => LabelText(label),
+            Button button => button.Text,
+            _ => null,
+        };
+
+        private static void WaitForIdle(TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            DateTime? idleSince = null;
+            while (DateTime.UtcNow < end)
+            {
+                if (Looper.MainLooper.IsIdle)
+                {
+                    idleSince ??= DateTime.UtcNow;
+                    if (DateTime.UtcNow - idleSince >= Settle)
+                    {
+                        return;
+                    }
+                }
+                else
+                {
+                    idleSince = null;
+                }
+
+                Thread.Sleep(10);
+            }
+        }
+
+        // A tap as the platform passes it on: a pending alert's button, a toolbar item, a list item, an element named or showing the text.
+        private string Tap(string target)
+        {
+            var page = CurrentPage(Application.Current.MainPage);
+            var toolbarItem = page.ToolbarItems.FirstOrDefault(item => item.Text == target || item.StyleId == target);
+            if (toolbarItem != null)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return null;
+            }
+
+            foreach (var element in Visible(page))
+            {
+                if (element is ListView list)
+                {
+                    var item = ListItems(list).FirstOrDefault(listItem => listItem.Text == target);
+                    if (item.Cell != null)
+                    {
+                        list.NotifyRowTapped(item.Index, item.Cell);
+                        return null;
+                    }
+                }
+
+                if (element is Label label && label.FormattedText != null)
+                {
+                    var span = label.FormattedText.Spans.FirstOrDefault(candidate => candidate.Text == target && candidate.GestureRecognizers.Count > 0);
+                    if (span != null)
+                    {
+                        foreach (var gesture in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        {
+                            gesture.SendTapped(label);
+                        }
+
+                        return null;
+                    }
+                }
+
+                if (element.StyleId != target && ElementText(element) != target)
+                {
+                    continue;
+                }
+
+                if (element is VisualElement visual && !visual.IsEnabled)
+                {
+                    return target + " is disabled";
+                }
+
+                switch (element)
+                {
+                    case Button button:
+                        button.SendPressed();
+                        button.SendReleased();
+                        button.SendClicked();
+                        return null;
+                    case Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        return null;
+                    case CheckBox checkBox:
+                        checkBox.IsChecked = !checkBox.IsChecked;
+                        return null;
+                    case VisualElement touchable when Platform.GetRenderer(touchable) is IVisualElementRenderer renderer:
+                        renderer.View.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
+                        renderer.View.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+                        return null;
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                        foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        {
+                            gesture.SendTapped(view);
+                        }
+
+                        return null;
+                }
+            }
+
+            return "nothing to tap: " + target;
+        }
+
+        // Typing into an entry or editor (named, or found by its placeholder), or picking an item of a picker.
+        private string Type(string argument)
+        {
+            foreach (var element in Visible(CurrentPage(Application.Current.MainPage)))
+            {
+                switch (element)
+                {
+                    case Entry entry when Addresses(argument, entry.StyleId, out var text) || Addresses(argument, entry.Placeholder, out text):
+                        entry.Text = text;
+                        return null;
+                    case Editor editor when Addresses(argument, editor.StyleId, out var text) || Addresses(argument, editor.Placeholder, out text):
+                        editor.Text = text;
+                        return null;
+                    case Picker picker when Addresses(argument, picker.StyleId, out var text) || Addresses(argument, picker.Title, out text):
+                        var index = PickerItems(picker).ToList().IndexOf(text);
+                        if (index < 0)
+                        {
+                            return $"{picker.StyleId ?? picker.Title} has no item {text}";
+                        }
+
+                        picker.SelectedIndex = index;
+                        return null;
+                }
+            }
+
+            return "nothing to type into: " + argument;
+        }
+
+        // Whether the argument starts with the key (a name or placeholder, which may hold spaces); the text is what follows.
+        private static bool Addresses(string argument, string key, out string text)
+        {
+            text = null;
+            if (string.IsNullOrEmpty(key) || !(argument == key || argument.StartsWith(key + " ", StringComparison.Ordinal)))
+            {
+                return false;
+            }
+
+            text = argument.Substring(key.Length).Trim();
+            return true;
+        }
+    }
+}
