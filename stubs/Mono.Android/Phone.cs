@@ -235,6 +235,10 @@ namespace Android.StandIn
         {
             App = app;
             ReadManifest(app, manifestPath);
+
+            // As Xamarin.Android's runtime does: the app's process has its files folder as HOME, its cache folder as TMPDIR.
+            System.Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
+            System.Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(AppFolder, "cache")).FullName);
             Run(() =>
             {
                 Print($"starts {PackageName} {VersionName}");
