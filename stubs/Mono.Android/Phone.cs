@@ -323,6 +323,24 @@ namespace Android.StandIn
             Answer(request, text);
         }
 
+        /// <summary>The user taps a notification: its content intent starts, and an auto-cancel notification goes.</summary>
+        public static bool TapNotification(int id)
+        {
+            var notification = Notifications.LastOrDefault(shown => shown.Id == id);
+            if (notification == null)
+            {
+                return false;
+            }
+
+            if (notification.AutoCancel)
+            {
+                CancelNotification(id);
+            }
+
+            notification.ContentIntent?.Send();
+            return true;
+        }
+
         /// <summary>The phone opens something for the app (a browser, a file viewer, a settings screen).</summary>
         public static void Open(string what)
         {
@@ -346,6 +364,9 @@ namespace Android.StandIn
             Post(() => LaunchActivity(target, intent, null, -1));
             return true;
         }
+
+        /// <summary>Hands the intent to the activity on top through OnNewIntent, as NFC's foreground dispatch does.</summary>
+        public static void DispatchToForeground(Intent intent) => Post(() => CurrentActivity?.PerformNewIntent(intent));
 
         public static bool IsGranted(string permission)
         {
