@@ -62,6 +62,17 @@ namespace eaSie.Annotations
     }
 
     /// <summary>
+    /// NotNull Attribute
+    /// http://www.jetbrains.com/resharper/help/Code_Analysis__Value_Analysis__Null_Values.html
+    /// </summary>
+
+    [AttributeUsage(AttributeTargets.Delegate | Field | Method | Parameter | Property)]
+    public sealed class NotNullAttribute : Attribute
+    {
+        public NotNullAttribute() { }
+    }
+
+    /// <summary>
     /// BaseTypeRequired Attribute
     /// http://www.jetbrains.com/resharper/help/Code_Analysis__Code_Annotations.html
     /// </summary>
@@ -97,5 +108,16 @@ namespace eaSie.Annotations
     public sealed class PureAttribute : System.Attribute
     {
         public PureAttribute() { }
+    }
+
+    /// <summary>
+    /// NotifyPropertyChangedInvocator Attribute
+    /// http://www.jetbrains.com/resharper/help/Code_Analysis__Code_Annotations.html
+    /// </summary>
+
+    [AttributeUsage(System.AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : System.Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() { }
     }
 }
