@@ -184,7 +184,7 @@ namespace Launcher
                 yield break;
             }
 
-            foreach (var child in ((IElementController)root).LogicalChildren)
+            foreach (var child in root.LogicalChildren)
             {
                 foreach (var element in Visible(child))
                 {
@@ -268,7 +268,7 @@ namespace Launcher
             var toolbarItem = page.ToolbarItems.FirstOrDefault(item => item.Text == target || item.StyleId == target);
             if (toolbarItem != null)
             {
-                ((IMenuItemController)toolbarItem).Activate();
+                toolbarItem.Activate();
                 return null;
             }
 

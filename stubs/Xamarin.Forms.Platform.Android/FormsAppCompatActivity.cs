@@ -129,27 +129,17 @@ namespace Xamarin.Forms
 
         public static bool IsInitialized { get; private set; }
 
-        /// <summary>Readies Forms on the activity: the renderers the loaded assemblies export are registered.</summary>
+        /// <summary>
+        /// Readies Forms on the activity: work for the main thread goes to the activity's (the main looper's) thread,
+        /// and the renderers the loaded assemblies export are registered.
+        /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
+            Device.RuntimePlatform = Device.Android;
+            Device.MainThreadContext = System.Threading.SynchronizationContext.Current;
             Platform.Android.Platform.RegisterRenderers(AppDomain.CurrentDomain.GetAssemblies().Append(activity.GetType().Assembly).Distinct());
             IsInitialized = true;
         }
-    }
-
-    /// <summary>Names the renderer that draws the elements of a type on this platform.</summary>
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportRendererAttribute : Attribute
-    {
-        public ExportRendererAttribute(Type handler, Type target)
-        {
-            Handler = handler;
-            Target = target;
-        }
-
-        public Type Handler { get; }
-
-        public Type Target { get; }
     }
 }

@@ -155,7 +155,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             foreach (var export in assemblies.SelectMany(assembly => assembly.GetCustomAttributes<ExportRendererAttribute>()))
             {
-                RendererTypes[export.Handler] = export.Target;
+                RendererTypes[export.HandlerType] = export.TargetType;
             }
         }
 
@@ -198,7 +198,7 @@ namespace Xamarin.Forms.Platform.Android
         private static IEnumerable<Element> Descendants(Element root)
         {
             yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
+            foreach (var child in root.LogicalChildren)
             {
                 foreach (var element in Descendants(child))
                 {
