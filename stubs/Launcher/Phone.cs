@@ -25,6 +25,8 @@ namespace Launcher
         public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
 
         private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
+        private readonly string home = Environment.GetEnvironmentVariable("HOME");
+        private readonly string temporaryFolder = Environment.GetEnvironmentVariable("TMPDIR");
 
         /// <summary>Starts the phone with its data in <paramref name="dataFolder"/> (null: the default folder); it prints what the device shows or says on <paramref name="terminal"/>.</summary>
         public Phone(string dataFolder = null, TextWriter terminal = null)
@@ -141,9 +143,12 @@ namespace Launcher
             return text.ToString();
         });
 
+        /// <summary>Puts the phone away: the process gets back its own home and temporary folders (the app had its own).</summary>
         public void Dispose()
         {
             AndroidPhone.Terminal = null;
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
         private static Page CurrentPage(Page page)
@@ -202,8 +207,8 @@ namespace Launcher
                 Label label => $"Label{name} \"{LabelText(label)}\"",
                 Button button => $"Button{name} \"{button.Text}\"{disabled}",
                 eaSie.Views.CustomElements.EaSieIconButton iconButton => $"IconButton{name} {iconButton.Source}{disabled}",
-                Entry entry => $"Entry{name} " + (string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})" : $"\"{(entry.IsPassword ? new string('*', entry.Text.Length) : entry.Text)}\"") + disabled,
-                Editor editor => $"Editor{name} " + (string.IsNullOrEmpty(editor.Text) ? $"({editor.Placeholder})" : $"\"{editor.Text}\"") + disabled,
+                Entry entry => $"Entry{name} ({entry.Placeholder}) \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"{disabled}",
+                Editor editor => $"Editor{name} ({editor.Placeholder}) \"{editor.Text}\"{disabled}",
                 Switch toggle => $"Switch{name} " + (toggle.IsToggled ? "on" : "off") + disabled,
                 CheckBox checkBox => $"CheckBox{name} " + (checkBox.IsChecked ? "checked" : "unchecked") + disabled,
                 Picker picker => $"Picker{name} \"{picker.SelectedItem}\" ({string.Join(" | ", PickerItems(picker))})" + disabled,
