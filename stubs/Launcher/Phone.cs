@@ -11,6 +11,7 @@ namespace Launcher
     using System.Text;
     using System.Threading;
     using Xamarin.Forms;
+    using Xamarin.Forms.Internals;
     using Xamarin.Forms.Platform.Android;
     using AndroidPhone = Android.StandIn.Phone;
     using Looper = Android.OS.Looper;
@@ -139,7 +140,16 @@ namespace Launcher
                 text.Append("toolbar: ").AppendLine(string.Join(" | ", toolbarItems));
             }
 
-            // TODO: the pending alert
+            if (Page.PendingAlert is AlertArguments alert)
+            {
+                text.AppendLine($"alert: {alert.Title}: {alert.Message} " + string.Concat(new[] { alert.Accept, alert.Cancel }.Where(button => button != null).Select(button => $"[{button}]")));
+            }
+
+            if (Page.PendingActionSheet is ActionSheetArguments sheet)
+            {
+                text.AppendLine($"choose: {sheet.Title} " + string.Concat(SheetButtons(sheet).Select(button => $"[{button}]")));
+            }
+
             return text.ToString();
         });
 
@@ -150,6 +160,9 @@ namespace Launcher
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
+
+        private static IEnumerable<string> SheetButtons(ActionSheetArguments sheet) =>
+            sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).Where(button => button != null);
 
         private static Page CurrentPage(Page page)
         {
@@ -269,6 +282,18 @@ namespace Launcher
         // A tap as the platform passes it on: a pending alert's button, a toolbar item, a list item, an element named or showing the text.
         private string Tap(string target)
         {
+            if (Page.PendingAlert is AlertArguments alert && (target == alert.Accept || target == alert.Cancel))
+            {
+                alert.SetResult(target == alert.Accept);
+                return null;
+            }
+
+            if (Page.PendingActionSheet is ActionSheetArguments sheet && SheetButtons(sheet).Contains(target))
+            {
+                sheet.SetResult(target);
+                return null;
+            }
+
             var page = CurrentPage(Application.Current.MainPage);
             var toolbarItem = page.ToolbarItems.FirstOrDefault(item => item.Text == target || item.StyleId == target);
             if (toolbarItem != null)

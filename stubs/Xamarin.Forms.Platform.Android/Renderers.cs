@@ -162,14 +162,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The activity shows the application's pages: each element shown gets its renderer.</summary>
         internal static void Attach(Context context, Application application)
         {
-            application.DescendantAdded += (sender, e) => Render(context, e.Element);
-            application.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(Application.MainPage))
-                {
-                    Render(context, application.MainPage);
-                }
-            };
+            application.PageAppearing += (sender, page) => Render(context, page);
             Render(context, application.MainPage);
         }
 
