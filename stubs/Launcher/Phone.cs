@@ -124,7 +124,7 @@ namespace Launcher
             }
 
             var page = CurrentPage(Application.Current.MainPage);
-            text.Append("== ").Append(page.Title).AppendLine(" ==");
+            text.Append("== ").Append(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title).AppendLine(" ==");
             foreach (var element in Visible(page))
             {
                 var line = Describe(element);
@@ -166,12 +166,6 @@ namespace Launcher
 
         private static Page CurrentPage(Page page)
         {
-            var modal = page.Navigation.ModalStack.LastOrDefault();
-            if (modal != null)
-            {
-                return CurrentPage(modal);
-            }
-
             return page switch
             {
                 NavigationPage navigationPage => CurrentPage(navigationPage.CurrentPage),
@@ -221,7 +215,6 @@ namespace Launcher
                 Button button => $"Button{name} \"{button.Text}\"{disabled}",
                 eaSie.Views.CustomElements.EaSieIconButton iconButton => $"IconButton{name} {iconButton.Source}{disabled}",
                 Entry entry => $"Entry{name} ({entry.Placeholder}) \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"{disabled}",
-                Editor editor => $"Editor{name} ({editor.Placeholder}) \"{editor.Text}\"{disabled}",
                 Switch toggle => $"Switch{name} " + (toggle.IsToggled ? "on" : "off") + disabled,
                 CheckBox checkBox => $"CheckBox{name} " + (checkBox.IsChecked ? "checked" : "unchecked") + disabled,
                 Picker picker => $"Picker{name} \"{picker.SelectedItem}\" ({string.Join(" | ", PickerItems(picker))})" + disabled,
@@ -240,7 +233,7 @@ namespace Launcher
 
         // The list's realised cells with the text they show.
         private static IEnumerable<(Cell Cell, int Index, string Text)> ListItems(ListView list) =>
-            ((ITemplatedItemsView<Cell>)list).TemplatedItems.Select((cell, index) => (cell, index, CellText(cell)));
+            list.TemplatedItems.Select((cell, index) => (cell, index, CellText(cell)));
 
         private static string CellText(Cell cell) => cell switch
         {
@@ -368,7 +361,7 @@ namespace Launcher
             return "nothing to tap: " + target;
         }
 
-        // Typing into an entry or editor (named, or found by its placeholder), or picking an item of a picker.
+        // Typing into an entry (named, or found by its placeholder), or picking an item of a picker.
         private string Type(string argument)
         {
             foreach (var element in Visible(CurrentPage(Application.Current.MainPage)))
@@ -377,9 +370,6 @@ namespace Launcher
                 {
                     case Entry entry when Addresses(argument, entry.StyleId, out var text) || Addresses(argument, entry.Placeholder, out text):
                         entry.Text = text;
-                        return null;
-                    case Editor editor when Addresses(argument, editor.StyleId, out var text) || Addresses(argument, editor.Placeholder, out text):
-                        editor.Text = text;
                         return null;
                     case Picker picker when Addresses(argument, picker.StyleId, out var text) || Addresses(argument, picker.Title, out text):
                         var index = PickerItems(picker).ToList().IndexOf(text);

@@ -10,6 +10,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
+// The platform part reads the renderer exports, as Xamarin.Forms' own platforms do.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Xamarin.Forms.Platform.Android")]
+
 namespace Xamarin.Forms
 {
     public enum DependencyFetchTarget
