@@ -29,7 +29,8 @@ namespace eaSie.Tests
         public PhoneFixture()
         {
             Phone = new Phone(dataFolder);
-            FirstScreen = Phone.Start();
+            Phone.Start();
+            FirstScreen = Phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), TimeSpan.FromSeconds(30));
         }
 
         public Phone Phone { get; }
