@@ -74,9 +74,13 @@ namespace Xamarin.Forms.Xaml
                 }
             }
 
-            var nameScope = new NameScope();
+            // One name scope per object, also when a base class's XAML was applied to it before.
+            INameScope nameScope = new NameScope();
             if (view is BindableObject bindable)
+            {
+                nameScope = NameScope.GetNameScope(bindable) ?? nameScope;
                 NameScope.SetNameScope(bindable, nameScope);
+            }
             var loader = new XamlLoader(attribute.Path, resourceAssembly, view, nameScope, null, new List<object>(), IgnoredNamespaces(document.Root));
             loader.Fill(document.Root, view);
         }
@@ -122,7 +126,7 @@ namespace Xamarin.Forms.Xaml
                 var type = ResolveType(element.Name, XamlDirective(element, "TypeArguments"), element);
 
                 // A value written as element text: <x:Double>50</x:Double>, <KeyboardFlags>Suggestions</KeyboardFlags>.
-                if (!element.HasElements && !element.Attributes().Any(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName)) && !string.IsNullOrWhiteSpace(element.Value))
+                if (!element.HasElements && !element.Attributes().Any(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName)) && !string.IsNullOrWhiteSpace(element.Value) && ContentPropertyName(type) == null)
                     return ConvertFromString(element.Value.Trim(), type, null, element);
                 if (XamlPrimitiveTypes.ContainsValue(type) && type != typeof(object) && type != typeof(Array))
                     return type == typeof(string) ? element.Value : Activator.CreateInstance(type);
@@ -163,7 +167,7 @@ namespace Xamarin.Forms.Xaml
         {
             var value = CreateObject(element);
             if (value is IMarkupExtension extension && !(value is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider());
+                return extension.ProvideValue(new XamlServiceProvider(this, ancestors.LastOrDefault(), element));
             return value;
         }
 
@@ -318,11 +322,6 @@ namespace Xamarin.Forms.Xaml
                     value = ProvideMarkupValue(MarkupExpression.Parse(attribute.Value), attribute.Parent, instance);
                 else if (attribute.Value.StartsWith("{}", StringComparison.Ordinal))
                     value = attribute.Value.Substring(2);
-                if (setter != null && dot < 0 && propertyName == "Value")
-                {
-                    setter.Value = ConvertSetterValue(setter, value, attribute.Parent);
-                    return;
-                }
                 SetProperty(instance, ownerType, propertyName, value, attribute.Parent);
             }
             catch (XamlParseException)
@@ -373,11 +372,6 @@ namespace Xamarin.Forms.Xaml
                 {
                     if (!string.IsNullOrWhiteSpace(element.Value))
                         SetProperty(instance, ownerType, propertyName, element.Value.Trim(), element);
-                    return;
-                }
-                if (instance is Setter setter && propertyName == "Value")
-                {
-                    setter.Value = ConvertSetterValue(setter, CreateValue(children[0]), children[0]);
                     return;
                 }
                 SetOrAddChildren(instance, ownerType, propertyName, children, element);
@@ -542,9 +536,13 @@ namespace Xamarin.Forms.Xaml
                 if (field != null && typeof(BindableProperty).IsAssignableFrom(field.FieldType))
                     bindableProperty = (BindableProperty)field.GetValue(null);
             }
-            if (!ownerType.IsInstanceOfType(instance))
-                return null;
-            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            return ownerType.IsInstanceOfType(instance) ? FindClrProperty(instance.GetType(), name) : null;
+        }
+
+        // The most derived public property of that name (a property hidden with 'new' is not ambiguous here).
+        private static PropertyInfo FindClrProperty(Type instanceType, string name)
+        {
+            for (var type = instanceType; type != null; type = type.BaseType)
             {
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 if (property != null)
@@ -563,6 +561,11 @@ namespace Xamarin.Forms.Xaml
 
         private void SetProperty(object instance, Type ownerType, string name, object value, XElement element)
         {
+            if (instance is Setter styleSetter && name == "Value")
+            {
+                styleSetter.Value = ConvertSetterValue(styleSetter, value, element);
+                return;
+            }
             var property = FindProperty(instance, ownerType, name, out var bindableProperty);
             var bindable = instance as BindableObject;
             if (bindableProperty != null && bindable != null)
@@ -633,7 +636,7 @@ namespace Xamarin.Forms.Xaml
                 if (ancestors[index] is Style style)
                     targetType = style.TargetType;
                 else
-                    targetType = ancestors[index].GetType().GetProperty("TargetType")?.GetValue(ancestors[index]) as Type;
+                    targetType = FindClrProperty(ancestors[index].GetType(), "TargetType")?.GetValue(ancestors[index]) as Type;
             }
             var ownerType = targetType;
             var propertyName = name;
@@ -664,7 +667,7 @@ namespace Xamarin.Forms.Xaml
             if (setter.Property == null || value is BindingBase || value is DynamicResource)
                 return value;
             var declaringType = setter.Property.DeclaringType;
-            var declaringProperty = declaringType?.GetProperty(setter.Property.PropertyName, BindingFlags.Public | BindingFlags.Instance);
+            var declaringProperty = declaringType == null ? null : FindClrProperty(declaringType, setter.Property.PropertyName);
             return ConvertValue(value, setter.Property.ReturnType, declaringType == null ? null : ConverterSource(declaringType, setter.Property.PropertyName, declaringProperty), element);
         }
 
@@ -854,13 +857,13 @@ namespace Xamarin.Forms.Xaml
             if (instance is Binding binding && binding.Path == null)
                 binding.Path = ".";
             if (instance is IMarkupExtension extension && !(instance is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider());
+                return extension.ProvideValue(new XamlServiceProvider(this, target, scope));
             return instance;
         }
 
         private void SetMarkupProperty(object instance, string name, object value, XElement scope)
         {
-            var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance)
+            var property = FindClrProperty(instance.GetType(), name)
                 ?? throw new MissingMemberException($"{instance.GetType().Name} has no property {name}");
             property.SetValue(instance, ConvertValue(value is DynamicResourceReference reference ? new DynamicResource(reference.Key) : value, property.PropertyType, property, scope));
         }
@@ -919,7 +922,7 @@ namespace Xamarin.Forms.Xaml
             var dictionary = owner as ResourceDictionary;
             if (dictionary == null)
             {
-                var resources = owner.GetType().GetProperty("Resources", BindingFlags.Public | BindingFlags.Instance);
+                var resources = FindClrProperty(owner.GetType(), "Resources");
                 if (resources == null || !typeof(ResourceDictionary).IsAssignableFrom(resources.PropertyType))
                     return false;
                 dictionary = (ResourceDictionary)resources.GetValue(owner);
@@ -987,11 +990,47 @@ namespace Xamarin.Forms.Xaml
             public string Key { get; }
         }
 
-        private sealed class XamlServiceProvider : IServiceProvider
+        // What a markup extension of the app may ask for: the object it sets, the root object, the types of the file.
+        private sealed class XamlServiceProvider : IServiceProvider, IProvideValueTarget, IRootObjectProvider, IXamlTypeResolver
         {
+            private readonly XamlLoader loader;
+            private readonly XElement scope;
+
+            public XamlServiceProvider(XamlLoader loader, object targetObject, XElement scope)
+            {
+                this.loader = loader;
+                this.scope = scope;
+                TargetObject = targetObject;
+            }
+
+            public object TargetObject { get; }
+
+            public object TargetProperty => null;
+
+            public object RootObject => loader.root;
+
             public object GetService(Type serviceType)
             {
-                return null;
+                return serviceType.IsInstanceOfType(this) ? this : null;
+            }
+
+            public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null)
+            {
+                return loader.ResolveTypeName(qualifiedTypeName, scope);
+            }
+
+            public bool TryResolve(string qualifiedTypeName, out Type type)
+            {
+                try
+                {
+                    type = Resolve(qualifiedTypeName);
+                    return true;
+                }
+                catch (Exception exception) when (exception is TypeLoadException || exception is XmlException)
+                {
+                    type = null;
+                    return false;
+                }
             }
         }
     }
