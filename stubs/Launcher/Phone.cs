@@ -26,7 +26,7 @@ namespace Launcher
         public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
 
         private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
-        private readonly string home = Environment.GetEnvironmentVariable("HOME");
+        private readonly string documentsFolder = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
         private readonly string temporaryFolder = Environment.GetEnvironmentVariable("TMPDIR");
 
         /// <summary>Starts the phone with its data in <paramref name="dataFolder"/> (null: the default folder); it prints what the device shows or says on <paramref name="terminal"/>.</summary>
@@ -87,8 +87,17 @@ namespace Launcher
                     break;
             }
 
+            // The user waits while the app works: its main thread is busy or its page shows a running activity indicator.
+            var end = DateTime.UtcNow + CommandTimeout;
             WaitForIdle(CommandTimeout);
             var screen = Screen();
+            while (screen.Contains("\n(busy") && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(50);
+                WaitForIdle(end - DateTime.UtcNow);
+                screen = Screen();
+            }
+
             return error == null ? screen : "! " + error + "\n" + screen;
         }
 
@@ -153,11 +162,11 @@ namespace Launcher
             return text.ToString();
         });
 
-        /// <summary>Puts the phone away: the process gets back its own home and temporary folders (the app had its own).</summary>
+        /// <summary>Puts the phone away: the process gets back its own documents and temporary folders (the app had its own).</summary>
         public void Dispose()
         {
             AndroidPhone.Terminal = null;
-            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documentsFolder);
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
@@ -213,6 +222,7 @@ namespace Launcher
             {
                 Label label => $"Label{name} \"{LabelText(label)}\"",
                 Button button => $"Button{name} \"{button.Text}\"{disabled}",
+                ImageButton imageButton => $"ImageButton{name} {ElementText(imageButton)}{disabled}",
                 eaSie.Views.CustomElements.EaSieIconButton iconButton => $"IconButton{name} {iconButton.Source}{disabled}",
                 Entry entry => $"Entry{name} ({entry.Placeholder}) \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"{disabled}",
                 Switch toggle => $"Switch{name} " + (toggle.IsToggled ? "on" : "off") + disabled,
@@ -242,10 +252,13 @@ namespace Launcher
             _ => cell.BindingContext?.ToString(),
         };
 
+        // What the user sees of an element and may tap it by: its text, or the image an icon button shows.
         private static string ElementText(Element element) => element switch
         {
             Label label => LabelText(label),
             Button button => button.Text,
+            ImageButton imageButton => (imageButton.Source as FileImageSource)?.File,
+            eaSie.Views.CustomElements.EaSieIconButton iconButton => iconButton.Source,
             _ => null,
         };
 
@@ -337,6 +350,11 @@ namespace Launcher
                         button.SendPressed();
                         button.SendReleased();
                         button.SendClicked();
+                        return null;
+                    case ImageButton imageButton:
+                        imageButton.SendPressed();
+                        imageButton.SendReleased();
+                        imageButton.SendClicked();
                         return null;
                     case Switch toggle:
                         toggle.IsToggled = !toggle.IsToggled;

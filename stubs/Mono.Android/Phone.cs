@@ -236,8 +236,9 @@ namespace Android.StandIn
             App = app;
             ReadManifest(app, manifestPath);
 
-            // As Xamarin.Android's runtime does: the app's process has its files folder as HOME, its cache folder as TMPDIR.
-            System.Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
+            // As on Xamarin.Android: the app's documents folder (SpecialFolder.MyDocuments) is its files folder, its
+            // temporary folder (Path.GetTempPath) its cache folder.
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
             System.Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(AppFolder, "cache")).FullName);
             Run(() =>
             {

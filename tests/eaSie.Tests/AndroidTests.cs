@@ -14,7 +14,7 @@ namespace eaSie.Tests
     /// <summary>
     /// The app's tests share one phone with the app started as the launcher starts it: the app keeps static state
     /// (Application.Current, TinyIoCContainer.Current, DependencyService), so it starts once in a test process. They run
-    /// apart from the other tests, as the started app has its own home and temporary folders.
+    /// apart from the other tests, as the started app has its own documents and temporary folders.
     /// </summary>
     [CollectionDefinition(Name, DisableParallelization = true)]
     public sealed class AppCollection : ICollectionFixture<PhoneFixture>
