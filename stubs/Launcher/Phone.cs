@@ -8,7 +8,9 @@ namespace Launcher
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Net;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
@@ -24,6 +26,9 @@ namespace Launcher
         public const string DataFolderVariable = "EASIE_PHONE_DATA";
 
         public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+
+        /// <summary>The button that opens a flyout page's menu.</summary>
+        public const string MenuButton = "menu";
 
         private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
         private readonly string documentsFolder = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
@@ -59,10 +64,10 @@ namespace Launcher
             switch (parts[0])
             {
                 case "tap":
-                    error = AndroidPhone.Run(() => Tap(argument));
+                    error = AndroidPhone.Run(() => IsAppShown() ? Tap(argument) : "the app is not on the screen");
                     break;
                 case "type":
-                    error = AndroidPhone.Run(() => Type(argument));
+                    error = AndroidPhone.Run(() => IsAppShown() ? Type(argument) : "the app is not on the screen");
                     break;
                 case "back":
                     AndroidPhone.PressBack();
@@ -127,7 +132,7 @@ namespace Launcher
         public string Screen() => AndroidPhone.Run(() =>
         {
             var text = new StringBuilder();
-            if (!(AndroidPhone.CurrentActivity is FormsAppCompatActivity) || Application.Current?.MainPage == null)
+            if (!IsAppShown())
             {
                 return $"[{AndroidPhone.CurrentActivity?.GetType().Name ?? "home screen"}]\n";
             }
@@ -144,6 +149,11 @@ namespace Launcher
             }
 
             var toolbarItems = page.ToolbarItems.Select(item => item.Text).ToList();
+            if (ClosedFlyout(Application.Current.MainPage) != null)
+            {
+                toolbarItems.Insert(0, MenuButton);
+            }
+
             if (toolbarItems.Count > 0)
             {
                 text.Append("toolbar: ").AppendLine(string.Join(" | ", toolbarItems));
@@ -170,8 +180,18 @@ namespace Launcher
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
+        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed.
+        private static FlyoutPage ClosedFlyout(Page page) => page switch
+        {
+            FlyoutPage flyoutPage => flyoutPage.IsPresented ? null : flyoutPage,
+            NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
+            _ => null,
+        };
+
         private static IEnumerable<string> SheetButtons(ActionSheetArguments sheet) =>
             sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).Where(button => button != null);
+
+        private static bool IsAppShown() => AndroidPhone.CurrentActivity is FormsAppCompatActivity && Application.Current?.MainPage != null;
 
         private static Page CurrentPage(Page page)
         {
@@ -235,8 +255,11 @@ namespace Launcher
             };
         }
 
+        // The text a label shows: its spans, or its text (HTML as the browser shows it: tags dropped, entities decoded).
         private static string LabelText(Label label) =>
-            label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text)) : label.Text;
+            label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text))
+            : label.TextType == TextType.Html && label.Text != null ? WebUtility.HtmlDecode(Regex.Replace(label.Text, "<[^>]*>", string.Empty))
+            : label.Text;
 
         private static IEnumerable<string> PickerItems(Picker picker) =>
             picker.ItemsSource == null ? picker.Items : picker.ItemsSource.Cast<object>().Select(item => item?.ToString());
@@ -297,6 +320,12 @@ namespace Launcher
             if (Page.PendingActionSheet is ActionSheetArguments sheet && SheetButtons(sheet).Contains(target))
             {
                 sheet.SetResult(target);
+                return null;
+            }
+
+            if (target == MenuButton && ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyout)
+            {
+                flyout.IsPresented = true;
                 return null;
             }
 
