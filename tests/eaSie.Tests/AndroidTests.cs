@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using eaSie.Droid;
+using eaSie.Resources;
 using eaSieAppPlatforms.Interfaces;
 using Launcher;
 using Microsoft.Extensions.Configuration;
@@ -59,10 +60,10 @@ namespace eaSie.Tests
         public void APP_START_the_phone_starts_the_app_and_the_login_page_shows()
         {
             Assert.IsType<MainActivity>(AndroidPhone.CurrentActivity);
-            Assert.Contains("Entry (z.B.: eaSie-Server.mydomain.de)", fixture.FirstScreen);
+            Assert.Contains($"Entry ({AppResources.EaSieServerPlaceholder})", fixture.FirstScreen);
             Assert.Contains("Entry (443)", fixture.FirstScreen);
-            Assert.Contains("Button ImprintButton \"Imprint\"", fixture.FirstScreen);
-            Assert.Contains("Button LoginButton \"Login\"", fixture.FirstScreen);
+            Assert.Contains($"Button ImprintButton \"{AppResources.Imprint}\"", fixture.FirstScreen);
+            Assert.Contains($"Button LoginButton \"{AppResources.Login}\"", fixture.FirstScreen);
         }
 
         [Fact]
