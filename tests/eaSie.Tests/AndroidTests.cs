@@ -42,7 +42,19 @@ namespace eaSie.Tests
         public void Dispose()
         {
             Phone.Dispose();
-            Directory.Delete(dataFolder, true);
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(dataFolder, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 5)
+                {
+                    // The app still running in the background may be writing a file there.
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
     }
 
