@@ -70,7 +70,7 @@ namespace Android.OS
     {
         private static readonly Lazy<Looper> main = new Lazy<Looper>(() => new Looper());
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
-        private int busy;
+        private int pending;
 
         private Looper()
         {
@@ -83,18 +83,21 @@ namespace Android.OS
         public Thread Thread { get; }
 
         /// <summary>True when nothing is queued or running on this looper.</summary>
-        public bool IsIdle => queue.Count == 0 && Volatile.Read(ref busy) == 0;
+        public bool IsIdle => Volatile.Read(ref pending) == 0;
 
         public static Looper MyLooper() => main.IsValueCreated && main.Value.Thread == Thread.CurrentThread ? main.Value : null;
 
-        internal void Post(Action action) => queue.Add(action);
+        internal void Post(Action action)
+        {
+            Interlocked.Increment(ref pending);
+            queue.Add(action);
+        }
 
         private void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in queue.GetConsumingEnumerable())
             {
-                Interlocked.Exchange(ref busy, 1);
                 try
                 {
                     action();
@@ -106,7 +109,7 @@ namespace Android.OS
                 }
                 finally
                 {
-                    Interlocked.Exchange(ref busy, 0);
+                    Interlocked.Decrement(ref pending);
                 }
             }
         }
