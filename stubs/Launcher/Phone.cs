@@ -180,10 +180,11 @@ namespace Launcher
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
-        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed.
+        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed and its
+        // detail shows its first page (above a pushed page the bar has the back button instead).
         private static FlyoutPage ClosedFlyout(Page page) => page switch
         {
-            FlyoutPage flyoutPage => flyoutPage.IsPresented ? null : flyoutPage,
+            FlyoutPage flyoutPage => flyoutPage.IsPresented || flyoutPage.Detail is NavigationPage { Pages.Count: > 1 } ? null : flyoutPage,
             NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
             _ => null,
         };
