@@ -25,7 +25,7 @@ namespace Launcher
         /// <summary>The environment variable that names the phone's data folder (the apps' folders, settings, databases, downloads).</summary>
         public const string DataFolderVariable = "EASIE_PHONE_DATA";
 
-        public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+        public const string Help = "commands: tap <x:Name or text> | tap menu | type <x:Name, placeholder or picker> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
 
         /// <summary>The button that opens a flyout page's menu.</summary>
         public const string MenuButton = "menu";
