@@ -235,6 +235,11 @@ namespace Android.StandIn
         {
             App = app;
             ReadManifest(app, manifestPath);
+
+            // As on Xamarin.Android: the app's documents folder (SpecialFolder.MyDocuments) is its files folder, its
+            // temporary folder (Path.GetTempPath) its cache folder.
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
+            System.Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(AppFolder, "cache")).FullName);
             Run(() =>
             {
                 Print($"starts {PackageName} {VersionName}");
