@@ -4,7 +4,6 @@
 namespace Launcher
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -48,7 +47,7 @@ namespace Launcher
         /// <summary>How long a command may keep the app busy before its screen is shown anyway.</summary>
         public TimeSpan CommandTimeout { get; set; } = TimeSpan.FromSeconds(10);
 
-        /// <summary>Installs and starts the app; returns its first screen once the app shows a page and is idle.</summary>
+        /// <summary>Installs and starts the app (once in a process: the app keeps static state); returns its first screen once it shows a page and is idle.</summary>
         public string Start()
         {
             AndroidPhone.Launch(typeof(eaSie.Droid.MainApplication).Assembly);
