@@ -125,21 +125,15 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static Context Context { get; private set; }
-
-        public static bool IsInitialized { get; private set; }
-
         /// <summary>
         /// Readies Forms on the activity: work for the main thread goes to the activity's (the main looper's) thread,
         /// and the renderers the loaded assemblies export are registered.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Device.RuntimePlatform = Device.Android;
             Device.MainThreadContext = System.Threading.SynchronizationContext.Current;
             Platform.Android.Platform.RegisterRenderers(AppDomain.CurrentDomain.GetAssemblies().Append(activity.GetType().Assembly).Distinct());
-            IsInitialized = true;
         }
     }
 }

@@ -46,8 +46,6 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        public event EventHandler<ElementChangedEventArgs<TView>> ElementChanged;
-
         public TView Element { get; private set; }
 
         public TNativeView Control { get; private set; }
@@ -79,7 +77,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A touch on the renderer reaches its native control, as a view group passes it to its child.</summary>
         public override bool DispatchTouchEvent(MotionEvent e) => Control != null ? Control.DispatchTouchEvent(e) : base.DispatchTouchEvent(e);
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) => ElementChanged?.Invoke(this, e);
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
+        {
+        }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
