@@ -144,6 +144,11 @@ namespace Launcher
             }
 
             var toolbarItems = page.ToolbarItems.Select(item => item.Text).ToList();
+            if (ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyoutPage)
+            {
+                toolbarItems.Insert(0, MenuButton(flyoutPage));
+            }
+
             if (toolbarItems.Count > 0)
             {
                 text.Append("toolbar: ").AppendLine(string.Join(" | ", toolbarItems));
@@ -182,6 +187,18 @@ namespace Launcher
                 _ => page,
             };
         }
+
+        // The flyout page whose menu is closed: its detail's navigation bar shows the menu button.
+        private static FlyoutPage ClosedFlyout(Page page) => page switch
+        {
+            NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
+            FlyoutPage flyoutPage when !flyoutPage.IsPresented => flyoutPage,
+            _ => null,
+        };
+
+        // The menu button shows the flyout's icon, else its title.
+        private static string MenuButton(FlyoutPage flyoutPage) =>
+            (flyoutPage.Flyout.IconImageSource as FileImageSource)?.File ?? flyoutPage.Flyout.Title;
 
         // The page's visible elements in order: its title view, then its content.
         private static IEnumerable<Element> Visible(Element root)
@@ -297,6 +314,12 @@ namespace Launcher
             if (Page.PendingActionSheet is ActionSheetArguments sheet && SheetButtons(sheet).Contains(target))
             {
                 sheet.SetResult(target);
+                return null;
+            }
+
+            if (ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyoutPage && target == MenuButton(flyoutPage))
+            {
+                flyoutPage.IsPresented = true;
                 return null;
             }
 
