@@ -84,11 +84,13 @@ namespace EaSieServer
         }
 
         /// <summary>
-        /// Takes out a code that is unexpired and whose client, redirect address and PKCE verifier match.
+        /// Takes out a code that is unexpired and whose client, redirect address and PKCE verifier match (none while the
+        /// setting EaSieServer:RefuseSignIn is true: the server refuses every sign-in).
         /// </summary>
         public AuthorizationCode RedeemCode(string value, string clientId, string redirectUri, string codeVerifier)
         {
             if (value == null || !codes.TryRemove(value, out var code) || code.Expires < DateTimeOffset.UtcNow ||
+                configuration.GetValue<bool>("EaSieServer:RefuseSignIn") ||
                 code.ClientId != clientId || code.RedirectUri != redirectUri)
             {
                 return null;
