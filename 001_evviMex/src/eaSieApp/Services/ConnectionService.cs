@@ -100,6 +100,7 @@ namespace eaSie.Services
                 else
                 {
                     RemoveApiConnectionListeners();
+                    OnLoginFaiure(this, new ReportAppStateEventArgs(ConnectionCodeEnum.AuthenticationFailed, AppResources.AuthenticationFailed, context?.LastBackendErrorMessage));
                 }
             }
             else

@@ -412,7 +412,7 @@ namespace eaSie.ViewModels
         {
             this.IsBusy = false;
 
-            if (e.NetworkStatus == NetworkCodeEnum.Timeout)
+            if (e.NetworkStatus == NetworkCodeEnum.Timeout || e.NetworkStatus == NetworkCodeEnum.ConnectionNotEstablished)
             {
                 this.ShowAuthLabel = false;
                 this.ShowAuthFailedLabel = true;

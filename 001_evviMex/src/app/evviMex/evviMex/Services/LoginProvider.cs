@@ -29,7 +29,7 @@ namespace eaSie.Services
 
             logger = log;
 
-            connection.LoginFailure += SignInError;
+            connection.LoginFailure += (sender, args) => SignInError?.Invoke(sender, args);
             connection.AuthenticationRequested += AuthenticationRequestedEvent;
             connection.LogoutRequested += LogoutRequestEvent;
         }
