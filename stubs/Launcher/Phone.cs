@@ -4,11 +4,12 @@
 namespace Launcher
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Net;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
@@ -23,7 +24,10 @@ namespace Launcher
         /// <summary>The environment variable that names the phone's data folder (the apps' folders, settings, databases, downloads).</summary>
         public const string DataFolderVariable = "EASIE_PHONE_DATA";
 
-        public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+        public const string Help = "commands: tap <x:Name or text> | tap menu | type <x:Name, placeholder or picker> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+
+        /// <summary>The button that opens a flyout page's menu.</summary>
+        public const string MenuButton = "menu";
 
         private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
         private readonly string documentsFolder = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
@@ -43,7 +47,7 @@ namespace Launcher
         /// <summary>How long a command may keep the app busy before its screen is shown anyway.</summary>
         public TimeSpan CommandTimeout { get; set; } = TimeSpan.FromSeconds(10);
 
-        /// <summary>Installs and starts the app; returns its first screen once the app shows a page and is idle.</summary>
+        /// <summary>Installs and starts the app (once in a process: the app keeps static state); returns its first screen once it shows a page and is idle.</summary>
         public string Start()
         {
             AndroidPhone.Launch(typeof(eaSie.Droid.MainApplication).Assembly);
@@ -59,10 +63,10 @@ namespace Launcher
             switch (parts[0])
             {
                 case "tap":
-                    error = AndroidPhone.Run(() => Tap(argument));
+                    error = AndroidPhone.Run(() => IsAppShown() ? Tap(argument) : "the app is not on the screen");
                     break;
                 case "type":
-                    error = AndroidPhone.Run(() => Type(argument));
+                    error = AndroidPhone.Run(() => IsAppShown() ? Type(argument) : "the app is not on the screen");
                     break;
                 case "back":
                     AndroidPhone.PressBack();
@@ -127,7 +131,7 @@ namespace Launcher
         public string Screen() => AndroidPhone.Run(() =>
         {
             var text = new StringBuilder();
-            if (!(AndroidPhone.CurrentActivity is FormsAppCompatActivity) || Application.Current?.MainPage == null)
+            if (!IsAppShown())
             {
                 return $"[{AndroidPhone.CurrentActivity?.GetType().Name ?? "home screen"}]\n";
             }
@@ -144,9 +148,9 @@ namespace Launcher
             }
 
             var toolbarItems = page.ToolbarItems.Select(item => item.Text).ToList();
-            if (ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyoutPage)
+            if (ClosedFlyout(Application.Current.MainPage) != null)
             {
-                toolbarItems.Insert(0, MenuButton(flyoutPage));
+                toolbarItems.Insert(0, MenuButton);
             }
 
             if (toolbarItems.Count > 0)
@@ -175,8 +179,19 @@ namespace Launcher
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
+        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed and its
+        // detail shows its first page (above a pushed page the bar has the back button instead).
+        private static FlyoutPage ClosedFlyout(Page page) => page switch
+        {
+            FlyoutPage flyoutPage => flyoutPage.IsPresented || flyoutPage.Detail is NavigationPage { Pages.Count: > 1 } ? null : flyoutPage,
+            NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
+            _ => null,
+        };
+
         private static IEnumerable<string> SheetButtons(ActionSheetArguments sheet) =>
             sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).Where(button => button != null);
+
+        private static bool IsAppShown() => AndroidPhone.CurrentActivity is FormsAppCompatActivity && Application.Current?.MainPage != null;
 
         private static Page CurrentPage(Page page)
         {
@@ -187,18 +202,6 @@ namespace Launcher
                 _ => page,
             };
         }
-
-        // The flyout page whose menu is closed: its detail's navigation bar shows the menu button.
-        private static FlyoutPage ClosedFlyout(Page page) => page switch
-        {
-            NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
-            FlyoutPage flyoutPage when !flyoutPage.IsPresented => flyoutPage,
-            _ => null,
-        };
-
-        // The menu button shows the flyout's icon, else its title.
-        private static string MenuButton(FlyoutPage flyoutPage) =>
-            (flyoutPage.Flyout.IconImageSource as FileImageSource)?.File ?? flyoutPage.Flyout.Title;
 
         // The page's visible elements in order: its title view, then its content.
         private static IEnumerable<Element> Visible(Element root)
@@ -252,8 +255,11 @@ namespace Launcher
             };
         }
 
+        // The text a label shows: its spans, or its text (HTML as the browser shows it: tags dropped, entities decoded).
         private static string LabelText(Label label) =>
-            label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text)) : label.Text;
+            label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text))
+            : label.TextType == TextType.Html && label.Text != null ? WebUtility.HtmlDecode(Regex.Replace(label.Text, "<[^>]*>", string.Empty))
+            : label.Text;
 
         private static IEnumerable<string> PickerItems(Picker picker) =>
             picker.ItemsSource == null ? picker.Items : picker.ItemsSource.Cast<object>().Select(item => item?.ToString());
@@ -317,9 +323,9 @@ namespace Launcher
                 return null;
             }
 
-            if (ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyoutPage && target == MenuButton(flyoutPage))
+            if (target == MenuButton && ClosedFlyout(Application.Current.MainPage) is FlyoutPage flyout)
             {
-                flyoutPage.IsPresented = true;
+                flyout.IsPresented = true;
                 return null;
             }
 

@@ -12,8 +12,6 @@ namespace Xamarin.Forms.Internals
         object FindByName(string name);
 
         void RegisterName(string name, object scopedElement);
-
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -38,8 +36,6 @@ namespace Xamarin.Forms.Internals
                 throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope", nameof(name));
             names[name] = scopedElement;
         }
-
-        void INameScope.UnregisterName(string name) => names.Remove(name);
     }
 
     // A Setter value that stands for the resource of that key, followed as it changes.
@@ -60,11 +56,6 @@ namespace Xamarin.Forms.Internals
         public static void ResolveUsing(Func<Type, object[], object> resolver)
         {
             DependencyResolver.resolver = resolver;
-        }
-
-        public static void ResolveUsing(Func<Type, object> resolver)
-        {
-            DependencyResolver.resolver = (type, arguments) => resolver(type);
         }
 
         public static object Resolve(Type type, params object[] args)
@@ -92,12 +83,13 @@ namespace Xamarin.Forms.Internals
 
         public string Cancel { get; }
 
-        public TaskCompletionSource<bool> Result { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        public TaskCompletionSource<bool> Result { get; } = new TaskCompletionSource<bool>();
 
+        // The alert closes, then the code awaiting it goes on.
         public void SetResult(bool result)
         {
-            if (Result.TrySetResult(result))
-                Page.RemovePendingRequest(this);
+            Page.RemovePendingRequest(this);
+            Result.TrySetResult(result);
         }
     }
 
@@ -120,12 +112,12 @@ namespace Xamarin.Forms.Internals
 
         public IEnumerable<string> Buttons { get; }
 
-        public TaskCompletionSource<string> Result { get; } = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        public TaskCompletionSource<string> Result { get; } = new TaskCompletionSource<string>();
 
         public void SetResult(string result)
         {
-            if (Result.TrySetResult(result))
-                Page.RemovePendingRequest(this);
+            Page.RemovePendingRequest(this);
+            Result.TrySetResult(result);
         }
     }
 }

@@ -168,7 +168,7 @@ namespace eaSie.Tests
 
         private string LogOut()
         {
-            phone.Execute("tap menu.png");
+            phone.Execute("tap menu");
             phone.Execute($"tap {AppResources.Logout}");
             return phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Patience);
         }
