@@ -77,7 +77,7 @@ namespace eaSie.Tests
             phone.Execute("tap send_button.png");
             var chat = phone.WaitFor(screen => screen.Contains($"You said: {text}"), Patience);
 
-            Assert.Contains($">{text}<", chat);
+            Assert.Contains($"  - {text} ", chat);
             var stored = TinyIoC.TinyIoCContainer.Current.Resolve<IMessagesRepository>().GetUserItems(LoginServerFixture.UserName);
             Assert.Contains(stored, message => message.Text == text && !message.IsBot);
             Assert.Contains(stored, message => message.Text == $"You said: {text}" && message.IsBot);
