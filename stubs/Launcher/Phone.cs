@@ -134,6 +134,11 @@ namespace Launcher
 
             var page = CurrentPage(Application.Current.MainPage);
             text.Append("== ").Append(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title).AppendLine(" ==");
+            if (page.Parent is NavigationPage navigationPage && NavigationPage.GetHasNavigationBar(page) && navigationPage.BarBackgroundColor != Color.Default)
+            {
+                text.Append("bar ").AppendLine(navigationPage.BarBackgroundColor.ToHex());
+            }
+
             foreach (var element in Visible(page))
             {
                 var line = Describe(element);
@@ -245,12 +250,15 @@ namespace Launcher
         private static IEnumerable<(Cell Cell, int Index, string Text)> ListItems(ListView list) =>
             list.TemplatedItems.Select((cell, index) => (cell, index, CellText(cell)));
 
-        private static string CellText(Cell cell) => cell switch
+        private static string CellText(Cell cell) => string.Join(" ", CellTexts(cell));
+
+        // The texts a cell shows, each of which the user may tap it by.
+        private static IEnumerable<string> CellTexts(Cell cell) => (cell switch
         {
-            TextCell textCell => string.Join(" ", new[] { textCell.Text, textCell.Detail }.Where(text => !string.IsNullOrEmpty(text))),
-            ViewCell viewCell => string.Join(" ", Visible(viewCell.View).Select(ElementText).Where(text => !string.IsNullOrEmpty(text))),
-            _ => cell.BindingContext?.ToString(),
-        };
+            TextCell textCell => new[] { textCell.Text, textCell.Detail },
+            ViewCell viewCell => Visible(viewCell.View).Select(ElementText),
+            _ => new[] { cell.BindingContext?.ToString() },
+        }).Where(text => !string.IsNullOrEmpty(text));
 
         // What the user sees of an element and may tap it by: its text, or the image an icon button shows.
         private static string ElementText(Element element) => element switch
@@ -312,7 +320,7 @@ namespace Launcher
             {
                 if (element is ListView list)
                 {
-                    var item = ListItems(list).FirstOrDefault(listItem => listItem.Text == target);
+                    var item = ListItems(list).FirstOrDefault(listItem => listItem.Text == target || CellTexts(listItem.Cell).Contains(target));
                     if (item.Cell != null)
                     {
                         list.NotifyRowTapped(item.Index, item.Cell);

@@ -767,11 +767,14 @@ namespace eaSie.ViewModels
             switch (args.InternalCode)
             {
                 case ConnectionCodeEnum.Connected:
+                case ConnectionCodeEnum.ConnectionRestored:
                     this.IsConnectedToChatbot = true;
                     break;
 
                 case ConnectionCodeEnum.ConnectionLost:
+                case ConnectionCodeEnum.ServiceCommunicationError:
                 case ConnectionCodeEnum.Unauthorized:
+                case ConnectionCodeEnum.AuthenticationFailed:
                     this.IsConnectedToChatbot = false;
                     break;
 

@@ -69,6 +69,8 @@ namespace eaSie.Models
                 {
                     case ConnectionCodeEnum.Ok:
                     case ConnectionCodeEnum.Busy:
+                    case ConnectionCodeEnum.Connected:
+                    case ConnectionCodeEnum.ConnectionRestored:
                     {
                         DisplayStates.SwitchStateToDefault();
                         break;
@@ -79,6 +81,8 @@ namespace eaSie.Models
                     case ConnectionCodeEnum.ErrorUnknownClient:
                     case ConnectionCodeEnum.ExceptionOccurred:
                     case ConnectionCodeEnum.InsufficientPrivilege:
+                    case ConnectionCodeEnum.ServiceCommunicationError:
+                    case ConnectionCodeEnum.AuthenticationFailed:
                     {
                         DisplayStates.SwitchStateToError();
                         break;
