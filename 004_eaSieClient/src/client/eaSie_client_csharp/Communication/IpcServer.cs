@@ -70,6 +70,7 @@ namespace Siemens.eaSieClient.Communication
             {
                 lock (_mutex)
                 {
+                    if (disposedValue) return;
                     server = _createServer();
                     server.BeginWaitForConnection(ConnectionCallback, server);
                 }
@@ -81,7 +82,7 @@ namespace Siemens.eaSieClient.Communication
                                        ex is System.IO.IOException ||
                                        ex is InvalidOperationException)
             {
-                _logger.LogCritical(ex, ex.Message);
+                _logger?.LogCritical(ex, ex.Message);
                 throw new IpcException(message: ex.Message,
                                         inner: ex);
             }
@@ -118,8 +119,8 @@ namespace Siemens.eaSieClient.Communication
                                        ex is System.IO.IOException ||
                                        ex is InvalidOperationException)
             {
-                _logger.LogCritical(ex, ex.Message);
-                if (pipeStream != null && pipeStream.IsConnected)
+                _logger?.LogCritical(ex, ex.Message);
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
@@ -139,14 +140,18 @@ namespace Siemens.eaSieClient.Communication
                     pipeStream.Flush();
                     if (OperatingSystem.IsWindows()) pipeStream.WaitForPipeDrain();
                     pipeStream.Disconnect();
-                    pipeStream.Close();
+                    // The same pipe waits for the next client: a new one would drop a client connecting meanwhile (Linux).
+                    pipeStream.BeginWaitForConnection(ConnectionCallback, pipeStream);
                 }
-
-                Listen();
+                else
+                {
+                    pipeStream?.Close();
+                    Listen();
+                }
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex.InnerException != null && ex.InnerException is System.IO.IOException)
             {
-                if (pipeStream != null && pipeStream.IsConnected)
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
@@ -156,8 +161,8 @@ namespace Siemens.eaSieClient.Communication
             }
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
-                _logger.LogCritical(ex, ex.Message);
-                if (pipeStream != null && pipeStream.IsConnected)
+                _logger?.LogCritical(ex, ex.Message);
+                if (pipeStream != null)
                 {
                     pipeStream.Close();
                 }
