@@ -59,7 +59,7 @@ namespace eaSie.Tests
         public void APP_START_the_phone_starts_the_app_and_the_login_page_shows()
         {
             Assert.IsType<MainActivity>(AndroidPhone.CurrentActivity);
-            Assert.Contains("Entry (z.B.: eaSie-Server.mydomain.de)", fixture.FirstScreen);
+            Assert.Contains("Entry (e.g.: eaSie-Server.mydomain.de)", fixture.FirstScreen);
             Assert.Contains("Entry (443)", fixture.FirstScreen);
             Assert.Contains("Button ImprintButton \"Imprint\"", fixture.FirstScreen);
             Assert.Contains("Button LoginButton \"Login\"", fixture.FirstScreen);

@@ -95,7 +95,7 @@ namespace eaSie.ViewModels
 
         private HtmlWebViewSource CreateReadMeSource()
         {
-            var fileName = $"eaSie.Resources.Readme.{AppResources.ReadMePath}";
+            var fileName = $"eaSie.Resources.Readme{AppResources.ReadMePath.Replace('/', '.')}";
             var fileContent = GetFileContent(fileName);
             if (string.IsNullOrEmpty(fileContent))
             {
