@@ -46,6 +46,20 @@ namespace EaSieServer
             }
         }
 
+        /// <summary>
+        /// Ends the open message streams of the server started at this base address, as a lost connection does.
+        /// </summary>
+        public static void DropStreams(string baseAddress)
+        {
+            if (Servers.TryGetValue(baseAddress, out var app))
+            {
+                foreach (var session in app.Services.GetRequiredService<ChatService>().Sessions.Values)
+                {
+                    session.StopStream();
+                }
+            }
+        }
+
         public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions

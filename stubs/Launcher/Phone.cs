@@ -256,6 +256,7 @@ namespace Launcher
                 ListView list => $"List{name}" + string.Concat(ListItems(list).Select(item => "\n  - " + item.Text)),
                 WebView webView => $"WebView{name} " + (webView.Source is UrlWebViewSource url ? url.Url : "(page)"),
                 ActivityIndicator indicator => indicator.IsRunning ? $"(busy{name})" : null,
+                Frame when name.Length > 0 => $"Frame{name}",
                 _ => null,
             };
         }

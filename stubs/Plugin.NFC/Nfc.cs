@@ -1,6 +1,7 @@
 // Stand-in for Plugin.NFC: CrossNFC with the members eaSie calls, its tag and NDEF record types and NFCUtils.
 // A tag reaches the app as on Android: the phone's NFC antenna (NfcAntenna.Hold, called by the launcher) hands it to
-// the activity on top (foreground dispatch, OnNewIntent), whose CrossNFC.OnNewIntent raises OnMessageReceived, or,
+// the activity on top (foreground dispatch, OnNewIntent) or, while the app does not listen, to the activity whose
+// intent filter takes the tag's MIME type (tag dispatch); its CrossNFC.OnNewIntent raises OnMessageReceived, or,
 // while the app publishes, OnTagDiscovered; PublishMessage and ClearMessage write the tag and raise OnMessagePublished.
 namespace Plugin.NFC
 {
@@ -180,7 +181,7 @@ namespace Plugin.NFC
             {
                 OnTagDiscovered?.Invoke(tag, clearing);
             }
-            else if (listening)
+            else
             {
                 OnMessageReceived?.Invoke(tag);
             }
@@ -222,7 +223,8 @@ namespace Plugin.NFC
     /// <summary>
     /// Not part of Plugin.NFC: the phone's NFC antenna, which the launcher holds tags to. A held tag goes to the app
     /// as Android's foreground dispatch sends it (NDEF_DISCOVERED to the activity on top, which passes it to
-    /// CrossNFC.OnNewIntent); without a running activity the plugin takes it at once.
+    /// CrossNFC.OnNewIntent); without a running activity the plugin takes it at once. While the app does not listen,
+    /// a tag with a record goes by Android's tag dispatch to the app's activity whose intent filter takes its MIME type.
     /// </summary>
     public static class NfcAntenna
     {
@@ -262,19 +264,19 @@ namespace Plugin.NFC
             }
 
             Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + text));
-            if (!IsEnabled || !CrossNFC.Nfc.IsReading)
+            var intent = new Intent(tag.IsEmpty ? ActionTagDiscovered : ActionNdefDiscovered) { Type = tag.IsEmpty ? null : mimeType };
+            intent.PutExtra(ExtraTag, new Tag(tag));
+            if (!IsEnabled || (!CrossNFC.Nfc.IsReading && (tag.IsEmpty || !Phone.Dispatch(intent))))
             {
                 Phone.Print("nothing reads the NFC tag");
                 return tag;
             }
 
-            if (CrossNFC.Activity != null && Phone.CurrentActivity != null)
+            if (CrossNFC.Nfc.IsReading && CrossNFC.Activity != null && Phone.CurrentActivity != null)
             {
-                var intent = new Intent(tag.IsEmpty ? ActionTagDiscovered : ActionNdefDiscovered) { Type = tag.IsEmpty ? null : mimeType };
-                intent.PutExtra(ExtraTag, new Tag(tag));
                 Phone.DispatchToForeground(intent);
             }
-            else
+            else if (CrossNFC.Nfc.IsReading)
             {
                 CrossNFC.Nfc.Discovered(tag);
             }

@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using eaSie.Resources;
+using eaSieAppPlatforms.Interfaces;
+using EaSieServer;
+using Launcher;
+using TinyIoC;
+using Xunit;
+using AndroidPhone = Android.StandIn.Phone;
+using DisplayStates = eaSie.Models.DisplayStates;
+using Settings = eaSie.Models.Settings;
+
+namespace eaSie.Tests
+{
+    /// <summary>One server stand-in for the chat's feature tests.</summary>
+    public sealed class FeatureServerFixture : IAsyncLifetime
+    {
+        public string BaseAddress { get; private set; }
+
+        public int Port => new Uri(BaseAddress).Port;
+
+        public async Task InitializeAsync() => BaseAddress = await EaSieServerHost.StartAsync(0);
+
+        public Task DisposeAsync() => EaSieServerHost.StopAsync(BaseAddress);
+    }
+
+    /// <summary>
+    /// The chat's features on the started phone, driven by the launcher's commands: each test starts on the chat page,
+    /// signed in to the class's server.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class FeatureTests : IClassFixture<FeatureServerFixture>
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+        private readonly Phone phone;
+        private readonly FeatureServerFixture server;
+
+        public FeatureTests(PhoneFixture phoneFixture, FeatureServerFixture server)
+        {
+            phone = phoneFixture.Phone;
+            this.server = server;
+            if (phone.Screen().StartsWith("== LoginPage ==", StringComparison.Ordinal))
+            {
+                phone.Execute("type e.g.: eaSie-Server.mydomain.de localhost");
+                phone.Execute("type 443 " + server.Port);
+                phone.Execute("tap Login");
+            }
+            else if (!phone.Screen().StartsWith("== Chat ==", StringComparison.Ordinal))
+            {
+                phone.Execute("tap menu");
+                phone.Execute("tap Chat");
+            }
+
+            phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal), Wait);
+        }
+
+        [Fact]
+        public void APP_BUTTONS_the_bots_buttons_show_under_the_chat_and_a_tap_sends_its_content()
+        {
+            Send("buttons apple pear");
+            phone.WaitFor(screen => screen.Contains("Button \"apple\"") && screen.Contains("Button \"pear\""), Wait);
+
+            phone.Execute("tap pear");
+
+            var chat = WaitForItem("You said: pear");
+            Assert.Contains("\n  - pear ", chat);
+            Assert.DoesNotContain("Button \"apple\"", chat);
+        }
+
+        [Fact]
+        public void APP_DOCUMENT_a_tapped_document_is_downloaded_stored_marked_and_opened_and_kept_while_unchanged()
+        {
+            Send("document manual");
+            phone.Execute("tap You said: document manual");
+
+            var path = WaitUntil(() => AndroidPhone.Opened.FirstOrDefault(opened => opened.EndsWith("/manual.txt", StringComparison.Ordinal)));
+            Assert.StartsWith(Path.Combine(AndroidPhone.AppFolder, "external", "files", "Download"), path);
+            Assert.Contains("document manual", File.ReadAllText(path));
+            var stored = WaitUntil(() => StoredMessages().FirstOrDefault(message => message.Path == path));
+            Assert.False(string.IsNullOrEmpty(stored.ETag));
+            var written = File.GetLastWriteTimeUtc(path);
+
+            var opened = AndroidPhone.Opened.Count;
+            File.SetLastWriteTimeUtc(path, written.AddMinutes(-1));
+            phone.Execute("tap You said: document manual");
+
+            WaitUntil(() => AndroidPhone.Opened.Count > opened ? AndroidPhone.Opened.Last() : null);
+            Assert.Equal(path, AndroidPhone.Opened.Last());
+            Assert.Equal(written.AddMinutes(-1), File.GetLastWriteTimeUtc(path));
+        }
+
+        [Fact]
+        public void APP_LINK_a_tapped_message_with_a_link_opens_in_the_browser()
+        {
+            Send("link to the echo");
+
+            phone.Execute("tap You said: link to the echo");
+
+            WaitUntil(() => AndroidPhone.Opened.FirstOrDefault(opened => opened == server.BaseAddress + "echo?text=link to the echo"));
+        }
+
+        [Fact]
+        public void APP_NOTIFY_a_failed_download_is_notified_and_notifications_are_cleared_on_resume()
+        {
+            Send("document blocked");
+            var message = AndroidPhone.Run(() => ChatViewModel().Messages.OfType<Models.Message>().Single(shown => shown.Text == "You said: document blocked"));
+            var folder = Path.Combine(AndroidPhone.AppFolder, "external", "files", "Download", "evviMexDocuments", message.AdapterUuid.ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, message.DocumentId.ToString()), "a file where the download's folder goes");
+
+            phone.Execute("tap You said: document blocked");
+
+            WaitUntil(() => AndroidPhone.Notifications.FirstOrDefault(notification => notification.Text == AppResources.FailedToLoadFileMsg));
+            phone.Execute("sleep");
+            phone.Execute("resume");
+            WaitUntil(() => AndroidPhone.Notifications.Count == 0 ? "cleared" : null);
+        }
+
+        [Fact]
+        public void APP_SPEAK_with_speech_output_on_the_replies_are_spoken()
+        {
+            ToggleSetting("EnableSpeechToggle");
+            try
+            {
+                Send("speak to me");
+                WaitUntil(() => AndroidPhone.Spoken.FirstOrDefault(spoken => spoken == "You said: speak to me"));
+            }
+            finally
+            {
+                ToggleSetting("EnableSpeechToggle");
+            }
+
+            Send("stay silent");
+            Assert.DoesNotContain("You said: stay silent", AndroidPhone.Spoken);
+        }
+
+        [Fact]
+        public void APP_LISTEN_the_microphone_button_sends_what_the_microphone_hears()
+        {
+            ToggleSetting("EnableSpeechRecognitionToggle");
+            try
+            {
+                phone.Execute("tap mic_button.png");
+                phone.Execute("say what is the weather");
+
+                WaitForItem("You said: what is the weather");
+
+                phone.Execute("tap mic_button.png");
+                phone.Execute("say");
+                WaitForItem("You said: No input");
+            }
+            finally
+            {
+                ToggleSetting("EnableSpeechRecognitionToggle");
+            }
+        }
+
+        [Fact]
+        public void APP_QR_the_scanner_page_shows_its_overlay_and_sends_a_code_read_repeatedly()
+        {
+            phone.Execute("tap qr_button.png");
+            var scanner = phone.WaitFor(screen => screen.StartsWith("== ZXingScannerPage ==", StringComparison.Ordinal), Wait);
+            Assert.Contains("Frame FokusFrame", scanner);
+
+            phone.Execute("scan machine 7");
+            phone.WaitFor(screen => screen.Contains("Label CounterLable \"1\""), Wait);
+
+            WaitForItem("You said: machine 7");
+        }
+
+        [Fact]
+        public void APP_NFC_READ_a_tag_of_the_apps_type_sends_its_text_and_an_empty_tag_nothing()
+        {
+            phone.Execute("nfc pump 12");
+
+            WaitForItem("You said: pump 12");
+
+            var items = phone.Screen();
+            phone.Execute("nfc");
+            Assert.Equal(items, WaitForItem("You said: pump 12"));
+        }
+
+        [Fact]
+        public void APP_CONNECTION_the_title_bar_follows_the_connection_a_lost_stream_is_reconnected_and_sleep_pauses_it()
+        {
+            var screen = phone.Screen();
+            Assert.Contains("bar #FFFFFFFF", screen);
+            Assert.Contains("ImageButton antenna.png", screen);
+            var symbols = new List<string>();
+            PropertyChangedEventHandler record = (sender, e) =>
+            {
+                if (e.PropertyName == nameof(DisplayStates.ImageSourcePath))
+                {
+                    lock (symbols)
+                    {
+                        symbols.Add(Settings.DisplayStates.ImageSourcePath);
+                    }
+                }
+            };
+            Settings.DisplayStates.PropertyChanged += record;
+            try
+            {
+                EaSieServerHost.DropStreams(server.BaseAddress);
+
+                WaitUntil(() => { lock (symbols) { return symbols.Contains("antenna.png") ? "restored" : null; } });
+                Assert.Equal(new[] { "antenna_crossed.png", "antenna.png" }, symbols);
+                Send("still there");
+            }
+            finally
+            {
+                Settings.DisplayStates.PropertyChanged -= record;
+            }
+
+            phone.Execute("sleep");
+            WaitUntil(() => Settings.ConnectionState.IsSseConnected ? null : "paused");
+            phone.Execute("resume");
+            Send("back again");
+        }
+
+        /// <summary>Types the text, sends it and waits for the bot's echo.</summary>
+        private string Send(string text)
+        {
+            phone.Execute("type chatTextInput " + text);
+            phone.Execute("tap send_button.png");
+            return WaitForItem("You said: " + text);
+        }
+
+        private string WaitForItem(string text) => phone.WaitFor(screen => screen.Contains("\n  - " + text + " "), Wait);
+
+        // Turns a switch of the settings page and confirms the question it asks, then goes back to the chat.
+        private void ToggleSetting(string name)
+        {
+            phone.Execute("tap menu");
+            phone.Execute("tap Settings");
+            if (phone.Execute("tap " + name).Contains("alert: ", StringComparison.Ordinal))
+            {
+                phone.Execute("tap Yes");
+            }
+
+            phone.Execute("tap menu");
+            phone.Execute("tap Chat");
+            phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal), Wait);
+        }
+
+        private static ViewModels.ChatViewModel ChatViewModel() =>
+            (ViewModels.ChatViewModel)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).RootPage.BindingContext;
+
+        private static IEnumerable<IMessage> StoredMessages()
+        {
+            var settings = TinyIoCContainer.Current.Resolve<IEaSieSettings>();
+            return TinyIoCContainer.Current.Resolve<IMessagesRepository>().GetUserItems(settings.CurUserSettings.Name);
+        }
+
+        private static T WaitUntil<T>(Func<T> found)
+            where T : class
+        {
+            var end = DateTime.UtcNow + Wait;
+            while (true)
+            {
+                var value = found();
+                if (value != null)
+                {
+                    return value;
+                }
+
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("Not seen in time:\n" + string.Join("\n", AndroidPhone.Crashes));
+                }
+
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+    }
+}
