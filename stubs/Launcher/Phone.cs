@@ -148,7 +148,7 @@ namespace Launcher
                 }
             }
 
-            var toolbarItems = page.ToolbarItems.Select(item => item.Text).ToList();
+            var toolbarItems = page.ToolbarItems.Select(ToolbarItemText).ToList();
             if (ClosedFlyout(Application.Current.MainPage) != null)
             {
                 toolbarItems.Insert(0, MenuButton);
@@ -249,7 +249,7 @@ namespace Launcher
                 CheckBox checkBox => $"CheckBox{name} " + (checkBox.IsChecked ? "checked" : "unchecked") + disabled,
                 Picker picker => $"Picker{name} \"{picker.SelectedItem}\" ({string.Join(" | ", PickerItems(picker))})" + disabled,
                 ListView list => $"List{name}" + string.Concat(ListItems(list).Select(item => "\n  - " + item.Text)),
-                WebView webView => $"WebView{name} " + (webView.Source is UrlWebViewSource url ? url.Url : "(page)"),
+                WebView webView => $"WebView{name} " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? $"\"{HtmlText(html.Html)}\"" : "(page)"),
                 ActivityIndicator indicator => indicator.IsRunning ? $"(busy{name})" : null,
                 _ => null,
             };
@@ -260,6 +260,14 @@ namespace Launcher
             label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(span => span.Text))
             : label.TextType == TextType.Html && label.Text != null ? WebUtility.HtmlDecode(Regex.Replace(label.Text, "<[^>]*>", string.Empty))
             : label.Text;
+
+        // HTML as the browser shows it: tags dropped, entities decoded, white space collapsed.
+        private static string HtmlText(string html) =>
+            html == null ? string.Empty : Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
+
+        // What a toolbar item shows: its text, else its icon.
+        private static string ToolbarItemText(ToolbarItem item) =>
+            string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text;
 
         private static IEnumerable<string> PickerItems(Picker picker) =>
             picker.ItemsSource == null ? picker.Items : picker.ItemsSource.Cast<object>().Select(item => item?.ToString());
@@ -330,7 +338,7 @@ namespace Launcher
             }
 
             var page = CurrentPage(Application.Current.MainPage);
-            var toolbarItem = page.ToolbarItems.FirstOrDefault(item => item.Text == target || item.StyleId == target);
+            var toolbarItem = page.ToolbarItems.FirstOrDefault(item => ToolbarItemText(item) == target || item.StyleId == target);
             if (toolbarItem != null)
             {
                 toolbarItem.Activate();

@@ -7,6 +7,7 @@ namespace Android.StandIn
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -240,6 +241,13 @@ namespace Android.StandIn
             // temporary folder (Path.GetTempPath) its cache folder.
             System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
             System.Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(AppFolder, "cache")).FullName);
+
+            // A phone always has a language: the machine's, else English (United States).
+            if (CultureInfo.CurrentCulture.Equals(CultureInfo.InvariantCulture))
+            {
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            }
+
             Run(() =>
             {
                 Print($"starts {PackageName} {VersionName}");

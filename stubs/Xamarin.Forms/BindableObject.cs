@@ -367,10 +367,11 @@ namespace Xamarin.Forms
                 slot.Value = value;
                 slot.HasValue = true;
             }
-            OnPropertyChanged(property.PropertyName);
-            property.PropertyChanged?.Invoke(this, oldValue, value);
+            // As Xamarin.Forms does: a two-way binding updates its source before the change is notified (Toggled, TextChanged, ...).
             if ((flags & SetValueFlags.FromBinding) == 0)
                 slot.Expression?.OnTargetChanged(value);
+            OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, oldValue, value);
         }
 
         private void BindingContextChangedCore()
