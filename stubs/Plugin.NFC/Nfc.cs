@@ -261,7 +261,14 @@ namespace Plugin.NFC
                 tag.Records = new[] { new NFCNdefRecord { TypeFormat = NFCNdefTypeFormat.Mime, MimeType = mimeType, Payload = NFCUtils.EncodeToByteArray(text) } };
             }
 
-            Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + text));
+            return Hold(tag);
+        }
+
+        /// <summary>Holds the tag (one held before, as the app left it) to the phone again.</summary>
+        public static TagInfo Hold(TagInfo tag)
+        {
+            var mimeType = tag.IsEmpty ? null : tag.Records[0].MimeType;
+            Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + tag.Records[0].Message) + (tag.IsWritable ? string.Empty : " (read only)"));
             if (!IsEnabled || !CrossNFC.Nfc.IsReading)
             {
                 Phone.Print("nothing reads the NFC tag");

@@ -1,0 +1,331 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using EaSieServer;
+using eaSie.Resources;
+using eaSieAppPlatforms.Interfaces;
+using Microsoft.Extensions.Logging;
+using Plugin.NFC;
+using TinyIoC;
+using Xunit;
+using AndroidPhone = Android.StandIn.Phone;
+using PackageManager = Android.Content.PM.PackageManager;
+
+namespace eaSie.Tests
+{
+    /// <summary>The backend the page tests sign in to.</summary>
+    public sealed class PageServerFixture : IDisposable
+    {
+        public PageServerFixture()
+        {
+            BaseAddress = new Uri(EaSieServerHost.StartAsync(0).GetAwaiter().GetResult());
+        }
+
+        public Uri BaseAddress { get; }
+
+        public void Dispose() => EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+    }
+
+    /// <summary>The menu and the pages it opens, run on the started phone as the user does it from the launcher.</summary>
+    [Collection(AppCollection.Name)]
+    public class PageTests : IClassFixture<PageServerFixture>
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+        private readonly Launcher.Phone phone;
+        private readonly PageServerFixture server;
+
+        public PageTests(PhoneFixture phoneFixture, PageServerFixture server)
+        {
+            phone = phoneFixture.Phone;
+            this.server = server;
+        }
+
+        [Fact]
+        public void APP_MENU_the_flyout_menu_opens_each_page_nfc_and_analysis_when_enabled_and_logs_out()
+        {
+            LogIn();
+            SetSwitches(("EnableNfcToggle", false), ("EnableAnalysisView", false));
+            var menu = phone.Execute("tap menu");
+            Assert.Equal(new[] { AppResources.Chat, AppResources.Settings, AppResources.Privacy, AppResources.About, AppResources.Imprint, AppResources.Logout }, MenuItems(menu));
+
+            Assert.Contains("Entry chatTextInput", Open(AppResources.Chat));
+            Assert.Contains("Switch EnableAnalysisView", Open(AppResources.Settings));
+            Assert.Contains("Button TermsOfUseButton", Open(AppResources.Privacy));
+            Assert.StartsWith($"== {AppResources.About} ==", Open(AppResources.About));
+            Assert.StartsWith($"== {AppResources.Imprint} ==", Open(AppResources.Imprint));
+
+            SetSwitches(("EnableNfcToggle", true), ("EnableAnalysisView", true));
+            Assert.Equal(new[] { AppResources.Nfc, AppResources.Analysis }, MenuItems(phone.Execute("tap menu")).Skip(6));
+            Assert.Contains("Button WriteNfcTagButton", Open(AppResources.Nfc));
+            Assert.StartsWith($"== {AppResources.Analysis} ==", Open(AppResources.Analysis));
+
+            SetSwitches(("EnableNfcToggle", false), ("EnableAnalysisView", false));
+            Assert.Equal(6, MenuItems(phone.Execute("tap menu")).Length);
+            phone.Execute("tap " + AppResources.Logout);
+            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+        }
+
+        [Fact]
+        public void APP_SETTINGS_each_toggle_takes_effect_and_lasts_and_the_nfc_button_opens_the_device_settings()
+        {
+            LogIn();
+            var user = TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings;
+            var toggles = new (string Switch, Func<IUserSettings, bool> Setting)[]
+            {
+                ("EnableSpeechToggle", settings => settings.SpeechEnabled),
+                ("EnableSpeechRecognitionToggle", settings => settings.SpeechRecognitionEnabled),
+                ("EnableNfcToggle", settings => settings.NfcEnabled),
+                ("EnableLocalCacheToggle", settings => settings.LocalCacheEnabled),
+                ("SendFeedbackEnabledToggle", settings => settings.SendFeedbackEnabled),
+                ("EnableAnalysisView", settings => settings.AnalysisViewEnabled),
+            };
+            foreach (var value in new[] { true, false })
+            {
+                SetSwitches(toggles.Select(toggle => (toggle.Switch, value)).ToArray());
+
+                // The app reads them from the user's settings, and reads them back so at its next start.
+                var stored = TinyIoCContainer.Current.Resolve<IUserSettingsFactory>().ReadUserSettings(user.Name, false);
+                foreach (var toggle in toggles)
+                {
+                    Assert.Equal(value, toggle.Setting(user));
+                    Assert.Equal(value, toggle.Setting(stored));
+                }
+
+                Assert.Equal(value, phone.Screen().Contains("Button DeleteDatabaseButton"));
+                Assert.Equal(value, MenuItems(phone.Execute("tap menu")).Contains(AppResources.Nfc));
+                Open(AppResources.Settings);
+            }
+
+            // Without NFC hardware the app offers the device's NFC settings.
+            AndroidPhone.Features.Remove(PackageManager.FeatureNfc);
+            try
+            {
+                Assert.Contains($"alert: {AppResources.InfoHeader}: {AppResources.OpenNFCSettingsQuestion}", phone.Execute("tap EnableNfcToggle"));
+                phone.Execute("tap " + AppResources.OpenSettings);
+                Assert.Contains(AndroidPhone.Opened, opened => opened.Contains("android.settings.NFC_SETTINGS", StringComparison.Ordinal));
+            }
+            finally
+            {
+                AndroidPhone.Features.Add(PackageManager.FeatureNfc);
+                SetSwitches(("EnableNfcToggle", false));
+            }
+        }
+
+        [Fact]
+        public void APP_LANGUAGE_german_or_english_changes_the_apps_texts_and_is_kept()
+        {
+            LogIn();
+            Open(AppResources.Settings);
+            try
+            {
+                phone.Execute("type LanguagePicker Deutsch");
+                Assert.Equal("de", AppResources.Culture.Name);
+                Assert.Contains("alert: Info: Möchten Sie Sprachwiedergabe in der App aktiv haben?", phone.Execute("tap EnableSpeechToggle"));
+                phone.Execute("tap No");
+                var user = TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings;
+                Assert.Equal("de", TinyIoCContainer.Current.Resolve<IUserSettingsFactory>().ReadUserSettings(user.Name, false).Language);
+            }
+            finally
+            {
+                phone.Execute("type LanguagePicker English");
+            }
+
+            Assert.Equal("en", AppResources.Culture.Name);
+            Assert.Contains("alert: Info: Would you like speech output active in the app?", phone.Execute("tap EnableSpeechToggle"));
+            phone.Execute("tap No");
+        }
+
+        [Fact]
+        public void APP_CACHE_the_settings_page_counts_the_messages_and_delete_empties_the_chat()
+        {
+            LogIn();
+            SetSwitches(("EnableLocalCacheToggle", true));
+            Open(AppResources.Chat);
+            phone.Execute("type chatTextInput hello cache");
+            phone.Execute("tap send_button.png");
+            phone.WaitFor(screen => screen.Contains("You said: hello cache"), Timeout);
+            var count = TinyIoCContainer.Current.Resolve<IAppStateService>().MessageCount;
+            Assert.True(count >= 2);
+
+            Assert.Contains($"Label \"{count}\"", Open(AppResources.Settings));
+            phone.Execute("tap DeleteDatabaseButton");
+            Assert.Contains($"alert: {AppResources.InfoHeader}: {AppResources.LocalCacheDeletedMessage}", phone.Execute("tap " + AppResources.Yes));
+            phone.Execute("tap " + AppResources.OK);
+            Assert.Contains("Label \"0\"", phone.Screen());
+            Assert.DoesNotContain("hello cache", Open(AppResources.Chat));
+            SetSwitches(("EnableLocalCacheToggle", false));
+        }
+
+        [Fact]
+        public void APP_NFC_WRITE_the_nfc_page_writes_and_clears_tags_and_shows_errors()
+        {
+            LogIn();
+            SetSwitches(("EnableNfcToggle", true));
+            var page = Open(AppResources.Nfc);
+            Assert.DoesNotContain("ReadNfcTagButton", page); // offered on iOS only
+
+            phone.Execute("type NfcText machine 4711");
+            phone.Execute("tap WriteNfcTagButton");
+            var tag = NfcAntenna.Hold(string.Empty);
+            phone.WaitFor(screen => screen.Contains($"alert: NFC: {AppResources.NfcWriteSuccess}"), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            Assert.Equal("machine 4711", tag.Records.Single().Message);
+            Assert.Equal(App.MIME_TYPE, tag.Records.Single().MimeType);
+            Assert.True(tag.IsWritable);
+
+            phone.Execute("tap ClearNfcTagButton");
+            NfcAntenna.Hold(tag);
+            phone.WaitFor(screen => screen.Contains($"alert: NFC: {AppResources.NfcClearSuccess}"), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            Assert.True(tag.IsEmpty);
+
+            // Read only when checked and confirmed; writing the locked tag again fails and says so.
+            phone.Execute("type NfcText locked");
+            phone.Execute("tap ChkReadOnly");
+            Assert.Contains($"alert: {AppResources.WarningHeader}: {AppResources.NfcReadOnlyConfirmation}", phone.Execute("tap WriteNfcTagButton"));
+            phone.Execute("tap " + AppResources.Yes);
+            NfcAntenna.Hold(tag);
+            phone.WaitFor(screen => screen.Contains($"alert: NFC: {AppResources.NfcWriteSuccess}"), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            Assert.False(tag.IsWritable);
+
+            phone.Execute("tap WriteNfcTagButton");
+            phone.Execute("tap " + AppResources.Yes);
+            NfcAntenna.Hold(tag);
+            phone.WaitFor(screen => screen.Contains("alert: NFC: The tag is read only."), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            Assert.Equal("locked", tag.Records.Single().Message);
+            phone.Execute("tap ChkReadOnly");
+            SetSwitches(("EnableNfcToggle", false));
+        }
+
+        [Fact]
+        public void APP_PRIVACY_the_privacy_statement_and_the_terms_of_use_in_the_users_language_open()
+        {
+            LogIn();
+            Open(AppResources.Privacy);
+            Assert.Equal(Resource("eaSie.Resources.Privacy.statement.pdf"), File.ReadAllBytes(Opening("tap PrivacyButton", "eaSie_privacy_statement.pdf")));
+            Assert.Equal(Resource("eaSie.Resources.TermsOfUse.termsOfUse_EN.pdf"), File.ReadAllBytes(Opening("tap TermsOfUseButton", "eaSie_terms_of_use.pdf")));
+
+            var phoneLanguage = AndroidPhone.Run(() => CultureInfo.CurrentCulture);
+            AndroidPhone.Run(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            try
+            {
+                Assert.Equal(Resource("eaSie.Resources.TermsOfUse.termsOfUse_DE.pdf"), File.ReadAllBytes(Opening("tap TermsOfUseButton", "eaSie_terms_of_use.pdf")));
+            }
+            finally
+            {
+                AndroidPhone.Run(() => CultureInfo.CurrentCulture = phoneLanguage);
+            }
+        }
+
+        [Fact]
+        public void APP_ABOUT_product_version_build_copyright_and_the_licences_show()
+        {
+            LogIn();
+            var about = Open(AppResources.About);
+            Assert.Contains($"Label \"{AppResources.ProductName}\"", about);
+            Assert.Contains($"Label \"{AppResources.VersionPrefix} {AndroidPhone.VersionName}\"", about);
+            Assert.Contains($"Label \"{AppResources.BuildPrefix} {AndroidPhone.VersionCode}\"", about);
+            Assert.Contains($"Label \"{AppResources.AppCopyrightString} {DateTime.Today.Year}\"", about);
+
+            var licences = phone.Execute("tap " + AppResources.Licenses);
+            Assert.Contains("WebView \"eaSie eaSie, the chat client", licences);
+            Assert.Contains("Serilog", licences);
+            Assert.DoesNotContain("Label", licences);
+
+            about = phone.Execute("tap outline_chevron_left_white_18dp.png");
+            Assert.DoesNotContain("WebView", about);
+            Assert.Contains($"Label \"{AppResources.ProductName}\"", about);
+        }
+
+        [Fact]
+        public void APP_IMPRINT_the_imprint_page_shows_and_the_login_pages_imprint_button_opens_the_imprint()
+        {
+            LogIn();
+            Assert.Contains("WebView \"Corporate Information", Open(AppResources.Imprint));
+            phone.Execute("tap menu");
+            phone.Execute("tap " + AppResources.Logout);
+            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+
+            var imprint = Opening("tap ImprintButton", "eaSie_imprint.html");
+            Assert.Equal(Resource("eaSie.Resources.Imprint.imprint.html"), File.ReadAllBytes(imprint));
+        }
+
+        [Fact]
+        public void APP_ANALYSIS_the_analysis_page_shows_the_apps_log()
+        {
+            LogIn();
+            SetSwitches(("EnableAnalysisView", true));
+            var marker = Guid.NewGuid().ToString("N");
+            TinyIoCContainer.Current.Resolve<ILoggerFactory>().CreateLogger("PageTests").LogWarning("APP-ANALYSIS {Marker}", marker);
+            Assert.Contains("[WRN] APP-ANALYSIS " + marker, Open(AppResources.Analysis));
+            SetSwitches(("EnableAnalysisView", false));
+        }
+
+        // Signs in from the login page unless the app is signed in already; returns the chat page.
+        private string LogIn()
+        {
+            var screen = phone.Screen();
+            if (!screen.StartsWith("== LoginPage ==", StringComparison.Ordinal))
+            {
+                return Open(AppResources.Chat);
+            }
+
+            phone.Execute($"type {AppResources.EaSieServerPlaceholder} {server.BaseAddress.Host}");
+            phone.Execute($"type 443 {server.BaseAddress.Port}");
+            phone.Execute("tap LoginButton");
+            return phone.WaitFor(page => page.Contains("toolbar: menu") && page.Contains("chatTextInput"), Timeout);
+        }
+
+        // Opens the page by its menu item; returns its screen.
+        private string Open(string menuItem)
+        {
+            phone.Execute("tap menu");
+            return phone.Execute("tap " + menuItem);
+        }
+
+        private static string[] MenuItems(string menu) =>
+            menu.Split('\n').Where(line => line.StartsWith("  - ", StringComparison.Ordinal)).Select(line => line.Substring(4).Trim()).ToArray();
+
+        // Turns the settings page's switches as given, answering the app's questions with yes.
+        private void SetSwitches(params (string Switch, bool On)[] switches)
+        {
+            var screen = Open(AppResources.Settings);
+            foreach (var (name, on) in switches)
+            {
+                if (screen.Contains($"Switch {name} {(on ? "off" : "on")}"))
+                {
+                    screen = phone.Execute("tap " + name);
+                    if (screen.Contains("alert: "))
+                    {
+                        screen = phone.Execute("tap " + AppResources.Yes);
+                    }
+                }
+
+                Assert.Contains($"Switch {name} {(on ? "on" : "off")}", screen);
+            }
+        }
+
+        // The file the phone opens after the command.
+        private string Opening(string command, string fileName)
+        {
+            var before = AndroidPhone.Opened.Count;
+            phone.Execute(command);
+            AndroidPhone.WaitUntil(() => AndroidPhone.Opened.Count > before, Timeout);
+            var opened = AndroidPhone.Opened.Skip(before).Last();
+            Assert.EndsWith(fileName, opened);
+            return opened;
+        }
+
+        private static byte[] Resource(string name)
+        {
+            using var stream = typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(name);
+            using var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            return bytes.ToArray();
+        }
+    }
+}
