@@ -263,8 +263,15 @@ namespace Plugin.NFC
                 tag.Records = new[] { new NFCNdefRecord { TypeFormat = NFCNdefTypeFormat.Mime, MimeType = mimeType, Payload = NFCUtils.EncodeToByteArray(text) } };
             }
 
-            Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + text));
-            var intent = new Intent(tag.IsEmpty ? ActionTagDiscovered : ActionNdefDiscovered) { Type = tag.IsEmpty ? null : mimeType };
+            return Hold(tag);
+        }
+
+        /// <summary>Holds the tag (one held before, as the app left it) to the phone again.</summary>
+        public static TagInfo Hold(TagInfo tag)
+        {
+            var mimeType = tag.IsEmpty ? null : tag.Records[0].MimeType;
+            Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + tag.Records[0].Message) + (tag.IsWritable ? string.Empty : " (read only)"));
+            var intent = new Intent(tag.IsEmpty ? ActionTagDiscovered : ActionNdefDiscovered) { Type = mimeType };
             intent.PutExtra(ExtraTag, new Tag(tag));
             if (!IsEnabled || (!CrossNFC.Nfc.IsReading && (tag.IsEmpty || !Phone.Dispatch(intent))))
             {
