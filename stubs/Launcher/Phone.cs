@@ -4,7 +4,6 @@
 namespace Launcher
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -25,7 +24,7 @@ namespace Launcher
         /// <summary>The environment variable that names the phone's data folder (the apps' folders, settings, databases, downloads).</summary>
         public const string DataFolderVariable = "EASIE_PHONE_DATA";
 
-        public const string Help = "commands: tap <x:Name or text> | type <x:Name or placeholder> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
+        public const string Help = "commands: tap <x:Name or text> | tap menu | type <x:Name, placeholder or picker> <text> | back | say <text> | scan <text> | nfc [<text>] | sleep | resume | quit";
 
         /// <summary>The button that opens a flyout page's menu.</summary>
         public const string MenuButton = "menu";
@@ -48,7 +47,7 @@ namespace Launcher
         /// <summary>How long a command may keep the app busy before its screen is shown anyway.</summary>
         public TimeSpan CommandTimeout { get; set; } = TimeSpan.FromSeconds(10);
 
-        /// <summary>Installs and starts the app; returns its first screen once the app shows a page and is idle.</summary>
+        /// <summary>Installs and starts the app (once in a process: the app keeps static state); returns its first screen once it shows a page and is idle.</summary>
         public string Start()
         {
             AndroidPhone.Launch(typeof(eaSie.Droid.MainApplication).Assembly);
@@ -185,10 +184,11 @@ namespace Launcher
             Environment.SetEnvironmentVariable("TMPDIR", temporaryFolder);
         }
 
-        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed.
+        // The flyout page whose menu the user can open (its button in the navigation bar), when it is closed and its
+        // detail shows its first page (above a pushed page the bar has the back button instead).
         private static FlyoutPage ClosedFlyout(Page page) => page switch
         {
-            FlyoutPage flyoutPage => flyoutPage.IsPresented ? null : flyoutPage,
+            FlyoutPage flyoutPage => flyoutPage.IsPresented || flyoutPage.Detail is NavigationPage { Pages.Count: > 1 } ? null : flyoutPage,
             NavigationPage navigationPage => ClosedFlyout(navigationPage.CurrentPage),
             _ => null,
         };

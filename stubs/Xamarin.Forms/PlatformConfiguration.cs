@@ -1,6 +1,5 @@
 // Part of the stand-in for Xamarin.Forms (NuGet package Xamarin.Forms): platform-specifics (Element.On<T>() and the iOS
 // safe area of a page). Only Page lives in iOSSpecific, so that files importing it beside Xamarin.Forms see no clashes.
-using System;
 
 namespace Xamarin.Forms
 {
@@ -42,14 +41,6 @@ namespace Xamarin.Forms.PlatformConfiguration
     public sealed class iOS : IConfigPlatform
     {
     }
-
-    public sealed class Android : IConfigPlatform
-    {
-    }
-
-    public sealed class Windows : IConfigPlatform
-    {
-    }
 }
 
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
@@ -60,11 +51,7 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.Create("UseSafeArea", typeof(bool), typeof(Page), false);
 
-        public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
-
         public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
-
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config) => GetUseSafeArea(config.Element);
 
         public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
         {
