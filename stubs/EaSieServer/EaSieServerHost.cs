@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -15,6 +16,7 @@ namespace EaSieServer
     public static class EaSieServerHost
     {
         private static readonly ConcurrentDictionary<string, WebApplication> Servers = new ConcurrentDictionary<string, WebApplication>();
+        private static readonly ConcurrentDictionary<int, bool> PortsCuttingDownloads = new ConcurrentDictionary<int, bool>();
 
         /// <summary>
         /// Starts a server on https://localhost:<paramref name="port"/> (a free port when 0) and returns its base address
@@ -35,13 +37,14 @@ namespace EaSieServer
         }
 
         /// <summary>
-        /// Stops the server started at this base address.
+        /// Stops the server started at this base address; requests still open after a second (message streams) are cut.
         /// </summary>
         public static async Task StopAsync(string baseAddress)
         {
             if (Servers.TryRemove(baseAddress, out var app))
             {
-                await app.StopAsync();
+                using var grace = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+                await app.StopAsync(grace.Token);
                 await app.DisposeAsync();
             }
         }
@@ -60,6 +63,22 @@ namespace EaSieServer
             }
         }
 
+        /// <summary>
+        /// While set, the server started at this base address cuts the connection of each document download, as a
+        /// lost connection does.
+        /// </summary>
+        public static void CutDownloads(string baseAddress, bool cut)
+        {
+            if (cut)
+            {
+                PortsCuttingDownloads[new Uri(baseAddress).Port] = true;
+            }
+            else
+            {
+                PortsCuttingDownloads.TryRemove(new Uri(baseAddress).Port, out _);
+            }
+        }
+
         public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
@@ -75,6 +94,16 @@ namespace EaSieServer
             builder.Services.AddSingleton<ChatService>();
 
             var app = builder.Build();
+            app.Use(async (context, next) =>
+            {
+                if (PortsCuttingDownloads.ContainsKey(context.Connection.LocalPort) && context.Request.Path.Value.Contains("/documents/", StringComparison.Ordinal))
+                {
+                    context.Abort();
+                    return;
+                }
+
+                await next();
+            });
             SignInEndpoints.Map(app);
             ChatEndpoints.Map(app);
             return app;

@@ -57,11 +57,13 @@ namespace Android.Speech.Tts
 
     public class TextToSpeech : Java.Lang.Object
     {
+        private const int EngineBindMilliseconds = 100;
+
         public TextToSpeech(Context context, IOnInitListener listener)
         {
             Voice = new Voice(Locale.Default);
-            // The engine binds asynchronously and reports on the main thread.
-            Phone.Post(() => listener?.OnInit(OperationResult.Success));
+            // The engine binds asynchronously, which takes a moment, and reports on the main thread.
+            _ = System.Threading.Tasks.Task.Delay(EngineBindMilliseconds).ContinueWith(_ => Phone.Post(() => listener?.OnInit(OperationResult.Success)));
         }
 
         public interface IOnInitListener

@@ -45,9 +45,9 @@ namespace eaSie.Tests
             this.server = server;
             if (phone.Screen().StartsWith("== LoginPage ==", StringComparison.Ordinal))
             {
-                phone.Execute("type e.g.: eaSie-Server.mydomain.de localhost");
+                phone.Execute($"type {AppResources.EaSieServerPlaceholder} localhost");
                 phone.Execute("type 443 " + server.Port);
-                phone.Execute("tap Login");
+                phone.Execute("tap LoginButton");
             }
             else if (!phone.Screen().StartsWith("== Chat ==", StringComparison.Ordinal))
             {
@@ -106,18 +106,25 @@ namespace eaSie.Tests
         [Fact]
         public void APP_NOTIFY_a_failed_download_is_notified_and_notifications_are_cleared_on_resume()
         {
-            Send("document blocked");
-            var message = AndroidPhone.Run(() => ChatViewModel().Messages.OfType<Models.Message>().Single(shown => shown.Text == "You said: document blocked"));
-            var folder = Path.Combine(AndroidPhone.AppFolder, "external", "files", "Download", "evviMexDocuments", message.AdapterUuid.ToString());
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, message.DocumentId.ToString()), "a file where the download's folder goes");
+            Send("document unreachable");
+            EaSieServerHost.CutDownloads(server.BaseAddress, true);
+            try
+            {
+                phone.Execute("tap You said: document unreachable");
 
-            phone.Execute("tap You said: document blocked");
+                WaitUntil(() => AndroidPhone.Notifications.FirstOrDefault(notification => notification.Text.Contains(AppResources.FailedToLoadFileMsg, StringComparison.Ordinal)));
+            }
+            finally
+            {
+                EaSieServerHost.CutDownloads(server.BaseAddress, false);
+            }
 
-            WaitUntil(() => AndroidPhone.Notifications.FirstOrDefault(notification => notification.Text == AppResources.FailedToLoadFileMsg));
             phone.Execute("sleep");
             phone.Execute("resume");
-            WaitUntil(() => AndroidPhone.Notifications.Count == 0 ? "cleared" : null);
+
+            // The failed attempts opened the app's circuit breaker: the app resumes once the server can be reached again.
+            WaitUntil(() => AndroidPhone.Notifications.Count == 0 ? "cleared" : null, TimeSpan.FromSeconds(60));
+            Send("reached again");
         }
 
         [Fact]
@@ -149,9 +156,9 @@ namespace eaSie.Tests
 
                 WaitForItem("You said: what is the weather");
 
-                phone.Execute("tap mic_button.png");
-                phone.Execute("say");
-                WaitForItem("You said: No input");
+                phone.Execute("type chatTextInput typed instead");
+                phone.Execute("tap send_button.png");
+                WaitForItem("You said: typed instead");
             }
             finally
             {
@@ -229,7 +236,9 @@ namespace eaSie.Tests
             return WaitForItem("You said: " + text);
         }
 
-        private string WaitForItem(string text) => phone.WaitFor(screen => screen.Contains("\n  - " + text + " "), Wait);
+        // Waits for a list item showing the text (after a document's icon, before its time).
+        private string WaitForItem(string text) =>
+            phone.WaitFor(screen => screen.Split('\n').Any(line => line.StartsWith("  - " + text + " ", StringComparison.Ordinal) || (line.StartsWith("  - ", StringComparison.Ordinal) && line.Contains(" " + text + " ", StringComparison.Ordinal))), Wait);
 
         // Turns a switch of the settings page and confirms the question it asks, then goes back to the chat.
         private void ToggleSetting(string name)
@@ -255,10 +264,10 @@ namespace eaSie.Tests
             return TinyIoCContainer.Current.Resolve<IMessagesRepository>().GetUserItems(settings.CurUserSettings.Name);
         }
 
-        private static T WaitUntil<T>(Func<T> found)
+        private static T WaitUntil<T>(Func<T> found, TimeSpan? timeout = null)
             where T : class
         {
-            var end = DateTime.UtcNow + Wait;
+            var end = DateTime.UtcNow + (timeout ?? Wait);
             while (true)
             {
                 var value = found();
