@@ -82,6 +82,7 @@ namespace eaSie.Services
                     var connectionCode = ConnectionCodeEnum.ConnectionRestored;
                     var accessToken = _authEng.AuthenticationCredentials?.AccessToken;
                     EaSieSettings.CurUserSettings.Name = _authEng.AuthenticationCredentials?.Claims.Where(w => w.Type == "name").Select(s => s.Value).FirstOrDefault();
+                    _apiClient.Value.BaseApiAddress = DependencyService.Resolve<Siemens.eaSieClient.Interfaces.IHttpHelperFactory>().CreateBaseAddress();
                     _apiClient.Value.AccessToken = accessToken;
 
                     if (await ConnectInternal(token))

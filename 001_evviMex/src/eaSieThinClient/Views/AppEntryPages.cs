@@ -61,12 +61,13 @@ namespace eaSie.Views
             if (loadedPages.ContainsKey(chatViewType))
             {
                 Page cp = loadedPages[chatViewType];
-                ChatViewModel cvm = cp.BindingContext as ChatViewModel;
+                ChatViewModel cvm = ((cp as NavigationPage)?.RootPage ?? cp).BindingContext as ChatViewModel;
                 if (cvm != null)
                 {
                     cvm.DetachListeners.Execute(this);
                 }
                 loadedPages.Remove(chatViewType);
+                chatViewPage = null;
             }
         }
     }

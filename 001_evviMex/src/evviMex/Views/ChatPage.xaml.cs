@@ -789,6 +789,9 @@ namespace eaSie.Views
             viewModel.NewActionButtonsAvailable -= HandleActionButtons;
             viewModel.AccessTokenExpired -= ViewModelOnAccessTokenExpired;
             MessagesListView.ItemTapped -= MessagesListView_ItemTappedAsync;
+            MessagingCenter.Unsubscribe<ISpeechRecognition, string>(this, "STT");
+            MessagingCenter.Unsubscribe<IMessageSender, string>(this, "STT");
+            MessagingCenter.Unsubscribe<object, string>(this, "ScrollToLastMessage");
 
             _eventsAreSubscribed = false;
         }

@@ -33,6 +33,11 @@ public interface IXamarinApiClient
     /// </summary>
     string AccessToken { set; }
 
+    /// <summary>
+    /// The base address of the chat API, which the calls go to.
+    /// </summary>
+    string? BaseApiAddress { get; set; }
+
     IHttpHelperFactory HttpHelperFactory { get; }
 
     /// <summary>

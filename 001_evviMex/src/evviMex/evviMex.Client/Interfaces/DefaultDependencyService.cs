@@ -236,7 +236,7 @@ namespace eaSie.Services
                     var httpClientFactory = new Lazy<IEasieHttpClientFactory>(
                         () => new EasieHttpClientFactory(true, CreateDefaultLogger<EasieHttpClientFactory>()));
 
-                    var httpHelperFactory = new Lazy<IHttpHelperFactory>(
+                    var httpHelperFactory = new Func<IHttpHelperFactory>(
                         () =>
                     {
                         var configuration = c.Resolve<IConfiguration>();
@@ -313,7 +313,7 @@ namespace eaSie.Services
                     c.Register<IConnectionService>((cont, p) => connectionSrv.Value);
                     c.Register<LoginViewModel>((cont, p) => loginVM.Value);
                     c.Register<SettingsViewModel>((cont, p) => settingsVM.Value);
-                    c.Register<IHttpHelperFactory>((cont, p) => httpHelperFactory.Value);
+                    c.Register<IHttpHelperFactory>((cont, p) => httpHelperFactory());
                     c.Register<IEasieServiceProvider>((cont, p) => eaSieServices.Value);
                     c.Register<IEasieHttpRetryInvoker>((cont, p) => httpRetrieveInvoker.Value);
                     c.Register<AuthenticationViewModel>((cont, p) => lazyAuthViewModel.Value);
