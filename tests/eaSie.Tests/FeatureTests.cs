@@ -182,13 +182,19 @@ namespace eaSie.Tests
         [Fact]
         public void APP_NFC_READ_a_tag_of_the_apps_type_sends_its_text_and_an_empty_tag_nothing()
         {
+            var items = Items(phone.Screen());
+            var screen = phone.Execute("nfc");
+            if (screen.Contains("alert: NFC: ", StringComparison.Ordinal))
+            {
+                // A write the NFC page started and that failed still waits for a tag: this one took it.
+                screen = phone.Execute("tap " + AppResources.OK);
+            }
+
+            Assert.Equal(items, Items(screen));
+
             phone.Execute("nfc pump 12");
 
             WaitForItem("You said: pump 12");
-
-            var items = phone.Screen();
-            phone.Execute("nfc");
-            Assert.Equal(items, WaitForItem("You said: pump 12"));
         }
 
         [Fact]
@@ -235,6 +241,8 @@ namespace eaSie.Tests
             phone.Execute("tap send_button.png");
             return WaitForItem("You said: " + text);
         }
+
+        private static string[] Items(string screen) => screen.Split('\n').Where(line => line.StartsWith("  - ", StringComparison.Ordinal)).ToArray();
 
         // Waits for a list item showing the text (after a document's icon, before its time).
         private string WaitForItem(string text) =>
