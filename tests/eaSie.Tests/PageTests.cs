@@ -95,6 +95,7 @@ namespace eaSie.Tests
 
                 Assert.Equal(value, phone.Screen().Contains("Button DeleteDatabaseButton"));
                 Assert.Equal(value, MenuItems(phone.Execute("tap menu")).Contains(AppResources.Nfc));
+                Assert.Contains(value ? "IconButton mic_button.png" : "IconButton send_button.png", phone.Execute("tap " + AppResources.Chat));
                 Open(AppResources.Settings);
             }
 
@@ -145,15 +146,19 @@ namespace eaSie.Tests
             Open(AppResources.Chat);
             phone.Execute("type chatTextInput hello cache");
             phone.Execute("tap send_button.png");
-            phone.WaitFor(screen => screen.Contains("You said: hello cache"), Timeout);
+            phone.WaitFor(screen => screen.Contains("  - hello cache"), Timeout);
             var count = TinyIoCContainer.Current.Resolve<IAppStateService>().MessageCount;
-            Assert.True(count >= 2);
+            Assert.True(count >= 1);
+
+            var download = TinyIoCContainer.Current.Resolve<IFileAccess>().GetAsync("eaSie.Resources.Imprint.imprint.html", "download.html").GetAwaiter().GetResult();
+            Assert.True(File.Exists(download));
 
             Assert.Contains($"Label \"{count}\"", Open(AppResources.Settings));
             phone.Execute("tap DeleteDatabaseButton");
             Assert.Contains($"alert: {AppResources.InfoHeader}: {AppResources.LocalCacheDeletedMessage}", phone.Execute("tap " + AppResources.Yes));
             phone.Execute("tap " + AppResources.OK);
             Assert.Contains("Label \"0\"", phone.Screen());
+            Assert.False(File.Exists(download));
             Assert.DoesNotContain("hello cache", Open(AppResources.Chat));
             SetSwitches(("EnableLocalCacheToggle", false));
         }
