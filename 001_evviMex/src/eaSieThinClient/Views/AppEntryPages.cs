@@ -60,13 +60,14 @@ namespace eaSie.Views
             var chatViewType = typeof(ChatViewPage);
             if (loadedPages.ContainsKey(chatViewType))
             {
-                Page cp = loadedPages[chatViewType];
+                Page cp = ((NavigationPage)loadedPages[chatViewType]).CurrentPage;
                 ChatViewModel cvm = cp.BindingContext as ChatViewModel;
                 if (cvm != null)
                 {
                     cvm.DetachListeners.Execute(this);
                 }
                 loadedPages.Remove(chatViewType);
+                chatViewPage = null;
             }
         }
     }
