@@ -125,6 +125,7 @@ namespace eaSie.Tests
                 Assert.Equal("de", AppResources.Culture.Name);
                 Assert.Contains("alert: Info: Möchten Sie Sprachwiedergabe in der App aktiv haben?", phone.Execute("tap EnableSpeechToggle"));
                 phone.Execute("tap No");
+                Assert.Equal("Anzeige aktivieren?", AppResources.AnalysisViewEnabled);
                 var user = TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings;
                 Assert.Equal("de", TinyIoCContainer.Current.Resolve<IUserSettingsFactory>().ReadUserSettings(user.Name, false).Language);
             }
@@ -160,6 +161,13 @@ namespace eaSie.Tests
             Assert.Contains("Label \"0\"", phone.Screen());
             Assert.False(File.Exists(download));
             Assert.DoesNotContain("hello cache", Open(AppResources.Chat));
+
+            // With nothing stored, delete only clears the downloads and says nothing.
+            Open(AppResources.Settings);
+            phone.Execute("tap DeleteDatabaseButton");
+            var settings = phone.Execute("tap " + AppResources.Yes);
+            Assert.DoesNotContain("alert:", settings);
+            Assert.Contains("Label \"0\"", settings);
             SetSwitches(("EnableLocalCacheToggle", false));
         }
 
@@ -203,6 +211,39 @@ namespace eaSie.Tests
             phone.Execute("tap " + AppResources.OK);
             Assert.Equal("locked", tag.Records.Single().Message);
             phone.Execute("tap ChkReadOnly");
+
+            // The failed write still waits for a tag: clearing another one ends it.
+            phone.Execute("tap ClearNfcTagButton");
+            NfcAntenna.Hold(string.Empty);
+            phone.WaitFor(screen => screen.Contains($"alert: NFC: {AppResources.NfcClearSuccess}"), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            SetSwitches(("EnableNfcToggle", false));
+        }
+
+        [Fact]
+        public void NfcPage_writes_no_empty_text_and_says_when_the_phones_nfc_is_off()
+        {
+            LogIn();
+            SetSwitches(("EnableNfcToggle", true));
+            Open(AppResources.Nfc);
+            phone.Execute("tap WriteNfcTagButton");
+            var tag = NfcAntenna.Hold(string.Empty);
+            Assert.DoesNotContain("alert:", phone.Execute("type NfcText"));
+            Assert.True(tag.IsEmpty);
+
+            Open(AppResources.Settings);
+            NfcAntenna.IsEnabled = false;
+            try
+            {
+                Assert.Contains($"Label NfcErrorLabel \"{AppResources.NfcDisabledLabel}\"", Open(AppResources.Nfc));
+            }
+            finally
+            {
+                NfcAntenna.IsEnabled = true;
+            }
+
+            Open(AppResources.Settings);
+            Assert.Contains("Label NfcErrorLabel \"\"", Open(AppResources.Nfc));
             SetSwitches(("EnableNfcToggle", false));
         }
 
