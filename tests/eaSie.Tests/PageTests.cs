@@ -63,8 +63,7 @@ namespace eaSie.Tests
 
             SetSwitches(("EnableNfcToggle", false), ("EnableAnalysisView", false));
             Assert.Equal(6, MenuItems(phone.Execute("tap menu")).Length);
-            phone.Execute("tap " + AppResources.Logout);
-            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+            LogOut();
         }
 
         [Fact]
@@ -142,6 +141,9 @@ namespace eaSie.Tests
         [Fact]
         public void APP_CACHE_the_settings_page_counts_the_messages_and_delete_empties_the_chat()
         {
+            // After signing in again, as the chat page is made anew then.
+            LogIn();
+            LogOut();
             LogIn();
             SetSwitches(("EnableLocalCacheToggle", true));
             Open(AppResources.Chat);
@@ -292,9 +294,7 @@ namespace eaSie.Tests
         {
             LogIn();
             Assert.Contains("WebView \"Corporate Information", Open(AppResources.Imprint));
-            phone.Execute("tap menu");
-            phone.Execute("tap " + AppResources.Logout);
-            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+            LogOut();
 
             var imprint = Opening("tap ImprintButton", "eaSie_imprint.html");
             Assert.Equal(Resource("eaSie.Resources.Imprint.imprint.html"), File.ReadAllBytes(imprint));
@@ -324,6 +324,12 @@ namespace eaSie.Tests
             phone.Execute($"type 443 {server.BaseAddress.Port}");
             phone.Execute("tap LoginButton");
             return phone.WaitFor(page => page.Contains("toolbar: menu") && page.Contains("chatTextInput"), Timeout);
+        }
+
+        private void LogOut()
+        {
+            Open(AppResources.Logout);
+            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
         }
 
         // Opens the page by its menu item; returns its screen.
