@@ -36,6 +36,7 @@ namespace eaSie.Tests
 
         public async Task DisposeAsync()
         {
+            PageServerFixture.SignOut();
             await EaSieServerHost.StopAsync(BaseAddress);
             await EaSieServerHost.StopAsync(RefusingAddress);
         }
@@ -45,7 +46,7 @@ namespace eaSie.Tests
     [Collection(AppCollection.Name)]
     public class LoginTests : IClassFixture<LoginServerFixture>
     {
-        private const string AddressEntry = "z.B.: eaSie-Server.mydomain.de";
+        private static readonly string AddressEntry = AppResources.EaSieServerPlaceholder;
         private const string PortEntry = "443";
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(90);
         private static readonly Regex Alert = new Regex(@"^alert: .*?\[([^\]]+)\]", RegexOptions.Multiline);

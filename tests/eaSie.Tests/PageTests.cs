@@ -25,7 +25,30 @@ namespace eaSie.Tests
 
         public Uri BaseAddress { get; }
 
-        public void Dispose() => EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+        public void Dispose()
+        {
+            SignOut();
+            EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Signs the app on the phone out from its menu, as the user does, before a test class stops its server: the
+        /// next class signs in to its own, and the app can't sign out from a server that is gone.
+        /// </summary>
+        public static void SignOut()
+        {
+            var phone = new Launcher.Phone();
+            if (phone.Screen().Contains("toolbar: menu"))
+            {
+                phone.Execute("tap menu");
+            }
+
+            if (phone.Screen().StartsWith("== Menu ==", StringComparison.Ordinal))
+            {
+                phone.Execute("tap " + AppResources.Logout);
+                phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), TimeSpan.FromSeconds(30));
+            }
+        }
     }
 
     /// <summary>The menu and the pages it opens, run on the started phone as the user does it from the launcher.</summary>
