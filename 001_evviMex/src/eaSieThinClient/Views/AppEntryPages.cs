@@ -60,8 +60,8 @@ namespace eaSie.Views
             var chatViewType = typeof(ChatViewPage);
             if (loadedPages.ContainsKey(chatViewType))
             {
-                Page cp = ((NavigationPage)loadedPages[chatViewType]).CurrentPage;
-                ChatViewModel cvm = cp.BindingContext as ChatViewModel;
+                Page cp = loadedPages[chatViewType];
+                ChatViewModel cvm = ((cp as NavigationPage)?.RootPage ?? cp).BindingContext as ChatViewModel;
                 if (cvm != null)
                 {
                     cvm.DetachListeners.Execute(this);
