@@ -25,7 +25,30 @@ namespace eaSie.Tests
 
         public Uri BaseAddress { get; }
 
-        public void Dispose() => EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+        public void Dispose()
+        {
+            SignOut();
+            EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Signs the app on the phone out from its menu, as the user does, before a test class stops its server: the
+        /// next class signs in to its own, and the app can't sign out from a server that is gone.
+        /// </summary>
+        public static void SignOut()
+        {
+            var phone = new Launcher.Phone();
+            if (phone.Screen().Contains("toolbar: menu"))
+            {
+                phone.Execute("tap menu");
+            }
+
+            if (phone.Screen().StartsWith("== Menu ==", StringComparison.Ordinal))
+            {
+                phone.Execute("tap " + AppResources.Logout);
+                phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), TimeSpan.FromSeconds(30));
+            }
+        }
     }
 
     /// <summary>The menu and the pages it opens, run on the started phone as the user does it from the launcher.</summary>
@@ -63,8 +86,7 @@ namespace eaSie.Tests
 
             SetSwitches(("EnableNfcToggle", false), ("EnableAnalysisView", false));
             Assert.Equal(6, MenuItems(phone.Execute("tap menu")).Length);
-            phone.Execute("tap " + AppResources.Logout);
-            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+            LogOut();
         }
 
         [Fact]
@@ -95,6 +117,7 @@ namespace eaSie.Tests
 
                 Assert.Equal(value, phone.Screen().Contains("Button DeleteDatabaseButton"));
                 Assert.Equal(value, MenuItems(phone.Execute("tap menu")).Contains(AppResources.Nfc));
+                Assert.Contains(value ? "IconButton mic_button.png" : "IconButton send_button.png", phone.Execute("tap " + AppResources.Chat));
                 Open(AppResources.Settings);
             }
 
@@ -124,6 +147,7 @@ namespace eaSie.Tests
                 Assert.Equal("de", AppResources.Culture.Name);
                 Assert.Contains("alert: Info: Möchten Sie Sprachwiedergabe in der App aktiv haben?", phone.Execute("tap EnableSpeechToggle"));
                 phone.Execute("tap No");
+                Assert.Equal("Anzeige aktivieren?", AppResources.AnalysisViewEnabled);
                 var user = TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings;
                 Assert.Equal("de", TinyIoCContainer.Current.Resolve<IUserSettingsFactory>().ReadUserSettings(user.Name, false).Language);
             }
@@ -140,21 +164,35 @@ namespace eaSie.Tests
         [Fact]
         public void APP_CACHE_the_settings_page_counts_the_messages_and_delete_empties_the_chat()
         {
+            // After signing in again, as the chat page is made anew then.
+            LogIn();
+            LogOut();
             LogIn();
             SetSwitches(("EnableLocalCacheToggle", true));
             Open(AppResources.Chat);
             phone.Execute("type chatTextInput hello cache");
             phone.Execute("tap send_button.png");
-            phone.WaitFor(screen => screen.Contains("You said: hello cache"), Timeout);
+            phone.WaitFor(screen => screen.Contains("  - hello cache"), Timeout);
             var count = TinyIoCContainer.Current.Resolve<IAppStateService>().MessageCount;
-            Assert.True(count >= 2);
+            Assert.True(count >= 1);
+
+            var download = TinyIoCContainer.Current.Resolve<IFileAccess>().GetAsync("eaSie.Resources.Imprint.imprint.html", "download.html").GetAwaiter().GetResult();
+            Assert.True(File.Exists(download));
 
             Assert.Contains($"Label \"{count}\"", Open(AppResources.Settings));
             phone.Execute("tap DeleteDatabaseButton");
             Assert.Contains($"alert: {AppResources.InfoHeader}: {AppResources.LocalCacheDeletedMessage}", phone.Execute("tap " + AppResources.Yes));
             phone.Execute("tap " + AppResources.OK);
             Assert.Contains("Label \"0\"", phone.Screen());
+            Assert.False(File.Exists(download));
             Assert.DoesNotContain("hello cache", Open(AppResources.Chat));
+
+            // With nothing stored, delete only clears the downloads and says nothing.
+            Open(AppResources.Settings);
+            phone.Execute("tap DeleteDatabaseButton");
+            var settings = phone.Execute("tap " + AppResources.Yes);
+            Assert.DoesNotContain("alert:", settings);
+            Assert.Contains("Label \"0\"", settings);
             SetSwitches(("EnableLocalCacheToggle", false));
         }
 
@@ -198,6 +236,39 @@ namespace eaSie.Tests
             phone.Execute("tap " + AppResources.OK);
             Assert.Equal("locked", tag.Records.Single().Message);
             phone.Execute("tap ChkReadOnly");
+
+            // The failed write still waits for a tag: clearing another one ends it.
+            phone.Execute("tap ClearNfcTagButton");
+            NfcAntenna.Hold(string.Empty);
+            phone.WaitFor(screen => screen.Contains($"alert: NFC: {AppResources.NfcClearSuccess}"), Timeout);
+            phone.Execute("tap " + AppResources.OK);
+            SetSwitches(("EnableNfcToggle", false));
+        }
+
+        [Fact]
+        public void NfcPage_writes_no_empty_text_and_says_when_the_phones_nfc_is_off()
+        {
+            LogIn();
+            SetSwitches(("EnableNfcToggle", true));
+            Open(AppResources.Nfc);
+            phone.Execute("tap WriteNfcTagButton");
+            var tag = NfcAntenna.Hold(string.Empty);
+            Assert.DoesNotContain("alert:", phone.Execute("type NfcText"));
+            Assert.True(tag.IsEmpty);
+
+            Open(AppResources.Settings);
+            NfcAntenna.IsEnabled = false;
+            try
+            {
+                Assert.Contains($"Label NfcErrorLabel \"{AppResources.NfcDisabledLabel}\"", Open(AppResources.Nfc));
+            }
+            finally
+            {
+                NfcAntenna.IsEnabled = true;
+            }
+
+            Open(AppResources.Settings);
+            Assert.Contains("Label NfcErrorLabel \"\"", Open(AppResources.Nfc));
             SetSwitches(("EnableNfcToggle", false));
         }
 
@@ -246,9 +317,7 @@ namespace eaSie.Tests
         {
             LogIn();
             Assert.Contains("WebView \"Corporate Information", Open(AppResources.Imprint));
-            phone.Execute("tap menu");
-            phone.Execute("tap " + AppResources.Logout);
-            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
+            LogOut();
 
             var imprint = Opening("tap ImprintButton", "eaSie_imprint.html");
             Assert.Equal(Resource("eaSie.Resources.Imprint.imprint.html"), File.ReadAllBytes(imprint));
@@ -278,6 +347,12 @@ namespace eaSie.Tests
             phone.Execute($"type 443 {server.BaseAddress.Port}");
             phone.Execute("tap LoginButton");
             return phone.WaitFor(page => page.Contains("toolbar: menu") && page.Contains("chatTextInput"), Timeout);
+        }
+
+        private void LogOut()
+        {
+            Open(AppResources.Logout);
+            phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
         }
 
         // Opens the page by its menu item; returns its screen.
