@@ -25,7 +25,11 @@ namespace eaSie.Tests
 
         public async Task InitializeAsync() => BaseAddress = await EaSieServerHost.StartAsync(0);
 
-        public Task DisposeAsync() => EaSieServerHost.StopAsync(BaseAddress);
+        public Task DisposeAsync()
+        {
+            PageServerFixture.SignOut();
+            return EaSieServerHost.StopAsync(BaseAddress);
+        }
     }
 
     /// <summary>

@@ -52,6 +52,7 @@ namespace eaSie.Models
         public static void RemoveUser()
         {
             User = null;
+            DisplayStates.SwitchStateToDefault();
             if (_addedStateChangedEvent)
             {
                 var connectionSrv = DependencyService.Resolve<eaSieAppPlatforms.Interfaces.IConnectionService>();
