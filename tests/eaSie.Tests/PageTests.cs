@@ -197,6 +197,21 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public void Chat_history_shows_again_after_the_next_login_with_the_local_cache_on()
+        {
+            LogIn();
+            SetSwitches(("EnableLocalCacheToggle", true));
+            Open(AppResources.Chat);
+            phone.Execute("type chatTextInput hello history");
+            phone.Execute("tap send_button.png");
+            phone.WaitFor(screen => screen.Contains("You said: hello history"), Timeout);
+            LogOut();
+            LogIn();
+            phone.WaitFor(screen => screen.Contains("  - hello history") && screen.Contains("You said: hello history"), Timeout);
+            SetSwitches(("EnableLocalCacheToggle", false));
+        }
+
+        [Fact]
         public void APP_NFC_WRITE_the_nfc_page_writes_and_clears_tags_and_shows_errors()
         {
             LogIn();
