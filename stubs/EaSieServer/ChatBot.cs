@@ -1,6 +1,7 @@
 // The stand-in for the eaSie backend: its chat bot. Each reply echoes the user's text; words in it ask for more:
 // "buttons" (action buttons: the message's other words, else yes and no), "document" (a text document made from the
-// message), "notify" (the reply is a notification), "link" (a link to the echo page).
+// message), "notify" (the reply is a notification), "link" (a link to the echo page), "later" (the reply comes five
+// seconds later, as the backend's own notifications come when they come).
 using System;
 using System.Linq;
 using System.Security.Cryptography;
@@ -11,13 +12,17 @@ namespace EaSieServer
 {
     public static class ChatBot
     {
-        private static readonly string[] Keywords = { "buttons", "document", "notify", "link" };
+        private static readonly string[] Keywords = { "buttons", "document", "notify", "link", "later" };
+
+        public static TimeSpan Delay(ChatCommand command)
+        {
+            return Words(command.ChatText).Contains("later") ? TimeSpan.FromSeconds(5) : TimeSpan.Zero;
+        }
 
         public static ChatCommandAnswer Reply(ChatSession session, ChatCommand command, Uri baseAddress)
         {
             var text = command.ChatText.Trim();
-            var words = text.Split(new[] { ' ', ',', '.', '!', '?', ';', ':' }, StringSplitOptions.RemoveEmptyEntries)
-                            .Select(w => w.ToLowerInvariant()).ToArray();
+            var words = Words(text);
             var otherWords = words.Where(w => !Keywords.Contains(w)).Distinct().ToArray();
             var chatText = (command.ChatLanguage == "de" ? "Du hast gesagt: " : "You said: ") + text;
 
@@ -61,6 +66,12 @@ namespace EaSieServer
             }
 
             return answer;
+        }
+
+        private static string[] Words(string text)
+        {
+            return text.Split(new[] { ' ', ',', '.', '!', '?', ';', ':' }, StringSplitOptions.RemoveEmptyEntries)
+                       .Select(w => w.ToLowerInvariant()).ToArray();
         }
     }
 }

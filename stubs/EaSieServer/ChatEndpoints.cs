@@ -56,7 +56,16 @@ namespace EaSieServer
                 if (!string.IsNullOrWhiteSpace(command?.ChatText))
                 {
                     var request = context.Request;
-                    session.Answers.Writer.TryWrite(ChatBot.Reply(session, command, new Uri($"{request.Scheme}://{request.Host}{request.PathBase}/")));
+                    var answer = ChatBot.Reply(session, command, new Uri($"{request.Scheme}://{request.Host}{request.PathBase}/"));
+                    var delay = ChatBot.Delay(command);
+                    if (delay == TimeSpan.Zero)
+                    {
+                        session.Answers.Writer.TryWrite(answer);
+                    }
+                    else
+                    {
+                        _ = Task.Delay(delay).ContinueWith(_ => session.Answers.Writer.TryWrite(answer), TaskScheduler.Default);
+                    }
                 }
 
                 return Results.Json(new ChatCommandResult { Id = messageId });

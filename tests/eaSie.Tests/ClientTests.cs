@@ -140,22 +140,26 @@ namespace eaSie.Tests
         }
 
         [Fact]
-        public async Task StreamStoppedByTheCallerEndsWithoutReportingAClosedConnection()
+        public async Task StreamReplacedByANewerOneEndsUnreportedAndOneStoppedByTheCallerIsReported()
         {
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
             var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
-            var alive = new TaskCompletionSource<bool>();
-            var closedReported = false;
-            api.AliveNotificationReceived += (sender, e) => alive.TrySetResult(true);
-            api.SSEConnectionClosed += (sender, e) => closedReported = true;
+            using var alive = new SemaphoreSlim(0);
+            var closedReported = 0;
+            api.AliveNotificationReceived += (sender, e) => alive.Release();
+            api.SSEConnectionClosed += (sender, e) => Interlocked.Increment(ref closedReported);
             var cancellation = new CancellationTokenSource();
 
-            var listening = api.ListenToIncomingMessages(session.Id, cancellation);
-            await alive.Task.WaitAsync(Patience);
+            var replaced = api.ListenToIncomingMessages(session.Id, cancellation);
+            Assert.True(await alive.WaitAsync(Patience));
+            var newer = api.ListenToIncomingMessages(session.Id, cancellation);
+            await replaced.WaitAsync(Patience);
+            Assert.True(await alive.WaitAsync(Patience));
+            Assert.Equal(0, closedReported);
             cancellation.Cancel();
-            await listening.WaitAsync(Patience);
+            await newer.WaitAsync(Patience);
 
-            Assert.False(closedReported);
+            Assert.Equal(1, closedReported);
         }
 
         [Fact]

@@ -108,8 +108,25 @@ namespace eaSie.Tests
         }
 
         [Fact]
-        public void APP_NOTIFY_a_failed_download_is_notified_and_notifications_are_cleared_on_resume()
+        public void APP_NOTIFY_a_bot_notification_in_the_background_and_a_failed_download_are_notified_and_cleared_on_resume()
         {
+            ToggleSetting("EnablePushNotificationToggle");
+            try
+            {
+                phone.Execute("type chatTextInput notify me later");
+                phone.Execute("tap send_button.png");
+                phone.Execute("sleep");
+
+                WaitUntil(() => AndroidPhone.Notifications.FirstOrDefault(notification => notification.Text == "You said: notify me later"));
+                phone.Execute("resume");
+                WaitUntil(() => AndroidPhone.Notifications.Count == 0 ? "cleared" : null);
+                WaitForItem("You said: notify me later");
+            }
+            finally
+            {
+                ToggleSetting("EnablePushNotificationToggle");
+            }
+
             Send("document unreachable");
             EaSieServerHost.CutDownloads(server.BaseAddress, true);
             try
@@ -233,8 +250,9 @@ namespace eaSie.Tests
             }
 
             phone.Execute("sleep");
-            WaitUntil(() => Settings.ConnectionState.IsSseConnected ? null : "paused");
+            WaitUntil(() => Settings.ConnectionState.IsConnectionOnHold ? "paused" : null);
             phone.Execute("resume");
+            WaitUntil(() => Settings.ConnectionState.IsConnectionOnHold ? null : "resumed");
             Send("back again");
         }
 

@@ -31,6 +31,9 @@ public class XamarinApiClient : BaseClient, IXamarinApiClient
     public event EventHandler<ResponseReceivedEventArgs>? ResponseReceived;
     public event EventHandler<SSEConnectionClosedEventArgs>? SSEConnectionClosed;
 
+    // Counts the streams listened to; only the newest one's end is reported.
+    private int streams;
+
     public XamarinApiClient(IHttpHelperFactory httpHelperFactory, ILogger<IXamarinApiClient> log)
         : base(httpHelperFactory, log)
     {
@@ -88,6 +91,7 @@ public class XamarinApiClient : BaseClient, IXamarinApiClient
 
     public async Task ListenToIncomingMessages(Guid chatSessionId, CancellationTokenSource cancellationTokenSource)
     {
+        var stream = Interlocked.Increment(ref streams);
         using var longPollingClient = HttpHelperFactory.GetLongPollingClient<ChatCommandAnswer>(
             answer => ResponseReceived?.Invoke(this, new ResponseReceivedEventArgs(answer)),
             answer => AliveNotificationReceived?.Invoke(this, new ResponseReceivedEventArgs(answer)),
@@ -106,8 +110,8 @@ public class XamarinApiClient : BaseClient, IXamarinApiClient
             _logger?.LogDebug(ex, string.Format(CultureInfo.InvariantCulture, "Message stream of session {0} ended.", chatSessionId));
         }
 
-        // A stream ended by the backend or by a fault is reported; one stopped by the caller is not.
-        if (!cancellationTokenSource.IsCancellationRequested)
+        // A stream ended by the backend, by a fault or by the caller is reported; one a newer stream replaced is not.
+        if (stream == Volatile.Read(ref streams))
         {
             SSEConnectionClosed?.Invoke(this, new SSEConnectionClosedEventArgs(chatSessionId));
         }

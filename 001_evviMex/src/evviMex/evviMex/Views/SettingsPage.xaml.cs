@@ -40,6 +40,7 @@ namespace eaSie.Views
             EnableSpeechRecognitionToggle.Toggled += OnEnableSpeechRecognitionToggleToggled;
             EnableNfcToggle.Toggled += OnEnableNfcToggleToggled;
             SendFeedbackEnabledToggle.Toggled += OnSendFeedbackEnabledToggleToggled;
+            EnablePushNotificationToggle.Toggled += OnEnablePushNotificationToggleToggled;
         }
 
         private void OnLangugagePickerSelectionIndexChanged(object sender, EventArgs e)
@@ -123,6 +124,13 @@ namespace eaSie.Views
         {
             vm.SettingsChanged();
             if (!vm.OnAppearing) { await AskForPermission(SendFeedbackEnabledToggle, AppResources.EnableSendFeedbackQuestion, e.Value); }
+        }
+
+        private async void OnEnablePushNotificationToggleToggled(object sender, ToggledEventArgs e)
+        {
+            vm.SettingsChanged();
+            if (!vm.OnAppearing) { await AskForPermission(EnablePushNotificationToggle, AppResources.EnablePushNotificationQuestion, e.Value); }
+            vm.UpdateNotificationSetting();
         }
 
         protected override void OnAppearing()
