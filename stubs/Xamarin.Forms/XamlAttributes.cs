@@ -1,5 +1,5 @@
-// Part of the stand-in for Xamarin.Forms (NuGet package Xamarin.Forms): the attribute and markup extension interfaces of
-// Xamarin.Forms.Xaml that the app and the XAML loader use.
+// Part of the stand-in for Xamarin.Forms (NuGet package Xamarin.Forms): the XamlCompilation attribute of
+// Xamarin.Forms.Xaml that the app uses.
 using System;
 
 namespace Xamarin.Forms.Xaml
@@ -20,29 +20,5 @@ namespace Xamarin.Forms.Xaml
         }
 
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
-    }
-
-    public interface IMarkupExtension
-    {
-        object ProvideValue(IServiceProvider serviceProvider);
-    }
-
-    public interface IProvideValueTarget
-    {
-        object TargetObject { get; }
-
-        object TargetProperty { get; }
-    }
-
-    public interface IRootObjectProvider
-    {
-        object RootObject { get; }
-    }
-
-    public interface IXamlTypeResolver
-    {
-        Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null);
-
-        bool TryResolve(string qualifiedTypeName, out Type type);
     }
 }

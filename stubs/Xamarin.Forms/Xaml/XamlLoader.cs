@@ -1,7 +1,7 @@
 // Stand-in for the run-time XAML loader of the NuGet package Xamarin.Forms (XAML without XamlC): reads a class's .xaml
 // from its assembly's embedded resources and applies it onto the existing instance: elements, attributes with type
 // conversion, property elements, content properties, collections, resource dictionaries, attached properties, markup
-// extensions, x: directives, x:Name in name scopes, event handlers, styles and setters, deferred templates.
+// extensions, x: directives, x:Name in name scopes, event handlers, deferred templates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -135,7 +135,7 @@ namespace Xamarin.Forms.Xaml
                 var consumedAttributes = new HashSet<string>();
                 var factoryMethod = XamlDirective(element, "FactoryMethod");
                 var argumentsElement = element.Elements().FirstOrDefault(child => IsXamlNamespace(child.Name.NamespaceName) && child.Name.LocalName == "Arguments");
-                var arguments = argumentsElement == null ? new object[0] : argumentsElement.Elements().Select(CreateValue).ToArray();
+                var arguments = argumentsElement == null ? new object[0] : argumentsElement.Elements().Select(CreateObject).ToArray();
                 if (IsTemplateType(type))
                     instance = CreateTemplate(element, type);
                 else if (factoryMethod != null)
@@ -160,15 +160,6 @@ namespace Xamarin.Forms.Xaml
                 var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
                 throw Error(element, innerException.Message, innerException);
             }
-        }
-
-        // An object used as a value: a markup extension written as an element gives what it provides.
-        private object CreateValue(XElement element)
-        {
-            var value = CreateObject(element);
-            if (value is IMarkupExtension extension && !(value is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider(this, ancestors.LastOrDefault(), element));
-            return value;
         }
 
         private static object InvokeFactoryMethod(Type type, string name, object[] arguments)
@@ -238,8 +229,7 @@ namespace Xamarin.Forms.Xaml
 
                 var attributes = element.Attributes().Where(attribute => !attribute.IsNamespaceDeclaration && !IsXamlNamespace(attribute.Name.NamespaceName) && !IsIgnored(attribute.Name.NamespaceName)
                     && (consumedAttributes == null || !consumedAttributes.Contains(attribute.Name.LocalName))).ToList();
-                // A setter's Property decides the type of its Value.
-                foreach (var attribute in attributes.OrderBy(attribute => instance is Setter && attribute.Name.LocalName == "Property" ? 0 : 1))
+                foreach (var attribute in attributes)
                     ApplyAttribute(attribute, instance);
 
                 var content = new List<XElement>();
@@ -308,13 +298,6 @@ namespace Xamarin.Forms.Xaml
                         ConnectEvent(instance, eventInfo, attribute.Value.Trim());
                         return;
                     }
-                }
-
-                var setter = instance as Setter;
-                if (setter != null && dot < 0 && propertyName == "Property")
-                {
-                    setter.Property = ResolveSetterProperty(attribute.Value.Trim(), attribute.Parent);
-                    return;
                 }
 
                 object value = attribute.Value;
@@ -411,7 +394,7 @@ namespace Xamarin.Forms.Xaml
             if (IsCollection(instance.GetType()))
             {
                 foreach (var child in children)
-                    AddToCollection(instance, CreateValue(child), child);
+                    AddToCollection(instance, CreateObject(child), child);
                 return;
             }
             throw Error(children[0], $"{instance.GetType().Name} has no content property and holds no items");
@@ -426,7 +409,7 @@ namespace Xamarin.Forms.Xaml
 
             if (IsCollection(propertyType))
             {
-                var values = children.Select(child => new KeyValuePair<XElement, object>(child, CreateValue(child))).ToList();
+                var values = children.Select(child => new KeyValuePair<XElement, object>(child, CreateObject(child))).ToList();
                 if (values.Count == 1 && propertyType.IsInstanceOfType(values[0].Value))
                 {
                     SetProperty(instance, ownerType, propertyName, values[0].Value, element);
@@ -445,7 +428,7 @@ namespace Xamarin.Forms.Xaml
 
             if (children.Count > 1)
                 throw Error(children[1], $"{propertyName} of {ownerType.Name} takes one value");
-            SetProperty(instance, ownerType, propertyName, CreateValue(children[0]), children[0]);
+            SetProperty(instance, ownerType, propertyName, CreateObject(children[0]), children[0]);
         }
 
         private static bool IsCollection(Type type)
@@ -466,8 +449,6 @@ namespace Xamarin.Forms.Xaml
                 var key = XamlDirective(element, "Key");
                 if (key != null)
                     dictionary.Add(key, value);
-                else if (value is Style style)
-                    dictionary.Add(style);
                 else if (value is ResourceDictionary merged)
                     dictionary.MergedDictionaries.Add(merged);
                 else
@@ -573,11 +554,6 @@ namespace Xamarin.Forms.Xaml
 
         private void SetProperty(object instance, Type ownerType, string name, object value, XElement element)
         {
-            if (instance is Setter styleSetter && name == "Value")
-            {
-                styleSetter.Value = ConvertSetterValue(styleSetter, value, element);
-                return;
-            }
             var property = FindProperty(instance, ownerType, name, out var bindableProperty);
             var bindable = instance as BindableObject;
             if (bindableProperty != null && bindable != null)
@@ -587,18 +563,11 @@ namespace Xamarin.Forms.Xaml
                     bindable.SetBinding(bindableProperty, binding);
                     return;
                 }
-                if (value is DynamicResourceReference dynamicResource)
-                {
-                    SetDynamicResource(bindable, bindableProperty, dynamicResource.Key);
-                    return;
-                }
                 bindable.SetValue(bindableProperty, ConvertValue(value, bindableProperty.ReturnType, ConverterSource(ownerType, name, property), element));
                 return;
             }
             if (property == null)
                 throw new MissingMemberException($"No property, bindable property, or event found for '{name}' on {ownerType.Name}");
-            if (value is DynamicResourceReference reference)
-                value = new DynamicResource(reference.Key);
             var setter = property.GetSetMethod(true);
             if (setter == null)
                 throw new MissingMemberException($"The property '{name}' of {ownerType.Name} cannot be set");
@@ -610,63 +579,6 @@ namespace Xamarin.Forms.Xaml
                     value = ConvertFromString(text, parent.GetGenericArguments()[0], null, element);
             }
             setter.Invoke(instance, new[] { ConvertValue(value, property.PropertyType, property, element) });
-        }
-
-        private static void SetDynamicResource(BindableObject bindable, BindableProperty bindableProperty, string key)
-        {
-            for (var type = bindable.GetType(); type != null; type = type.BaseType)
-            {
-                var method = type.GetMethod("SetDynamicResource", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, new[] { typeof(BindableProperty), typeof(string) }, null);
-                if (method != null)
-                {
-                    method.Invoke(bindable, new object[] { bindableProperty, key });
-                    return;
-                }
-            }
-            throw new MissingMethodException($"{bindable.GetType().Name} takes no dynamic resource");
-        }
-
-        private BindableProperty ResolveSetterProperty(string name, XElement element)
-        {
-            Type targetType = null;
-            for (var index = ancestors.Count - 1; index >= 0 && targetType == null; index--)
-            {
-                if (ancestors[index] is Style style)
-                    targetType = style.TargetType;
-                else
-                    targetType = FindClrProperty(ancestors[index].GetType(), "TargetType")?.GetValue(ancestors[index]) as Type;
-            }
-            var ownerType = targetType;
-            var propertyName = name;
-            var dot = name.LastIndexOf('.');
-            if (dot > 0)
-            {
-                var typeName = name.Substring(0, dot);
-                var colon = typeName.IndexOf(':');
-                var typeNamespace = colon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(typeName.Substring(0, colon));
-                ownerType = ResolveType(typeNamespace + typeName.Substring(colon + 1), null, element);
-                propertyName = name.Substring(dot + 1);
-            }
-            if (ownerType == null)
-                throw new InvalidOperationException($"Setter Property=\"{name}\" needs a Style with a TargetType");
-            for (var type = ownerType; type != null; type = type.BaseType)
-            {
-                var field = type.GetField(propertyName + "Property", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly);
-                if (field != null && typeof(BindableProperty).IsAssignableFrom(field.FieldType))
-                    return (BindableProperty)field.GetValue(null);
-            }
-            throw new MissingMemberException($"No bindable property {propertyName} on {ownerType.Name}");
-        }
-
-        private object ConvertSetterValue(Setter setter, object value, XElement element)
-        {
-            if (value is DynamicResourceReference reference)
-                return new DynamicResource(reference.Key);
-            if (setter.Property == null || value is BindingBase || value is DynamicResource)
-                return value;
-            var declaringType = setter.Property.DeclaringType;
-            var declaringProperty = declaringType == null ? null : FindClrProperty(declaringType, setter.Property.PropertyName);
-            return ConvertValue(value, setter.Property.ReturnType, declaringType == null ? null : ConverterSource(declaringType, setter.Property.PropertyName, declaringProperty), element);
         }
 
         // ---- Values and conversions ----
@@ -828,9 +740,6 @@ namespace Xamarin.Forms.Xaml
                     case "StaticResource":
                     case "StaticResourceExtension":
                         return FindStaticResource(Argument("Key"), target);
-                    case "DynamicResource":
-                    case "DynamicResourceExtension":
-                        return new DynamicResourceReference(Argument("Key"));
                 }
             }
 
@@ -854,8 +763,6 @@ namespace Xamarin.Forms.Xaml
             // {Binding} without a path binds to the binding context itself, as its path "." says.
             if (instance is Binding binding && binding.Path == null)
                 binding.Path = ".";
-            if (instance is IMarkupExtension extension && !(instance is BindingBase))
-                return extension.ProvideValue(new XamlServiceProvider(this, target, scope));
             return instance;
         }
 
@@ -863,7 +770,7 @@ namespace Xamarin.Forms.Xaml
         {
             var property = FindClrProperty(instance.GetType(), name)
                 ?? throw new MissingMemberException($"{instance.GetType().Name} has no property {name}");
-            property.SetValue(instance, ConvertValue(value is DynamicResourceReference reference ? new DynamicResource(reference.Key) : value, property.PropertyType, property, scope));
+            property.SetValue(instance, ConvertValue(value, property.PropertyType, property, scope));
         }
 
         private object ProvideStatic(string member, XElement scope)
@@ -975,61 +882,6 @@ namespace Xamarin.Forms.Xaml
             if (type == null)
                 throw new TypeLoadException($"Type {localName} not found in xmlns {namespaceUri}");
             return arguments.Length > 0 ? type.MakeGenericType(arguments) : type;
-        }
-
-        // {DynamicResource key} until it meets its property: SetDynamicResource on a bindable property, a DynamicResource elsewhere.
-        private sealed class DynamicResourceReference
-        {
-            public DynamicResourceReference(string key)
-            {
-                Key = key;
-            }
-
-            public string Key { get; }
-        }
-
-        // What a markup extension of the app may ask for: the object it sets, the root object, the types of the file.
-        private sealed class XamlServiceProvider : IServiceProvider, IProvideValueTarget, IRootObjectProvider, IXamlTypeResolver
-        {
-            private readonly XamlLoader loader;
-            private readonly XElement scope;
-
-            public XamlServiceProvider(XamlLoader loader, object targetObject, XElement scope)
-            {
-                this.loader = loader;
-                this.scope = scope;
-                TargetObject = targetObject;
-            }
-
-            public object TargetObject { get; }
-
-            public object TargetProperty => null;
-
-            public object RootObject => loader.root;
-
-            public object GetService(Type serviceType)
-            {
-                return serviceType.IsInstanceOfType(this) ? this : null;
-            }
-
-            public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null)
-            {
-                return loader.ResolveTypeName(qualifiedTypeName, scope);
-            }
-
-            public bool TryResolve(string qualifiedTypeName, out Type type)
-            {
-                try
-                {
-                    type = Resolve(qualifiedTypeName);
-                    return true;
-                }
-                catch (Exception exception) when (exception is TypeLoadException || exception is XmlException)
-                {
-                    type = null;
-                    return false;
-                }
-            }
         }
     }
 }
