@@ -107,6 +107,13 @@ namespace Xamarin.Forms.Xaml
             return new XamlParseException($"{fileName}: {what}: {message}", node as IXmlLineInfo, innerException);
         }
 
+        // An exception thrown while applying a node, reported at the node (for a reflected call, the exception it threw).
+        private XamlParseException Wrap(XObject node, Exception exception)
+        {
+            var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
+            return Error(node, innerException.Message, innerException);
+        }
+
         private static bool IsXamlNamespace(string namespaceUri)
         {
             return namespaceUri == Xaml2009NamespaceUri || namespaceUri == Xaml2006NamespaceUri;
@@ -136,7 +143,8 @@ namespace Xamarin.Forms.Xaml
                 var factoryMethod = XamlDirective(element, "FactoryMethod");
                 var argumentsElement = element.Elements().FirstOrDefault(child => IsXamlNamespace(child.Name.NamespaceName) && child.Name.LocalName == "Arguments");
                 var arguments = argumentsElement == null ? new object[0] : argumentsElement.Elements().Select(CreateObject).ToArray();
-                if (IsTemplateType(type))
+                var isTemplate = IsTemplateType(type);
+                if (isTemplate)
                     instance = CreateTemplate(element, type);
                 else if (factoryMethod != null)
                     instance = InvokeFactoryMethod(type, factoryMethod, arguments);
@@ -148,17 +156,12 @@ namespace Xamarin.Forms.Xaml
                     instance = InvokeConstructorFromAttributes(type, element, consumedAttributes);
 
                 // A template's content element is loaded each time the template is realised.
-                Fill(element, instance, !IsTemplateType(type), consumedAttributes);
+                Fill(element, instance, !isTemplate, consumedAttributes);
                 return instance;
             }
-            catch (XamlParseException)
+            catch (Exception exception) when (!(exception is XamlParseException))
             {
-                throw;
-            }
-            catch (Exception exception)
-            {
-                var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
-                throw Error(element, innerException.Message, innerException);
+                throw Wrap(element, exception);
             }
         }
 
@@ -307,14 +310,9 @@ namespace Xamarin.Forms.Xaml
                     value = attribute.Value.Substring(2);
                 SetProperty(instance, ownerType, propertyName, value, attribute.Parent);
             }
-            catch (XamlParseException)
+            catch (Exception exception) when (!(exception is XamlParseException))
             {
-                throw;
-            }
-            catch (Exception exception)
-            {
-                var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
-                throw Error(attribute, innerException.Message, innerException);
+                throw Wrap(attribute, exception);
             }
         }
 
@@ -371,14 +369,9 @@ namespace Xamarin.Forms.Xaml
                 }
                 SetOrAddChildren(instance, ownerType, propertyName, children, element);
             }
-            catch (XamlParseException)
+            catch (Exception exception) when (!(exception is XamlParseException))
             {
-                throw;
-            }
-            catch (Exception exception)
-            {
-                var innerException = exception is TargetInvocationException invocation && invocation.InnerException != null ? invocation.InnerException : exception;
-                throw Error(element, innerException.Message, innerException);
+                throw Wrap(element, exception);
             }
         }
 
@@ -474,13 +467,7 @@ namespace Xamarin.Forms.Xaml
 
         private static string ContentPropertyName(Type type)
         {
-            for (var current = type; current != null; current = current.BaseType)
-            {
-                var attribute = current.GetCustomAttributes(false).FirstOrDefault(candidate => candidate.GetType().Name == "ContentPropertyAttribute");
-                if (attribute != null)
-                    return (string)attribute.GetType().GetProperty("Name").GetValue(attribute);
-            }
-            return null;
+            return type.GetCustomAttribute<ContentPropertyAttribute>(true)?.Name;
         }
 
         // ---- Templates: content loaded again each time the template is realised, in its own name scope ----
@@ -492,9 +479,7 @@ namespace Xamarin.Forms.Xaml
 
         private static ConstructorInfo FindTemplateConstructor(Type type)
         {
-            if (!typeof(BindableObject).Assembly.GetType("Xamarin.Forms.ElementTemplate", false)?.IsAssignableFrom(type) ?? type.Name != "DataTemplate" && type.Name != "ControlTemplate")
-                return null;
-            return type.GetConstructor(new[] { typeof(Func<object>) });
+            return typeof(ElementTemplate).IsAssignableFrom(type) ? type.GetConstructor(new[] { typeof(Func<object>) }) : null;
         }
 
         private object CreateTemplate(XElement element, Type type)
@@ -811,13 +796,9 @@ namespace Xamarin.Forms.Xaml
             }
             // Then the parents of the outermost one, and the application's resources.
             var outermost = ancestors.Count > 0 ? ancestors[0] : target;
-            for (var element = (outermost as Element)?.Parent; element != null; element = element.Parent)
-            {
-                if (TryGetResource(element, key, out var value))
-                    return value;
-            }
-            if (Application.Current != null && TryGetResource(Application.Current, key, out var applicationValue))
-                return applicationValue;
+            var start = (outermost as Element)?.Parent ?? Application.Current;
+            if (start != null && start.TryGetResource(key, out var treeValue))
+                return treeValue;
             throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
 
