@@ -32,7 +32,7 @@ namespace Xamarin.Forms
 
         private BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
             ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
-            CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator, bool isAttached)
+            CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator)
         {
             if (string.IsNullOrEmpty(propertyName))
                 throw new ArgumentNullException(nameof(propertyName));
@@ -50,7 +50,6 @@ namespace Xamarin.Forms
             PropertyChanging = propertyChanging;
             CoerceValue = coerceValue;
             DefaultValueCreator = defaultValueCreator;
-            IsAttached = isAttached;
         }
 
         public string PropertyName { get; }
@@ -62,10 +61,6 @@ namespace Xamarin.Forms
         public object DefaultValue { get; }
 
         public BindingMode DefaultBindingMode { get; }
-
-        public bool IsReadOnly => false;
-
-        internal bool IsAttached { get; }
 
         internal ValidateValueDelegate ValidateValue { get; }
 
@@ -83,7 +78,7 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator, false);
+                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue,
@@ -92,7 +87,7 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true);
+                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
         }
 
         public override string ToString() => $"{DeclaringType.Name}.{PropertyName}";
@@ -289,8 +284,6 @@ namespace Xamarin.Forms
                     slot.Expression.Apply();
             }
         }
-
-        internal void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
         [Flags]
         internal enum SetValueFlags

@@ -90,11 +90,6 @@ namespace Xamarin.Forms
             SetDynamicResource(property, key, ValuePriority.Local);
         }
 
-        public void RemoveDynamicResource(BindableProperty property)
-        {
-            SetDynamicResourceKey(property, null, ValuePriority.Local);
-        }
-
         internal void SetDynamicResource(BindableProperty property, string key, ValuePriority priority)
         {
             SetDynamicResourceKey(property, key, priority);
@@ -423,8 +418,6 @@ namespace Xamarin.Forms
 
         public bool ApplyToDerivedTypes { get; set; }
 
-        public bool CanCascade { get; set; }
-
         internal void Apply(BindableObject target, ValuePriority priority)
         {
             BasedOn?.Apply(target, priority);
@@ -446,8 +439,6 @@ namespace Xamarin.Forms
         public BindableProperty Property { get; set; }
 
         public object Value { get; set; }
-
-        public string TargetName { get; set; }
 
         internal void Apply(BindableObject target, ValuePriority priority)
         {

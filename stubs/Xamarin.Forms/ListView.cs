@@ -268,12 +268,9 @@ namespace Xamarin.Forms
             set => SetValue(RefreshCommandProperty, value);
         }
 
-        // The item the list was last asked to scroll to.
-        public object ScrolledToItem { get; private set; }
-
+        // Nothing is drawn: there is nothing to scroll.
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {
-            ScrolledToItem = item;
         }
 
         // The user tapped the row at that index: it becomes the selected item (unless selection is off), then ItemTapped
