@@ -183,15 +183,6 @@ namespace Xamarin.Forms
             bindable.SetValueCore(BindingContextProperty, value, ValuePriority.Inherited, SetValueFlags.None);
         }
 
-        protected void ApplyBindings()
-        {
-            foreach (var slot in SnapshotSlots())
-            {
-                if (slot.Expression != null && slot.Expression.DependsOnBindingContext)
-                    slot.Expression.Apply();
-            }
-        }
-
         protected virtual void OnBindingContextChanged()
         {
             BindingContextChanged?.Invoke(this, EventArgs.Empty);
@@ -345,7 +336,7 @@ namespace Xamarin.Forms
 
         private void BindingContextChangedCore()
         {
-            ApplyBindings();
+            ReapplyBindings(expression => expression.DependsOnBindingContext);
             OnBindingContextChanged();
         }
 

@@ -178,12 +178,7 @@ namespace Xamarin.Forms
                     PushToSource(root, target.GetValue(property));
                 return;
             }
-            if (Mode == BindingMode.OneTime)
-            {
-                ApplyToTarget(root, found, false);
-                return;
-            }
-            ApplyToTarget(root, found, true);
+            ApplyToTarget(root, found, Mode != BindingMode.OneTime);
         }
 
         public void Unapply()

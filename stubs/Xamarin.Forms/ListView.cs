@@ -284,7 +284,7 @@ namespace Xamarin.Forms
                 if (Equals(SelectedItem, item))
                     OnSelectedItemChanged(item);
                 else
-                    SetValueCore(SelectedItemProperty, item, ValuePriority.Local, SetValueFlags.ClearOneWayBindings | SetValueFlags.ClearDynamicResource);
+                    SetValue(SelectedItemProperty, item);
             }
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
         }
