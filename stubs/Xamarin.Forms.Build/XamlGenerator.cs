@@ -66,11 +66,6 @@ namespace Xamarin.Forms.Build
             options.TryGetValue("build_metadata.AdditionalFiles.XamlRelativePath", out var relativePath);
             if (string.IsNullOrEmpty(relativePath))
                 relativePath = System.IO.Path.GetFileName(file.Path);
-            if (string.IsNullOrEmpty(resourceId))
-            {
-                options.TryGetValue("build_property.RootNamespace", out var rootNamespace);
-                resourceId = (string.IsNullOrEmpty(rootNamespace) ? "" : rootNamespace + ".") + relativePath.Replace('\\', '.').Replace('/', '.');
-            }
             return new XamlFile
             {
                 Path = file.Path,
@@ -103,7 +98,7 @@ namespace Xamarin.Forms.Build
             }
 
             var root = document.Root;
-            var classAttribute = root.Attribute(XName.Get("Class", Xaml2009NamespaceUri)) ?? root.Attribute(XName.Get("Class", Xaml2006NamespaceUri));
+            var classAttribute = XamlAttribute(root, "Class");
             if (classAttribute == null)
                 return;
 
@@ -154,23 +149,16 @@ namespace Xamarin.Forms.Build
 
         private static void CollectNames(SourceProductionContext context, XamlFile file, Compilation compilation, XElement element, List<NamedField> fields)
         {
-            if (element.Name.LocalName.Contains("."))
+            if (element.Name.LocalName.Contains(".") || IsXamlNamespace(element.Name.NamespaceName))
             {
-                // A property element: its children are objects.
-                foreach (var child in element.Elements())
-                    CollectNames(context, file, compilation, child, fields);
-                return;
-            }
-            if (IsXamlNamespace(element.Name.NamespaceName))
-            {
-                // x:Arguments and the primitives hold objects, but no names of their own.
+                // A property element, x:Arguments and the primitives hold objects, but no names of their own.
                 foreach (var child in element.Elements())
                     CollectNames(context, file, compilation, child, fields);
                 return;
             }
 
             var typeSymbol = ResolveType(compilation, element, element.Name, element.Attribute(XName.Get("TypeArguments", Xaml2009NamespaceUri))?.Value);
-            var nameAttribute = element.Attribute(XName.Get("Name", Xaml2009NamespaceUri)) ?? element.Attribute(XName.Get("Name", Xaml2006NamespaceUri));
+            var nameAttribute = XamlAttribute(element, "Name");
             if (nameAttribute != null)
             {
                 string typeName;
@@ -182,7 +170,7 @@ namespace Xamarin.Forms.Build
                     var lineInfo = (IXmlLineInfo)element;
                     context.ReportDiagnostic(Diagnostic.Create(UnknownType, FileLocation(file, lineInfo.LineNumber, lineInfo.LinePosition), file.RelativePath, element.Name.LocalName, nameAttribute.Value));
                 }
-                var modifierAttribute = element.Attribute(XName.Get("FieldModifier", Xaml2009NamespaceUri)) ?? element.Attribute(XName.Get("FieldModifier", Xaml2006NamespaceUri));
+                var modifierAttribute = XamlAttribute(element, "FieldModifier");
                 fields.Add(new NamedField { Name = nameAttribute.Value, TypeName = typeName, Modifier = FieldModifier(modifierAttribute?.Value) });
             }
 
@@ -196,6 +184,12 @@ namespace Xamarin.Forms.Build
         private static bool IsXamlNamespace(string namespaceUri)
         {
             return namespaceUri == Xaml2009NamespaceUri || namespaceUri == Xaml2006NamespaceUri;
+        }
+
+        // An x: attribute of either XAML namespace, the 2009 one first.
+        private static XAttribute XamlAttribute(XElement element, string name)
+        {
+            return element.Attribute(XName.Get(name, Xaml2009NamespaceUri)) ?? element.Attribute(XName.Get(name, Xaml2006NamespaceUri));
         }
 
         private static bool IsTemplate(INamedTypeSymbol type)
