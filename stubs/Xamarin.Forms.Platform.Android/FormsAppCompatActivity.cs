@@ -10,7 +10,6 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : AppCompatActivity
     {
         private Application application;
-        private LifecycleState previousState;
         private LifecycleState currentState;
 
         private enum LifecycleState
@@ -93,7 +92,7 @@ namespace Xamarin.Forms.Platform.Android
         // The application starts when the activity first starts, sleeps when it is stopped and resumes when it restarts.
         private void SetState(LifecycleState state)
         {
-            previousState = currentState;
+            var previousState = currentState;
             currentState = state;
             if (application == null)
             {
@@ -119,7 +118,6 @@ namespace Xamarin.Forms.Platform.Android
 namespace Xamarin.Forms
 {
     using System;
-    using System.Linq;
     using global::Android.Content;
     using global::Android.OS;
 
@@ -133,7 +131,7 @@ namespace Xamarin.Forms
         {
             Device.RuntimePlatform = Device.Android;
             Device.MainThreadContext = System.Threading.SynchronizationContext.Current;
-            Platform.Android.Platform.RegisterRenderers(AppDomain.CurrentDomain.GetAssemblies().Append(activity.GetType().Assembly).Distinct());
+            Platform.Android.Platform.RegisterRenderers(AppDomain.CurrentDomain.GetAssemblies());
         }
     }
 }
