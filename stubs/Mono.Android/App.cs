@@ -86,8 +86,6 @@ namespace Android.App
 
         internal Intent ResultData { get; private set; }
 
-        internal bool IsResumed { get; set; }
-
         public void SetContentView(int layoutResId) => ContentView = layoutResId;
 
         public void SetContentView(Android.Views.View view) => ContentView = view;
@@ -103,8 +101,6 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivity(this, intent, requestCode);
 
         public void Finish() => Phone.Finish(this);
-
-        public void RunOnUiThread(Action action) => Phone.Post(action);
 
         public virtual void OnBackPressed() => Finish();
 
@@ -292,7 +288,10 @@ namespace Android.App
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
 
-        public void CreateNotificationChannel(NotificationChannel channel) => Phone.CreateNotificationChannel(channel);
+        /// <summary>The phone keeps no channel settings: every channel shows its notifications.</summary>
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
 
         public void Notify(int id, Notification notification) => Phone.ShowNotification(id, notification);
 
@@ -313,19 +312,13 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        private readonly Context context;
-
-        private PendingIntent(Context context, Intent intent)
+        private PendingIntent(Intent intent)
         {
-            this.context = context;
             Intent = intent;
         }
 
         public Intent Intent { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
-
-        /// <summary>What tapping the notification does: starts the intent's activity.</summary>
-        public void Send() => Phone.StartActivity(context, Intent, -1);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
     }
 }

@@ -20,17 +20,11 @@ namespace Android.Content
 
         public Res.Resources Resources => Res.Resources.Instance;
 
-        public Context ApplicationContext => Phone.Application;
-
         /// <summary>The app's private files: &lt;app folder&gt;/files.</summary>
         public Java.IO.File FilesDir => Folder("files");
 
-        public Java.IO.File CacheDir => Folder("cache");
-
         /// <summary>The app's folder on the shared storage: &lt;app folder&gt;/external/files[/type].</summary>
         public Java.IO.File GetExternalFilesDir(string type) => Folder(string.IsNullOrEmpty(type) ? Path.Combine("external", "files") : Path.Combine("external", "files", type));
-
-        public Java.IO.File GetDir(string name, FileCreationMode mode) => Folder("app_" + name);
 
         public Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
 
@@ -44,11 +38,6 @@ namespace Android.Content
             Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }
-    }
-
-    public enum FileCreationMode
-    {
-        Private = 0,
     }
 
     [Flags]

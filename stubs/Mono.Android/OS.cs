@@ -1,5 +1,5 @@
 // Stand-in for Android.OS of Mono.Android: Bundle (the key-value store of states and intent extras), Build.VERSION,
-// Environment's directory names, and the main thread's Looper and Handler.
+// Environment's directory names, and the main thread's Looper.
 namespace Android.OS
 {
     using System;
@@ -10,8 +10,6 @@ namespace Android.OS
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-        public ICollection<string> KeySet() => values.Keys;
 
         public bool ContainsKey(string key) => values.ContainsKey(key);
 
@@ -149,30 +147,6 @@ namespace Android.OS
             }
 
             public override SynchronizationContext CreateCopy() => this;
-        }
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        private readonly Looper looper;
-
-        public Handler(Looper looper)
-        {
-            this.looper = looper;
-        }
-
-        public Looper Looper => looper;
-
-        public bool Post(Action action)
-        {
-            looper.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => looper.Post(action));
-            return true;
         }
     }
 }

@@ -1,8 +1,8 @@
 // Not part of Mono.Android: the phone itself, which the Android stand-in runs on and the launcher (stubs/Launcher)
 // drives. It installs and starts an app as Android does (its Application, then its main launcher activity), runs the
 // activities' lifecycle on the main thread, resolves intents, answers speech recognition with what the microphone
-// hears, asks the user for permissions, and keeps what the app showed: notifications, spoken text, toasts, and the
-// URIs, files and settings it opened. Everything is printed on the terminal as well.
+// hears, asks the user for permissions, and keeps what the app showed: notifications, spoken text, and the URIs,
+// files and settings it opened. Everything is printed on the terminal as well.
 namespace Android.StandIn
 {
     using System;
@@ -34,13 +34,11 @@ namespace Android.StandIn
         private static readonly List<Activity> stack = new List<Activity>();
         private static readonly Dictionary<Activity, ActivityState> states = new Dictionary<Activity, ActivityState>();
         private static readonly Dictionary<Activity, (Activity Caller, int RequestCode)> resultTargets = new Dictionary<Activity, (Activity, int)>();
-        private static readonly List<SpeechRequest> pendingRequests = new List<SpeechRequest>();
+        private static readonly List<(Activity Activity, int RequestCode)> pendingRequests = new List<(Activity, int)>();
         private static readonly Queue<string> heardSpeech = new Queue<string>();
         private static readonly List<Notification> notifications = new List<Notification>();
-        private static readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
         private static readonly List<string> spoken = new List<string>();
         private static readonly List<string> opened = new List<string>();
-        private static readonly List<string> toasts = new List<string>();
         private static readonly List<Exception> crashes = new List<Exception>();
         private static HashSet<string> declaredPermissions;
         private static string packageName;
@@ -74,7 +72,7 @@ namespace Android.StandIn
 
         public static string VersionCode { get; private set; } = "1";
 
-        /// <summary>The app's folder: &lt;UserDataFolder&gt;/&lt;PackageName&gt;; Context.FilesDir, CacheDir and the external files lie in it.</summary>
+        /// <summary>The app's folder: &lt;UserDataFolder&gt;/&lt;PackageName&gt;; Context.FilesDir, the cache folder and the external files lie in it.</summary>
         public static string AppFolder => Path.Combine(UserDataFolder, PackageName);
 
         /// <summary>The installed app's assembly.</summary>
@@ -90,17 +88,6 @@ namespace Android.StandIn
                 lock (Gate)
                 {
                     return stack.LastOrDefault();
-                }
-            }
-        }
-
-        public static IReadOnlyList<Activity> Activities
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    return stack.ToArray();
                 }
             }
         }
@@ -136,25 +123,8 @@ namespace Android.StandIn
         /// <summary>What the phone opened for the app: URIs, files, settings screens.</summary>
         public static IReadOnlyList<string> Opened => Snapshot(opened);
 
-        public static IReadOnlyList<string> Toasts => Snapshot(toasts);
-
         /// <summary>The exceptions that would have crashed the app.</summary>
         public static IReadOnlyList<Exception> Crashes => Snapshot(crashes);
-
-        /// <summary>The speech recognitions an activity started and that wait for the microphone.</summary>
-        public static IReadOnlyList<SpeechRequest> PendingSpeechRequests => Snapshot(pendingRequests);
-
-        /// <summary>What the microphone heard and no recognition has taken yet.</summary>
-        public static IReadOnlyList<string> HeardSpeech
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    return heardSpeech.ToArray();
-                }
-            }
-        }
 
         public static void Print(string line) => Terminal?.WriteLine("[phone] " + line);
 
@@ -201,9 +171,6 @@ namespace Android.StandIn
 
             return result;
         }
-
-        /// <summary>Waits until the main thread has nothing left to do; false on timeout.</summary>
-        public static bool WaitForIdle(TimeSpan timeout) => WaitUntil(() => true, timeout);
 
         /// <summary>Waits until the main thread is idle and the condition holds; false on timeout.</summary>
         public static bool WaitUntil(Func<bool> condition, TimeSpan timeout)
@@ -263,30 +230,6 @@ namespace Android.StandIn
             });
         }
 
-        /// <summary>Forgets the app and all it showed, as a phone whose app was force-stopped and data kept.</summary>
-        public static void Reset()
-        {
-            lock (Gate)
-            {
-                stack.Clear();
-                states.Clear();
-                resultTargets.Clear();
-                pendingRequests.Clear();
-                heardSpeech.Clear();
-                notifications.Clear();
-                channels.Clear();
-                spoken.Clear();
-                opened.Clear();
-                toasts.Clear();
-                crashes.Clear();
-            }
-
-            Application = null;
-            App = null;
-            packageName = null;
-            declaredPermissions = null;
-        }
-
         /// <summary>The user switches to another app: the current activity is paused and stopped.</summary>
         public static void GoToBackground() => Run(() =>
         {
@@ -316,38 +259,20 @@ namespace Android.StandIn
         /// </summary>
         public static void Hear(string text)
         {
-            SpeechRequest request;
+            (Activity Activity, int RequestCode) request;
             lock (Gate)
             {
-                request = pendingRequests.FirstOrDefault();
-                if (request == null)
+                if (pendingRequests.Count == 0)
                 {
                     heardSpeech.Enqueue(text);
                     return;
                 }
 
+                request = pendingRequests[0];
                 pendingRequests.RemoveAt(0);
             }
 
             Answer(request, text);
-        }
-
-        /// <summary>The user taps a notification: its content intent starts, and an auto-cancel notification goes.</summary>
-        public static bool TapNotification(int id)
-        {
-            var notification = Notifications.LastOrDefault(shown => shown.Id == id);
-            if (notification == null)
-            {
-                return false;
-            }
-
-            if (notification.AutoCancel)
-            {
-                CancelNotification(id);
-            }
-
-            notification.ContentIntent?.Send();
-            return true;
         }
 
         /// <summary>The phone opens something for the app (a browser, a file viewer, a settings screen).</summary>
@@ -396,7 +321,7 @@ namespace Android.StandIn
             }
             else if (intent.Action == RecognizerIntent.ActionRecognizeSpeech && caller is Activity activity)
             {
-                var request = new SpeechRequest(activity, requestCode, intent);
+                var request = (activity, requestCode);
                 string heard = null;
                 lock (Gate)
                 {
@@ -465,14 +390,6 @@ namespace Android.StandIn
             _ => null,
         };
 
-        internal static void CreateNotificationChannel(NotificationChannel channel)
-        {
-            lock (Gate)
-            {
-                channels[channel.Id] = channel;
-            }
-        }
-
         internal static void ShowNotification(int id, Notification notification)
         {
             if (!NotificationsEnabled)
@@ -510,12 +427,6 @@ namespace Android.StandIn
         {
             Add(spoken, text);
             Print($"says ({locale.ToLanguageTag()}): {text}");
-        }
-
-        internal static void ShowToast(string text)
-        {
-            Add(toasts, text);
-            Print("toast: " + text);
         }
 
         internal static void ReportCrash(Exception ex)
@@ -707,7 +618,7 @@ namespace Android.StandIn
                 && (filter.DataMimeType == null || filter.DataMimeType == intent.Type)));
         }
 
-        private static void Answer(SpeechRequest request, string text)
+        private static void Answer((Activity Activity, int RequestCode) request, string text)
         {
             Print("hears: " + text);
             var data = new Intent().PutStringArrayListExtra(RecognizerIntent.ExtraResults, string.IsNullOrEmpty(text) ? new List<string>() : new List<string> { text });
@@ -776,22 +687,5 @@ namespace Android.StandIn
                 return list.ToArray();
             }
         }
-    }
-
-    /// <summary>A speech recognition an activity started for a result.</summary>
-    public sealed class SpeechRequest
-    {
-        internal SpeechRequest(Activity activity, int requestCode, Intent intent)
-        {
-            Activity = activity;
-            RequestCode = requestCode;
-            Intent = intent;
-        }
-
-        public Activity Activity { get; }
-
-        public int RequestCode { get; }
-
-        public Intent Intent { get; }
     }
 }

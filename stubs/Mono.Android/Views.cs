@@ -1,6 +1,6 @@
 // Stand-in for Android.Views, Android.Views.InputMethods, Android.Widget, Android.Graphics, Android.Webkit and
 // Android.Hardware.Lights of Mono.Android: views that keep their state (nothing is drawn), layouts inflated from the
-// app's layout files, touch events, the soft keyboard, Toast on the terminal, text measured with a plain font model.
+// app's layout files, touch events, the soft keyboard, text measured with a plain font model.
 namespace Android.Views
 {
     using System;
@@ -142,8 +142,6 @@ namespace Android.Views.InputMethods
     {
         internal static readonly InputMethodManager Instance = new InputMethodManager();
 
-        public bool IsActive => Phone.KeyboardShown;
-
         /// <summary>Hides the soft keyboard; true when it was shown.</summary>
         public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
         {
@@ -235,26 +233,6 @@ namespace Android.Widget
         public void SetTextSize(ComplexUnitType unit, float size) =>
             Paint.TextSize = unit == ComplexUnitType.Px ? size : size * Phone.Display.Density;
     }
-
-    public enum ToastLength
-    {
-        Short = 0,
-        Long = 1,
-    }
-
-    public class Toast : Java.Lang.Object
-    {
-        private readonly string text;
-
-        private Toast(string text)
-        {
-            this.text = text;
-        }
-
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-
-        public void Show() => Phone.ShowToast(text);
-    }
 }
 
 namespace Android.Webkit
@@ -279,21 +257,13 @@ namespace Android.Webkit
 
         public WebSettings Settings { get; } = new WebSettings();
 
-        /// <summary>The address or base address of what the view shows.</summary>
+        /// <summary>The address of what the view shows.</summary>
         public string Url { get; private set; }
-
-        public string Data { get; private set; }
 
         public void LoadUrl(string url)
         {
             Url = url;
             Phone.Print("web view loads " + url);
-        }
-
-        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
-        {
-            Url = baseUrl;
-            Data = data;
         }
     }
 }

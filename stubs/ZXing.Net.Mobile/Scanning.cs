@@ -55,18 +55,6 @@ namespace ZXing.Net.Mobile.Android
         public const int MaxReads = 10;
         private static readonly List<Scanner> scanners = new List<Scanner>();
 
-        /// <summary>Whether a scanner looks through the camera now.</summary>
-        public static bool IsScanning
-        {
-            get
-            {
-                lock (scanners)
-                {
-                    return scanners.Count > 0;
-                }
-            }
-        }
-
         /// <summary>A scanner starts looking through the camera; disposing the handle stops it.</summary>
         public static IDisposable Attach(MobileBarcodeScanningOptions options, Action<Result> onResult)
         {
