@@ -51,7 +51,7 @@ namespace Launcher
         public string Start()
         {
             AndroidPhone.Launch(typeof(eaSie.Droid.MainApplication).Assembly);
-            return WaitFor(screen => Application.Current?.MainPage != null && AndroidPhone.CurrentActivity is FormsAppCompatActivity, TimeSpan.FromSeconds(30));
+            return WaitFor(_ => IsAppShown(), TimeSpan.FromSeconds(30));
         }
 
         /// <summary>Carries out one command line and returns the screen once the app is idle again.</summary>

@@ -32,7 +32,7 @@ namespace Android.Content
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
-        private static Java.IO.File Folder(string relative)
+        internal static Java.IO.File Folder(string relative)
         {
             var path = Path.Combine(Phone.AppFolder, relative);
             Directory.CreateDirectory(path);

@@ -206,8 +206,8 @@ namespace Android.StandIn
 
             // As on Xamarin.Android: the app's documents folder (SpecialFolder.MyDocuments) is its files folder, its
             // temporary folder (Path.GetTempPath) its cache folder.
-            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Path.Combine(AppFolder, "files")).FullName);
-            System.Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(AppFolder, "cache")).FullName);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Context.Folder("files").AbsolutePath);
+            System.Environment.SetEnvironmentVariable("TMPDIR", Context.Folder("cache").AbsolutePath);
 
             // A phone always has a language: the machine's, else English (United States).
             if (CultureInfo.CurrentCulture.Equals(CultureInfo.InvariantCulture))
@@ -365,7 +365,7 @@ namespace Android.StandIn
                 stack.Remove(activity);
             }
 
-            if (resultTargets.Remove(activity, out var target) && target.RequestCode >= 0)
+            if (resultTargets.Remove(activity, out var target))
             {
                 target.Caller.PerformActivityResult(target.RequestCode, activity.ResultCode, activity.ResultData);
             }
@@ -488,18 +488,14 @@ namespace Android.StandIn
 
             if (existing != null)
             {
+                Pause(previous);
                 if (previous != existing)
                 {
-                    Pause(previous);
                     lock (Gate)
                     {
                         stack.Remove(existing);
                         stack.Add(existing);
                     }
-                }
-                else
-                {
-                    Pause(existing);
                 }
 
                 existing.PerformNewIntent(intent);
@@ -514,11 +510,7 @@ namespace Android.StandIn
                     resultTargets[activity] = (caller, requestCode);
                 }
 
-                if (previous != null)
-                {
-                    Pause(previous);
-                }
-
+                Pause(previous);
                 lock (Gate)
                 {
                     stack.Add(activity);

@@ -273,19 +273,20 @@ namespace Plugin.NFC
             Phone.Print("an NFC tag is held to the phone" + (tag.IsEmpty ? " (empty)" : ": " + tag.Records[0].Message) + (tag.IsWritable ? string.Empty : " (read only)"));
             var intent = new Intent(tag.IsEmpty ? ActionTagDiscovered : ActionNdefDiscovered) { Type = mimeType };
             intent.PutExtra(ExtraTag, new Tag(tag));
-            if (!IsEnabled || (!CrossNFC.Nfc.IsReading && (tag.IsEmpty || !Phone.Dispatch(intent))))
+            if (IsEnabled && CrossNFC.Nfc.IsReading)
+            {
+                if (CrossNFC.Activity != null && Phone.CurrentActivity != null)
+                {
+                    Phone.DispatchToForeground(intent);
+                }
+                else
+                {
+                    CrossNFC.Nfc.Discovered(tag);
+                }
+            }
+            else if (!IsEnabled || tag.IsEmpty || !Phone.Dispatch(intent))
             {
                 Phone.Print("nothing reads the NFC tag");
-                return tag;
-            }
-
-            if (CrossNFC.Nfc.IsReading && CrossNFC.Activity != null && Phone.CurrentActivity != null)
-            {
-                Phone.DispatchToForeground(intent);
-            }
-            else if (CrossNFC.Nfc.IsReading)
-            {
-                CrossNFC.Nfc.Discovered(tag);
             }
 
             return tag;
