@@ -12,15 +12,22 @@ namespace EaSieServer
     {
         private const string SubjectName = "CN=localhost, O=EaSieServer";
         private static readonly object Mutex = new object();
+        private static X509Certificate2 current;
 
         /// <summary>
         /// The certificate kept from an earlier start while it is valid for another day; else a new one. Either way it is
-        /// in the current user's trusted root store, and expired ones of this server are taken out of it.
+        /// in the current user's trusted root store, and expired ones of this server are taken out of it. Looked up once
+        /// per process: later calls return the same certificate.
         /// </summary>
         public static X509Certificate2 GetOrCreate()
         {
             lock (Mutex)
             {
+                if (current != null)
+                {
+                    return current;
+                }
+
                 var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EaSieServer");
                 var path = Path.Combine(directory, "localhost.pfx");
 
@@ -35,6 +42,7 @@ namespace EaSieServer
                 }
 
                 Trust(certificate);
+                current = certificate;
                 return certificate;
             }
         }
