@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Configuration;
 
 namespace EaSieServer
@@ -52,7 +53,7 @@ namespace EaSieServer
         public SignInService(IConfiguration configuration)
         {
             this.configuration = configuration;
-            KeyId = Base64Url(SHA256.HashData(signingKey.ExportRSAPublicKey())).Substring(0, 16);
+            KeyId = WebEncoders.Base64UrlEncode(SHA256.HashData(signingKey.ExportRSAPublicKey())).Substring(0, 16);
         }
 
         public string KeyId { get; }
@@ -99,7 +100,7 @@ namespace EaSieServer
             if (!string.IsNullOrEmpty(code.CodeChallenge))
             {
                 var expected = code.CodeChallengeMethod == "S256"
-                    ? Base64Url(SHA256.HashData(Encoding.ASCII.GetBytes(codeVerifier ?? string.Empty)))
+                    ? WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(codeVerifier ?? string.Empty)))
                     : codeVerifier;
                 if (expected != code.CodeChallenge)
                 {
@@ -168,7 +169,7 @@ namespace EaSieServer
                 ["auth_time"] = now,
                 ["name"] = code.UserName,
                 ["preferred_username"] = code.UserName,
-                ["at_hash"] = Base64Url(SHA256.HashData(Encoding.ASCII.GetBytes(accessToken.Token)).Take(16).ToArray())
+                ["at_hash"] = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(accessToken.Token)).Take(16).ToArray())
             };
             if (!string.IsNullOrEmpty(code.Nonce))
             {
@@ -176,9 +177,9 @@ namespace EaSieServer
             }
 
             var header = new Dictionary<string, object> { ["alg"] = "RS256", ["typ"] = "JWT", ["kid"] = KeyId };
-            var unsigned = Base64Url(JsonSerializer.SerializeToUtf8Bytes(header)) + "." + Base64Url(JsonSerializer.SerializeToUtf8Bytes(claims));
+            var unsigned = WebEncoders.Base64UrlEncode(JsonSerializer.SerializeToUtf8Bytes(header)) + "." + WebEncoders.Base64UrlEncode(JsonSerializer.SerializeToUtf8Bytes(claims));
             var signature = signingKey.SignData(Encoding.ASCII.GetBytes(unsigned), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            return unsigned + "." + Base64Url(signature);
+            return unsigned + "." + WebEncoders.Base64UrlEncode(signature);
         }
 
         public object JsonWebKeySet()
@@ -188,7 +189,7 @@ namespace EaSieServer
             {
                 keys = new[]
                 {
-                    new { kty = "RSA", use = "sig", alg = "RS256", kid = KeyId, n = Base64Url(parameters.Modulus), e = Base64Url(parameters.Exponent) }
+                    new { kty = "RSA", use = "sig", alg = "RS256", kid = KeyId, n = WebEncoders.Base64UrlEncode(parameters.Modulus), e = WebEncoders.Base64UrlEncode(parameters.Exponent) }
                 }
             };
         }
@@ -214,14 +215,11 @@ namespace EaSieServer
 
         private static string RandomValue()
         {
-            return Base64Url(RandomNumberGenerator.GetBytes(32));
+            return WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
         }
 
-        public static string Base64Url(byte[] bytes)
-        {
-            return Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        }
-
+        // Not WebEncoders.Base64UrlDecode: it skips white space and refuses set unused bits in the last character, so it
+        // would read a token altered that way differently.
         private static byte[] FromBase64Url(string value)
         {
             var base64 = value.Replace('-', '+').Replace('_', '/');
