@@ -109,7 +109,10 @@ namespace EaSieServer
             return app;
         }
 
-        private static int FreeLoopbackPort()
+        /// <summary>
+        /// A loopback port free at the moment.
+        /// </summary>
+        public static int FreeLoopbackPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

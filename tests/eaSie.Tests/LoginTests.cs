@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -134,22 +132,13 @@ namespace eaSie.Tests
         {
             ToLoginPage();
             phone.Execute($"type {AddressEntry} localhost");
-            phone.Execute($"type {PortEntry} {(refusing ? server.RefusingPort : FreePort())}");
+            phone.Execute($"type {PortEntry} {(refusing ? server.RefusingPort : EaSieServerHost.FreeLoopbackPort())}");
             phone.Execute("tap Login");
 
             var failed = phone.WaitFor(screen => screen.Contains("alert: "), Patience);
             Assert.Contains($"alert: {AppResources.Error}: {AppResources.AuthenticationFailed}", failed);
             Assert.Contains($"Label \"{AppResources.AuthenticationFailedHint}\"", DismissAlerts());
             Assert.Contains("== LoginPage ==", phone.Execute("back"));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         // Types the server and port on the login page and logs in; returns the chat once it shows.
