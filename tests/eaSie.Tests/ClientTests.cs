@@ -57,9 +57,12 @@ namespace eaSie.Tests
             return EaSieServerHost.StopAsync(BaseAddress);
         }
 
-        public IAuthTokenProvider TokenProvider(string secret)
+        /// <summary>
+        /// The token provider for this client and secret, on the given options (by default new ones naming this server).
+        /// </summary>
+        public IAuthTokenProvider TokenProvider(string secret, IOptions<ConnectionOptions> options = null)
         {
-            var options = Options.Create(new ConnectionOptions { Authority = new Uri(BaseAddress) });
+            options ??= Options.Create(new ConnectionOptions { Authority = new Uri(BaseAddress) });
             var secureSecret = new SecureString();
             secret.ToList().ForEach(secureSecret.AppendChar);
             return new AuthRetrieverFactory(null).GetAuthRetriever(
@@ -103,7 +106,7 @@ namespace eaSie.Tests
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
             Assert.Equal(server.BaseAddress, api.HttpHelperFactory.CreateBaseAddress());
 
-            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            var session = await NewSessionAsync(api);
             var again = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(session.Id, CancellationToken.None));
             var sent = await api.SendMessageAsync(session.Id, new ChatCommand { CommandType = ChatCommandType.TextMsg, ChatText = "hello", ChatLanguage = "en" }, 0, CancellationToken.None);
             await api.TerminateChatSessionAsync(session.Id, CancellationToken.None);
@@ -119,7 +122,7 @@ namespace eaSie.Tests
         public async Task CL_STREAM_ApiClientReceivesTheBotsAnswerAndKeepAlivesUntilTheStreamIsStopped()
         {
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
-            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            var session = await NewSessionAsync(api);
             var answer = new TaskCompletionSource<ChatCommandAnswer>();
             var alive = new TaskCompletionSource<ChatCommandAnswer>();
             var closed = new TaskCompletionSource<Guid>();
@@ -143,7 +146,7 @@ namespace eaSie.Tests
         public async Task StreamReplacedByANewerOneEndsUnreportedAndOneStoppedByTheCallerIsReported()
         {
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
-            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            var session = await NewSessionAsync(api);
             using var alive = new SemaphoreSlim(0);
             var closedReported = 0;
             api.AliveNotificationReceived += (sender, e) => alive.Release();
@@ -167,7 +170,7 @@ namespace eaSie.Tests
         {
             var token = await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync();
             var api = server.ApiClient(token);
-            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            var session = await NewSessionAsync(api);
             using var alive = new SemaphoreSlim(0);
             using var longPollingClient = api.HttpHelperFactory.GetLongPollingClient<ChatCommandAnswer>(null, answer => alive.Release(),
                 (reader, logger) => new SseContext<ChatCommandAnswer>(reader, logger), "received", token, CancellationToken.None);
@@ -185,7 +188,7 @@ namespace eaSie.Tests
         public async Task DocumentDownloadGivesItsNameAndETagThenNotModifiedForThatETag()
         {
             var api = server.ApiClient(await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync());
-            var session = await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
+            var session = await NewSessionAsync(api);
             var answer = new TaskCompletionSource<ChatCommandAnswer>();
             api.ResponseReceived += (sender, e) => answer.TrySetResult(e.ChatCommandAnswer);
             var cancellation = new CancellationTokenSource();
@@ -244,10 +247,7 @@ namespace eaSie.Tests
         public async Task TokenIsCachedUntilItExpiresAndAWrongSecretGetsNone()
         {
             var options = Options.Create(new ConnectionOptions { Authority = new Uri(server.BaseAddress) });
-            var secret = new SecureString();
-            server.ClientSecret.ToList().ForEach(secret.AppendChar);
-            var provider = new AuthRetriever(new EasieHttpClientFactory(true, NullLogger<IEasieHttpClientFactory>.Instance), options,
-                new SecretsConfiguration(EaSieServerFixture.ClientId, "chat", secret), NullLogger.Instance);
+            var provider = server.TokenProvider(server.ClientSecret, options);
 
             var first = await provider.RetrieveAuthTokenAsync();
             var cached = await provider.RetrieveAuthTokenAsync();
@@ -434,6 +434,10 @@ namespace eaSie.Tests
             Assert.Equal("f295cefe0e7aafff108992c4e8416f746855971492906d22b588c1c6c81193ad", settings.ComponentUserPasswordHash);
             Assert.Equal("localhost", settings.InfrastructIp);
         }
+
+        // A new chat session of the client.
+        private static async Task<ChatCommandResult> NewSessionAsync(XamarinApiClient api) =>
+            await api.HttpHelperFactory.ConvertAsync<ChatCommandResult>(await api.CreateChatSessionIfNotPresentAsync(Guid.Empty, CancellationToken.None));
 
         private static async Task<string> SendOverPipe(string channel, string text)
         {
