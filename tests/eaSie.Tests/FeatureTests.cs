@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using eaSie.Resources;
 using eaSieAppPlatforms.Interfaces;
 using EaSieServer;
@@ -16,34 +15,18 @@ using Settings = eaSie.Models.Settings;
 
 namespace eaSie.Tests
 {
-    /// <summary>One server stand-in for the chat's feature tests.</summary>
-    public sealed class FeatureServerFixture : IAsyncLifetime
-    {
-        public string BaseAddress { get; private set; }
-
-        public int Port => new Uri(BaseAddress).Port;
-
-        public async Task InitializeAsync() => BaseAddress = await EaSieServerHost.StartAsync(0);
-
-        public Task DisposeAsync()
-        {
-            PageServerFixture.SignOut();
-            return EaSieServerHost.StopAsync(BaseAddress);
-        }
-    }
-
     /// <summary>
     /// The chat's features on the started phone, driven by the launcher's commands: each test starts on the chat page,
     /// signed in to the class's server.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class FeatureTests : IClassFixture<FeatureServerFixture>
+    public class FeatureTests : IClassFixture<PageServerFixture>
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         private readonly Phone phone;
-        private readonly FeatureServerFixture server;
+        private readonly PageServerFixture server;
 
-        public FeatureTests(PhoneFixture phoneFixture, FeatureServerFixture server)
+        public FeatureTests(PhoneFixture phoneFixture, PageServerFixture server)
         {
             phone = phoneFixture.Phone;
             this.server = server;
@@ -284,9 +267,6 @@ namespace eaSie.Tests
             phone.Execute("tap Chat");
             phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal), Wait);
         }
-
-        private static ViewModels.ChatViewModel ChatViewModel() =>
-            (ViewModels.ChatViewModel)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).RootPage.BindingContext;
 
         private static IEnumerable<IMessage> StoredMessages()
         {

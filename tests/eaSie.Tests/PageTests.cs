@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using EaSieServer;
 using eaSie.Resources;
 using eaSieAppPlatforms.Interfaces;
@@ -15,20 +16,21 @@ using PackageManager = Android.Content.PM.PackageManager;
 
 namespace eaSie.Tests
 {
-    /// <summary>The backend the page tests sign in to.</summary>
-    public sealed class PageServerFixture : IDisposable
+    /// <summary>
+    /// The backend a test class of the phone's pages and features signs in to (xunit makes one for each class using it).
+    /// </summary>
+    public sealed class PageServerFixture : IAsyncLifetime
     {
-        public PageServerFixture()
-        {
-            BaseAddress = new Uri(EaSieServerHost.StartAsync(0).GetAwaiter().GetResult());
-        }
+        public string BaseAddress { get; private set; }
 
-        public Uri BaseAddress { get; }
+        public int Port => new Uri(BaseAddress).Port;
 
-        public void Dispose()
+        public async Task InitializeAsync() => BaseAddress = await EaSieServerHost.StartAsync(0);
+
+        public Task DisposeAsync()
         {
             SignOut();
-            EaSieServerHost.StopAsync(BaseAddress.ToString()).GetAwaiter().GetResult();
+            return EaSieServerHost.StopAsync(BaseAddress);
         }
 
         /// <summary>
@@ -358,8 +360,8 @@ namespace eaSie.Tests
                 return Open(AppResources.Chat);
             }
 
-            phone.Execute($"type {AppResources.EaSieServerPlaceholder} {server.BaseAddress.Host}");
-            phone.Execute($"type 443 {server.BaseAddress.Port}");
+            phone.Execute($"type {AppResources.EaSieServerPlaceholder} localhost");
+            phone.Execute($"type 443 {server.Port}");
             phone.Execute("tap LoginButton");
             return phone.WaitFor(page => page.Contains("toolbar: menu") && page.Contains("chatTextInput"), Timeout);
         }
