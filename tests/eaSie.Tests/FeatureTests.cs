@@ -32,14 +32,11 @@ namespace eaSie.Tests
             this.server = server;
             if (phone.Screen().StartsWith("== LoginPage ==", StringComparison.Ordinal))
             {
-                phone.Execute($"type {AppResources.EaSieServerPlaceholder} localhost");
-                phone.Execute("type 443 " + server.Port);
-                phone.Execute("tap LoginButton");
+                phone.SignIn(server.Port);
             }
             else if (!phone.Screen().StartsWith("== Chat ==", StringComparison.Ordinal))
             {
-                phone.Execute("tap menu");
-                phone.Execute("tap Chat");
+                phone.Open("Chat");
             }
 
             phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal), Wait);
@@ -256,15 +253,13 @@ namespace eaSie.Tests
         // Turns a switch of the settings page and confirms the question it asks, then goes back to the chat.
         private void ToggleSetting(string name)
         {
-            phone.Execute("tap menu");
-            phone.Execute("tap Settings");
+            phone.Open("Settings");
             if (phone.Execute("tap " + name).Contains("alert: ", StringComparison.Ordinal))
             {
                 phone.Execute("tap Yes");
             }
 
-            phone.Execute("tap menu");
-            phone.Execute("tap Chat");
+            phone.Open("Chat");
             phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal), Wait);
         }
 

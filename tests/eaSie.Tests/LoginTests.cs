@@ -131,9 +131,7 @@ namespace eaSie.Tests
         public void APP_LOGIN_a_server_that_cannot_be_reached_or_refuses_the_sign_in_is_told_on_the_login_page(bool refusing)
         {
             ToLoginPage();
-            phone.Execute($"type {AddressEntry} localhost");
-            phone.Execute($"type {PortEntry} {(refusing ? server.RefusingPort : EaSieServerHost.FreeLoopbackPort())}");
-            phone.Execute("tap Login");
+            phone.SignIn(refusing ? server.RefusingPort : EaSieServerHost.FreeLoopbackPort(), "Login");
 
             var failed = phone.WaitFor(screen => screen.Contains("alert: "), Patience);
             Assert.Contains($"alert: {AppResources.Error}: {AppResources.AuthenticationFailed}", failed);
@@ -150,16 +148,13 @@ namespace eaSie.Tests
             }
 
             ToLoginPage();
-            phone.Execute($"type {AddressEntry} localhost");
-            phone.Execute($"type {PortEntry} {port}");
-            phone.Execute("tap Login");
+            phone.SignIn(port, "Login");
             return phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal) && screen.Contains(LoginServerFixture.UserName), Patience);
         }
 
         private string LogOut()
         {
-            phone.Execute("tap menu");
-            phone.Execute($"tap {AppResources.Logout}");
+            phone.Open(AppResources.Logout);
             return phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Patience);
         }
 

@@ -53,6 +53,25 @@ namespace eaSie.Tests
         }
     }
 
+    /// <summary>Steps on the phone that several test classes take; each caller waits for what it expects after them.</summary>
+    internal static class PhoneSteps
+    {
+        /// <summary>Types localhost and the port into the login page and taps its login button.</summary>
+        public static void SignIn(this Launcher.Phone phone, int port, string loginButton = "LoginButton")
+        {
+            phone.Execute($"type {AppResources.EaSieServerPlaceholder} localhost");
+            phone.Execute($"type 443 {port}");
+            phone.Execute("tap " + loginButton);
+        }
+
+        /// <summary>Opens the page by its menu item; returns its screen.</summary>
+        public static string Open(this Launcher.Phone phone, string menuItem)
+        {
+            phone.Execute("tap menu");
+            return phone.Execute("tap " + menuItem);
+        }
+    }
+
     /// <summary>The menu and the pages it opens, run on the started phone as the user does it from the launcher.</summary>
     [Collection(AppCollection.Name)]
     public class PageTests : IClassFixture<PageServerFixture>
@@ -75,16 +94,16 @@ namespace eaSie.Tests
             var menu = phone.Execute("tap menu");
             Assert.Equal(new[] { AppResources.Chat, AppResources.Settings, AppResources.Privacy, AppResources.About, AppResources.Imprint, AppResources.Logout }, MenuItems(menu));
 
-            Assert.Contains("Entry chatTextInput", Open(AppResources.Chat));
-            Assert.Contains("Switch EnableAnalysisView", Open(AppResources.Settings));
-            Assert.Contains("Button TermsOfUseButton", Open(AppResources.Privacy));
-            Assert.StartsWith($"== {AppResources.About} ==", Open(AppResources.About));
-            Assert.StartsWith($"== {AppResources.Imprint} ==", Open(AppResources.Imprint));
+            Assert.Contains("Entry chatTextInput", phone.Open(AppResources.Chat));
+            Assert.Contains("Switch EnableAnalysisView", phone.Open(AppResources.Settings));
+            Assert.Contains("Button TermsOfUseButton", phone.Open(AppResources.Privacy));
+            Assert.StartsWith($"== {AppResources.About} ==", phone.Open(AppResources.About));
+            Assert.StartsWith($"== {AppResources.Imprint} ==", phone.Open(AppResources.Imprint));
 
             SetSwitches(("EnableNfcToggle", true), ("EnableAnalysisView", true));
             Assert.Equal(new[] { AppResources.Nfc, AppResources.Analysis }, MenuItems(phone.Execute("tap menu")).Skip(6));
-            Assert.Contains("Button WriteNfcTagButton", Open(AppResources.Nfc));
-            Assert.StartsWith($"== {AppResources.Analysis} ==", Open(AppResources.Analysis));
+            Assert.Contains("Button WriteNfcTagButton", phone.Open(AppResources.Nfc));
+            Assert.StartsWith($"== {AppResources.Analysis} ==", phone.Open(AppResources.Analysis));
 
             SetSwitches(("EnableNfcToggle", false), ("EnableAnalysisView", false));
             Assert.Equal(6, MenuItems(phone.Execute("tap menu")).Length);
@@ -120,7 +139,7 @@ namespace eaSie.Tests
                 Assert.Equal(value, phone.Screen().Contains("Button DeleteDatabaseButton"));
                 Assert.Equal(value, MenuItems(phone.Execute("tap menu")).Contains(AppResources.Nfc));
                 Assert.Contains(value ? "IconButton mic_button.png" : "IconButton send_button.png", phone.Execute("tap " + AppResources.Chat));
-                Open(AppResources.Settings);
+                phone.Open(AppResources.Settings);
             }
 
             // Without NFC hardware the app offers the device's NFC settings.
@@ -142,7 +161,7 @@ namespace eaSie.Tests
         public void APP_LANGUAGE_german_or_english_changes_the_apps_texts_and_is_kept()
         {
             LogIn();
-            Open(AppResources.Settings);
+            phone.Open(AppResources.Settings);
             try
             {
                 phone.Execute("type LanguagePicker Deutsch");
@@ -171,7 +190,7 @@ namespace eaSie.Tests
             LogOut();
             LogIn();
             SetSwitches(("EnableLocalCacheToggle", true));
-            Open(AppResources.Chat);
+            phone.Open(AppResources.Chat);
             phone.Execute("type chatTextInput hello cache");
             phone.Execute("tap send_button.png");
             phone.WaitFor(screen => screen.Contains("  - hello cache"), Timeout);
@@ -181,16 +200,16 @@ namespace eaSie.Tests
             var download = TinyIoCContainer.Current.Resolve<IFileAccess>().GetAsync("eaSie.Resources.Imprint.imprint.html", "download.html").GetAwaiter().GetResult();
             Assert.True(File.Exists(download));
 
-            Assert.Contains($"Label \"{count}\"", Open(AppResources.Settings));
+            Assert.Contains($"Label \"{count}\"", phone.Open(AppResources.Settings));
             phone.Execute("tap DeleteDatabaseButton");
             Assert.Contains($"alert: {AppResources.InfoHeader}: {AppResources.LocalCacheDeletedMessage}", phone.Execute("tap " + AppResources.Yes));
             phone.Execute("tap " + AppResources.OK);
             Assert.Contains("Label \"0\"", phone.Screen());
             Assert.False(File.Exists(download));
-            Assert.DoesNotContain("hello cache", Open(AppResources.Chat));
+            Assert.DoesNotContain("hello cache", phone.Open(AppResources.Chat));
 
             // With nothing stored, delete only clears the downloads and says nothing.
-            Open(AppResources.Settings);
+            phone.Open(AppResources.Settings);
             phone.Execute("tap DeleteDatabaseButton");
             var settings = phone.Execute("tap " + AppResources.Yes);
             Assert.DoesNotContain("alert:", settings);
@@ -203,7 +222,7 @@ namespace eaSie.Tests
         {
             LogIn();
             SetSwitches(("EnableLocalCacheToggle", true));
-            Open(AppResources.Chat);
+            phone.Open(AppResources.Chat);
             phone.Execute("type chatTextInput hello history");
             phone.Execute("tap send_button.png");
             phone.WaitFor(screen => screen.Contains("You said: hello history"), Timeout);
@@ -218,7 +237,7 @@ namespace eaSie.Tests
         {
             LogIn();
             SetSwitches(("EnableNfcToggle", true));
-            var page = Open(AppResources.Nfc);
+            var page = phone.Open(AppResources.Nfc);
             Assert.DoesNotContain("ReadNfcTagButton", page); // offered on iOS only
 
             phone.Execute("type NfcText machine 4711");
@@ -267,25 +286,25 @@ namespace eaSie.Tests
         {
             LogIn();
             SetSwitches(("EnableNfcToggle", true));
-            Open(AppResources.Nfc);
+            phone.Open(AppResources.Nfc);
             phone.Execute("tap WriteNfcTagButton");
             var tag = NfcAntenna.Hold(string.Empty);
             Assert.DoesNotContain("alert:", phone.Execute("type NfcText"));
             Assert.True(tag.IsEmpty);
 
-            Open(AppResources.Settings);
+            phone.Open(AppResources.Settings);
             NfcAntenna.IsEnabled = false;
             try
             {
-                Assert.Contains($"Label NfcErrorLabel \"{AppResources.NfcDisabledLabel}\"", Open(AppResources.Nfc));
+                Assert.Contains($"Label NfcErrorLabel \"{AppResources.NfcDisabledLabel}\"", phone.Open(AppResources.Nfc));
             }
             finally
             {
                 NfcAntenna.IsEnabled = true;
             }
 
-            Open(AppResources.Settings);
-            Assert.Contains("Label NfcErrorLabel \"\"", Open(AppResources.Nfc));
+            phone.Open(AppResources.Settings);
+            Assert.Contains("Label NfcErrorLabel \"\"", phone.Open(AppResources.Nfc));
             SetSwitches(("EnableNfcToggle", false));
         }
 
@@ -293,7 +312,7 @@ namespace eaSie.Tests
         public void APP_PRIVACY_the_privacy_statement_and_the_terms_of_use_in_the_users_language_open()
         {
             LogIn();
-            Open(AppResources.Privacy);
+            phone.Open(AppResources.Privacy);
             Assert.Equal(Resource("eaSie.Resources.Privacy.statement.pdf"), File.ReadAllBytes(Opening("tap PrivacyButton", "eaSie_privacy_statement.pdf")));
             Assert.Equal(Resource("eaSie.Resources.TermsOfUse.termsOfUse_EN.pdf"), File.ReadAllBytes(Opening("tap TermsOfUseButton", "eaSie_terms_of_use.pdf")));
 
@@ -313,7 +332,7 @@ namespace eaSie.Tests
         public void APP_ABOUT_product_version_build_copyright_and_the_licences_show()
         {
             LogIn();
-            var about = Open(AppResources.About);
+            var about = phone.Open(AppResources.About);
             Assert.Contains($"Label \"{AppResources.ProductName}\"", about);
             Assert.Contains($"Label \"{AppResources.VersionPrefix} {AndroidPhone.VersionName}\"", about);
             Assert.Contains($"Label \"{AppResources.BuildPrefix} {AndroidPhone.VersionCode}\"", about);
@@ -333,7 +352,7 @@ namespace eaSie.Tests
         public void APP_IMPRINT_the_imprint_page_shows_and_the_login_pages_imprint_button_opens_the_imprint()
         {
             LogIn();
-            Assert.Contains("WebView \"Corporate Information", Open(AppResources.Imprint));
+            Assert.Contains("WebView \"Corporate Information", phone.Open(AppResources.Imprint));
             LogOut();
 
             var imprint = Opening("tap ImprintButton", "eaSie_imprint.html");
@@ -347,7 +366,7 @@ namespace eaSie.Tests
             SetSwitches(("EnableAnalysisView", true));
             var marker = Guid.NewGuid().ToString("N");
             TinyIoCContainer.Current.Resolve<ILoggerFactory>().CreateLogger("PageTests").LogWarning("APP-ANALYSIS {Marker}", marker);
-            Assert.Contains("[WRN] APP-ANALYSIS " + marker, Open(AppResources.Analysis));
+            Assert.Contains("[WRN] APP-ANALYSIS " + marker, phone.Open(AppResources.Analysis));
             SetSwitches(("EnableAnalysisView", false));
         }
 
@@ -357,26 +376,17 @@ namespace eaSie.Tests
             var screen = phone.Screen();
             if (!screen.StartsWith("== LoginPage ==", StringComparison.Ordinal))
             {
-                return Open(AppResources.Chat);
+                return phone.Open(AppResources.Chat);
             }
 
-            phone.Execute($"type {AppResources.EaSieServerPlaceholder} localhost");
-            phone.Execute($"type 443 {server.Port}");
-            phone.Execute("tap LoginButton");
+            phone.SignIn(server.Port);
             return phone.WaitFor(page => page.Contains("toolbar: menu") && page.Contains("chatTextInput"), Timeout);
         }
 
         private void LogOut()
         {
-            Open(AppResources.Logout);
+            phone.Open(AppResources.Logout);
             phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Timeout);
-        }
-
-        // Opens the page by its menu item; returns its screen.
-        private string Open(string menuItem)
-        {
-            phone.Execute("tap menu");
-            return phone.Execute("tap " + menuItem);
         }
 
         private static string[] MenuItems(string menu) =>
@@ -385,7 +395,7 @@ namespace eaSie.Tests
         // Turns the settings page's switches as given, answering the app's questions with yes.
         private void SetSwitches(params (string Switch, bool On)[] switches)
         {
-            var screen = Open(AppResources.Settings);
+            var screen = phone.Open(AppResources.Settings);
             foreach (var (name, on) in switches)
             {
                 if (screen.Contains($"Switch {name} {(on ? "off" : "on")}"))
