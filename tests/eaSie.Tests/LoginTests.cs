@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -133,23 +131,12 @@ namespace eaSie.Tests
         public void APP_LOGIN_a_server_that_cannot_be_reached_or_refuses_the_sign_in_is_told_on_the_login_page(bool refusing)
         {
             ToLoginPage();
-            phone.Execute($"type {AddressEntry} localhost");
-            phone.Execute($"type {PortEntry} {(refusing ? server.RefusingPort : FreePort())}");
-            phone.Execute("tap Login");
+            phone.SignIn(refusing ? server.RefusingPort : EaSieServerHost.FreeLoopbackPort(), "Login");
 
             var failed = phone.WaitFor(screen => screen.Contains("alert: "), Patience);
             Assert.Contains($"alert: {AppResources.Error}: {AppResources.AuthenticationFailed}", failed);
             Assert.Contains($"Label \"{AppResources.AuthenticationFailedHint}\"", DismissAlerts());
             Assert.Contains("== LoginPage ==", phone.Execute("back"));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         // Types the server and port on the login page and logs in; returns the chat once it shows.
@@ -161,16 +148,13 @@ namespace eaSie.Tests
             }
 
             ToLoginPage();
-            phone.Execute($"type {AddressEntry} localhost");
-            phone.Execute($"type {PortEntry} {port}");
-            phone.Execute("tap Login");
+            phone.SignIn(port, "Login");
             return phone.WaitFor(screen => screen.StartsWith("== Chat ==", StringComparison.Ordinal) && screen.Contains(LoginServerFixture.UserName), Patience);
         }
 
         private string LogOut()
         {
-            phone.Execute("tap menu");
-            phone.Execute($"tap {AppResources.Logout}");
+            phone.Open(AppResources.Logout);
             return phone.WaitFor(screen => screen.StartsWith("== LoginPage ==", StringComparison.Ordinal), Patience);
         }
 
