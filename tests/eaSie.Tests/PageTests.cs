@@ -193,7 +193,7 @@ namespace eaSie.Tests
             phone.Open(AppResources.Chat);
             phone.Execute("type chatTextInput hello cache");
             phone.Execute("tap send_button.png");
-            phone.WaitFor(screen => screen.Contains("  - hello cache"), Timeout);
+            phone.WaitFor(screen => screen.Contains("You said: hello cache"), Timeout);
             var count = TinyIoCContainer.Current.Resolve<IAppStateService>().MessageCount;
             Assert.True(count >= 1);
 
