@@ -302,13 +302,14 @@ namespace Launcher
             _ => null,
         };
 
+        // Idle: nothing waits on the main thread, nor for a thread of the pool (the app's Task.Run work, then its continuations).
         private static void WaitForIdle(TimeSpan timeout)
         {
             var end = DateTime.UtcNow + timeout;
             DateTime? idleSince = null;
             while (DateTime.UtcNow < end)
             {
-                if (Looper.MainLooper.IsIdle)
+                if (Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0)
                 {
                     idleSince ??= DateTime.UtcNow;
                     if (DateTime.UtcNow - idleSince >= Settle)
