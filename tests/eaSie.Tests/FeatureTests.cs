@@ -56,7 +56,7 @@ namespace eaSie.Tests
         }
 
         [Fact]
-        public void APP_DOCUMENT_a_tapped_document_is_downloaded_stored_marked_and_opened_and_kept_while_unchanged()
+        public void APP_DOCUMENT_a_tapped_document_is_downloaded_stored_marked_and_opened_kept_while_unchanged_and_fetched_again_when_its_copy_is_gone()
         {
             Send("document manual");
             phone.Execute("tap You said: document manual");
@@ -75,6 +75,15 @@ namespace eaSie.Tests
             WaitUntil(() => AndroidPhone.Opened.Count > opened ? AndroidPhone.Opened.Last() : null);
             Assert.Equal(path, AndroidPhone.Opened.Last());
             Assert.Equal(written.AddMinutes(-1), File.GetLastWriteTimeUtc(path));
+
+            // A stored copy that is gone (a file manager removed it) is downloaded again and opened.
+            File.Delete(path);
+            opened = AndroidPhone.Opened.Count;
+            phone.Execute("tap You said: document manual");
+
+            WaitUntil(() => AndroidPhone.Opened.Count > opened ? AndroidPhone.Opened.Last() : null);
+            Assert.Equal(path, AndroidPhone.Opened.Last());
+            Assert.Contains("document manual", File.ReadAllText(path));
         }
 
         [Fact]

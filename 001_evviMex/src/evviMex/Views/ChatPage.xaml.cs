@@ -302,6 +302,7 @@ namespace eaSie.Views
             if (!string.IsNullOrEmpty(message.Path) && !_fileAccess.FileExists(message.Path))
             {
                 message.Path = string.Empty;
+                message.ETag = string.Empty;
             }
 
             if (!message.IsLoading)
