@@ -4,7 +4,9 @@
 namespace Launcher
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.Diagnostics.Tracing;
     using System.IO;
     using System.Linq;
     using System.Net;
@@ -30,6 +32,7 @@ namespace Launcher
         public const string MenuButton = "menu";
 
         private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(150);
+        private static readonly RunningTasks Running = new RunningTasks();
         private readonly string documentsFolder = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
         private readonly string temporaryFolder = Environment.GetEnvironmentVariable("TMPDIR");
 
@@ -302,14 +305,15 @@ namespace Launcher
             _ => null,
         };
 
-        // Idle: nothing waits on the main thread, nor for a thread of the pool (the app's Task.Run work, then its continuations).
+        // Idle: nothing waits on the main thread, nor for a thread of the pool (the app's Task.Run work, then its
+        // continuations), and no such work is running on another thread than the waiting one.
         private static void WaitForIdle(TimeSpan timeout)
         {
             var end = DateTime.UtcNow + timeout;
             DateTime? idleSince = null;
             while (DateTime.UtcNow < end)
             {
-                if (Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0)
+                if (Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0 && !Running.Elsewhere())
                 {
                     idleSince ??= DateTime.UtcNow;
                     if (DateTime.UtcNow - idleSince >= Settle)
@@ -323,6 +327,37 @@ namespace Launcher
                 }
 
                 Thread.Sleep(10);
+            }
+        }
+
+        // The tasks (Task.Run work) running from their start to their end, with the thread each runs on, as the runtime's
+        // task events tell them.
+        private sealed class RunningTasks : EventListener
+        {
+            private readonly ConcurrentDictionary<int, Thread> running = new ConcurrentDictionary<int, Thread>();
+
+            public bool Elsewhere() => running.Values.Any(thread => thread != Thread.CurrentThread);
+
+            protected override void OnEventSourceCreated(EventSource eventSource)
+            {
+                if (eventSource.Name == "System.Threading.Tasks.TplEventSource")
+                {
+                    // Its keywords Tasks (0x2: TaskStarted) and TaskStops (0x40: TaskCompleted).
+                    EnableEvents(eventSource, EventLevel.Informational, (EventKeywords)0x42);
+                }
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs eventData)
+            {
+                var task = eventData.PayloadNames?.IndexOf("TaskID") ?? -1;
+                if (eventData.EventName == "TaskStarted")
+                {
+                    running[(int)eventData.Payload[task]] = Thread.CurrentThread;
+                }
+                else if (eventData.EventName == "TaskCompleted")
+                {
+                    running.TryRemove((int)eventData.Payload[task], out _);
+                }
             }
         }
 
