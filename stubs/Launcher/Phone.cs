@@ -349,14 +349,18 @@ namespace Launcher
 
             protected override void OnEventWritten(EventWrittenEventArgs eventData)
             {
-                var task = eventData.PayloadNames?.IndexOf("TaskID") ?? -1;
-                if (eventData.EventName == "TaskStarted")
+                var started = eventData.EventName == "TaskStarted";
+                if (started || eventData.EventName == "TaskCompleted")
                 {
-                    running[(int)eventData.Payload[task]] = Thread.CurrentThread;
-                }
-                else if (eventData.EventName == "TaskCompleted")
-                {
-                    running.TryRemove((int)eventData.Payload[task], out _);
+                    var task = (int)eventData.Payload[eventData.PayloadNames.IndexOf("TaskID")];
+                    if (started)
+                    {
+                        running[task] = Thread.CurrentThread;
+                    }
+                    else
+                    {
+                        running.TryRemove(task, out _);
+                    }
                 }
             }
         }
