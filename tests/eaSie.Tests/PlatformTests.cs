@@ -41,6 +41,16 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public void PlatformContainerKeepsTheConfigFileProviderItIsGiven()
+        {
+            var provider = new EaSieConfigFileProvider(null);
+            var container = new TinyIoC.TinyIoCContainer();
+            new TestPlatformContainer(new Lazy<IConfigFileProvider>(() => provider)).RegisterServices(container);
+
+            Assert.Same(provider, container.Resolve<IConfigFileProvider>());
+        }
+
+        [Fact]
         public async Task AP_OPERATIONS_NamedOperationStartedCompletedAwaitedAndRemoved()
         {
             var factory = new DefaultBackendOperationFactory(NullLoggerFactory.Instance);
@@ -187,6 +197,15 @@ namespace eaSie.Tests
 
         public class TestPlatformContainer : AbstractBaseServiceContainer
         {
+            public TestPlatformContainer()
+            {
+            }
+
+            public TestPlatformContainer(Lazy<IConfigFileProvider> configFileProvider)
+                : base(configFileProvider)
+            {
+            }
+
             public override IEnumerable<Assembly> GetListDependencyInjectionAssemblies()
             {
                 return new[] { typeof(TestPlatformContainer).Assembly };

@@ -74,7 +74,7 @@ namespace eaSieAppPlatforms
 
                 if (UseConfigFileProvider)
                 {
-                    LazyFileConfigurationProvider = new Lazy<IConfigFileProvider>(() => new EaSieConfigFileProvider(tCont.Resolve<IFileAccess>()));
+                    LazyFileConfigurationProvider ??= new Lazy<IConfigFileProvider>(() => new EaSieConfigFileProvider(tCont.Resolve<IFileAccess>()));
                     tCont.Register<IConfigFileProvider>((cont, p) => LazyFileConfigurationProvider.Value);
                 }
 
