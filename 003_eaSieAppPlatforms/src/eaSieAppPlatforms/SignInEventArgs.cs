@@ -4,7 +4,7 @@ namespace eaSieAppPlatforms
 {
     public class SignInEventArgs : EventArgs
     {
-        private string UserName { get; }
+        public string UserName { get; }
 
         // avoid nulling
         public SignInEventArgs(string userName)
