@@ -10,7 +10,7 @@ namespace Siemens.Welrator.eaSie.Core
 
     public class EasieServiceProvider : IEasieServiceProvider
     {
-        private static DependencyServiceContainer dependencyServiceContainer;
+        private DependencyServiceContainer dependencyServiceContainer;
         private readonly IConfiguration activeConfiguration;
 
         private IServiceCollection serviceCollection;
@@ -125,7 +125,7 @@ namespace Siemens.Welrator.eaSie.Core
             }
         }
 
-        private static void SetDependencyServiceContainer(IConfiguration config, IServiceCollection serviceCollection)
+        private void SetDependencyServiceContainer(IConfiguration config, IServiceCollection serviceCollection)
         {
             // Create dependency service container using lighInject container.
             dependencyServiceContainer = new DependencyServiceContainer(serviceCollection, config);

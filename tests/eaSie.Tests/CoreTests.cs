@@ -137,6 +137,19 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public void TwoServiceProvidersKeepTheirOwnContainers()
+        {
+            var first = new EasieServiceProvider(null, null, null, null);
+            var second = new EasieServiceProvider(null, null, null, null);
+            first.ServiceContainer.Register<IGreeter, Greeter>(LifeTime.PerContainer);
+
+            Assert.NotNull(first.ServiceProvider.GetService(typeof(IGreeter)));
+            Assert.Null(second.ServiceProvider.GetService(typeof(IGreeter)));
+            first.Dispose();
+            second.Dispose();
+        }
+
+        [Fact]
         public void DependencyResolverInitNeedsItsConfigurationFileAndLoggingBuilder()
         {
             try
