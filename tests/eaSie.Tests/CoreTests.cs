@@ -61,6 +61,7 @@ namespace eaSie.Tests
 
             Assert.Equal(3, calls);
             Assert.Equal(HttpStatusCode.OK, result.StatusCode);
+            Assert.Equal("pong", await invoker.ExecuteAsync(() => Task.FromResult("pong")));
         }
 
         [Fact]

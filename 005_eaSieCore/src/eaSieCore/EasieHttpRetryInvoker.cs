@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Polly;
 using Polly.Registry;
 using Polly.Retry;
 using Polly.Wrap;
@@ -32,8 +33,13 @@ namespace Siemens.Welrator.eaSie.Core
         /// <typeparam name="T">The 1st type parameter.</typeparam>
         public async Task<T> ExecuteAsync<T>(Func<Task<T>> action)
         {
-            return await policyRegistry.Get<AsyncPolicyWrap<T>>(
-                "EasieHttpRetryInvoker").ExecuteAsync(action);
+            // The registered http policies handle HttpResponseMessage results only: other result types run without them.
+            if (policyRegistry.Get<IsPolicy>("EasieHttpRetryInvoker") is AsyncPolicyWrap<T> policy)
+            {
+                return await policy.ExecuteAsync(action);
+            }
+
+            return await action();
 
         }
 
