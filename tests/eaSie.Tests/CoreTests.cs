@@ -206,7 +206,8 @@ namespace eaSie.Tests
 
                 Assert.True(storage.StorageFileExists("inbox/report.txt"));
                 Assert.Equal(new[] { "inbox/report.txt" }, storage.GetFiles("inbox", "*.txt"));
-                Assert.True(storage.MoveFileToFolder("inbox/report.txt", "archive/report.txt"));
+                Assert.True(storage.MoveFileToFolder("inbox/report.txt", "report.txt"));
+                Assert.True(storage.MoveFileToFolder("report.txt", "archive/report.txt"));
                 using (var reader = new StreamReader(storage.GetStorageFile("archive/report.txt")))
                 {
                     Assert.Equal("report", reader.ReadToEnd());

@@ -221,7 +221,6 @@ namespace Siemens.Welrator.eaSie.Core.Services
         {
             bool IsSuccessfullyMoved = false;
             String fileStorageDir = GetStorageDirectory();
-            int fileStorageDirNameLength = fileStorageDir.Length;
 
             String targetFullPath = Path.Combine(fileStorageDir, targetPath);
             String srcFullPath = Path.Combine(fileStorageDir, srcPath);
@@ -229,7 +228,7 @@ namespace Siemens.Welrator.eaSie.Core.Services
             String targetFullDir = Path.GetDirectoryName(targetFullPath);
             try
             {
-                IsSuccessfullyMoved = CreateStorageDirectory(targetFullDir.Substring(fileStorageDirNameLength + 1));
+                IsSuccessfullyMoved = CreateStorageDirectory(Path.GetRelativePath(fileStorageDir, targetFullDir));
                 if (IsSuccessfullyMoved == true)
                     File.Move(srcFullPath, targetFullPath);
 
