@@ -250,7 +250,7 @@ namespace eaSie.Tests
             }
             finally
             {
-                isolated.DeleteStorage();
+                new ServiceIsolatedStorage(subDirectory, NullLogger.Instance).DeleteStorage();
             }
 
             Assert.False(Directory.Exists(isolated.IsolatedStorageRoot.GetIdentityRootDirectory()));

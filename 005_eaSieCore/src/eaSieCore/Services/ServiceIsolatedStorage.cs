@@ -98,7 +98,7 @@ namespace Siemens.Welrator.eaSie.Core.Services
         /// </summary>
         public void DeleteStorage()
         {
-            isolatedStorageRoot.WipeStore(log);
+            IsolatedStorageRoot.WipeStore(log);
         }
 
         /// <summary>
