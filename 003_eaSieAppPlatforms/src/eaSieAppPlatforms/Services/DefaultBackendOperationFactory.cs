@@ -35,7 +35,7 @@ namespace eaSieAppPlatforms.Services
                 return backendAsyncOperation;
             }
 
-            return CreateOperation(name);
+            return backendOperations.GetOrAdd(name, newName => new DefaultEaSieBackendOperation(this.loggerFactory.CreateLogger<IEaSieBackendAsyncOperation>()));
         }
 
         public bool RemoveOperation(string name)
