@@ -13,11 +13,14 @@ namespace eaSieAppPlatforms.Services
         {
             this.PhysicalPath = null;
             this.Name = path;
-            this.Exists = true;
             this.LastModified = DateTimeOffset.Now;
             this.IsDirectory = false;
 
             this.resourceFileAccess = eaSieResourceAccess;
+            using (var stream = this.CreateReadStream())
+            {
+                this.Exists = stream != null;
+            }
         }
 
         /// <summary>
@@ -48,7 +51,7 @@ namespace eaSieAppPlatforms.Services
         }
         
         /// <summary>
-        /// dummy implementations
+        /// dummy implementations, but Exists tells whether the resource can be read
         /// </summary>
         public bool Exists { get; }
         public long Length { get { return 1L; } }
