@@ -37,6 +37,7 @@ namespace eaSieAppPlatforms.Services
             catch (AggregateException ex)
             {
                 this._logger.LogError($"caught {nameof(AggregateException)} in {nameof(this.StartBackendOperation)}. Details: {{0}}", ex);
+                throw;
             }
         }
 
