@@ -54,12 +54,13 @@ namespace Siemens.Welrator.eaSie.Core.Services
                     catch (IsolatedStorageException e)
                     {
                         log.LogError(string.Format("ServiceIsolatedStorage::IsolatedStorageRoot: Failed to generate isolated storage: {0}", e));
+                        throw;
                     }
                     finally
                     {
                         if (isolatedStorageRoot != null)
                         {
-                            log.LogError("Using isolated storage root directory: " + GetStorageDirectory());
+                            log.LogInformation("Using isolated storage root directory: " + GetStorageDirectory());
                             isolatedStorageRoot.CreateDirectory(isolatedSubDirectory);
                         }
                     }
