@@ -71,6 +71,7 @@ namespace Siemens.Welrator.eaSie.Core
             if (lazySrvProvider.IsValueCreated)
             {
                 serviceCollection.Clear();
+                dependencyServiceContainer.Dispose();
                 CreateServiceContainerInternal(activeConfiguration);
             }
         }
