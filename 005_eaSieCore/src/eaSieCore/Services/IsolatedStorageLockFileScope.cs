@@ -101,7 +101,10 @@ namespace Siemens.Welrator.eaSie.Core.Services
             }
 
             if (_isLocked == false)
+            {
+                _lockFileStream?.Close();
                 throw new SynchronizationLockException("Cannot create lockfile '" + _lockFilename + "' in isolated storage context.");
+            }
         }
 
         private void TryCreateLock(Object state)
