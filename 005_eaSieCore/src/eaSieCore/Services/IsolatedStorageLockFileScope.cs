@@ -216,6 +216,7 @@ namespace Siemens.Welrator.eaSie.Core.Services
                 {
                     _lockFileStream?.Close();
                     _lockFileStream = null;
+                    LockIsSucceededEvent.Dispose();
                     _isolatedContext.DeleteFile(_lockFilename);
                 }
             }
