@@ -14,7 +14,7 @@ namespace Siemens.Welrator.eaSie.Core
     public class EasieHttpClientFactory : IEasieHttpClientFactory
     {
         private static readonly object LockObject = new object();
-        private static readonly Lazy<Dictionary<string, HttpClient>> httpClients = new Lazy<Dictionary<string, HttpClient>>(() =>new Dictionary<string, HttpClient>());
+        private readonly Lazy<Dictionary<string, HttpClient>> httpClients = new Lazy<Dictionary<string, HttpClient>>(() =>new Dictionary<string, HttpClient>());
         private bool disposed;
         private readonly ILogger logger;
 
@@ -102,6 +102,11 @@ namespace Siemens.Welrator.eaSie.Core
         {
             if (!this.disposed && disposing)
             {
+                foreach (var httpClient in httpClients.Value.Values)
+                {
+                    httpClient.Dispose();
+                }
+
                 httpClients.Value.Clear();
             }
 
