@@ -239,6 +239,7 @@ namespace eaSie.Tests
 
                 Assert.True(isolated.StorageDirectoryExists("inbox"));
                 Assert.True(File.Exists(Path.Combine(isolated.GetStorageDirectory(), "inbox", "note.txt")));
+                Assert.Equal(new[] { subDirectory + "/inbox/note.txt" }, new ServiceFileStorage(null, null, NullLogger.Instance).GetFiles(subDirectory + "/inbox", "*.txt"));
                 using (var stream = isolated.GetStorageFile("inbox/note.txt"))
                 {
                     Assert.Equal(42, stream.ReadByte());

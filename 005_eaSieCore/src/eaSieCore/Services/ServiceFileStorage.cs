@@ -196,13 +196,12 @@ namespace Siemens.Welrator.eaSie.Core.Services
                 String searchDir = Path.Combine(storageDirectory, subDirectory);
                 if (Directory.Exists(searchDir))
                 {
-                    int fileStorageDirNameLength = storageDirectory.Length + 1; // xlplatform file separator
                     matchedFiles = Directory.GetFiles(searchDir, pattern);
                     // cut of leading file storage directory from file names.
                     for (int i = 0; i < matchedFiles.Length; i++)
                     {
                         String fullFileName = matchedFiles[i];
-                        String relFileName = fullFileName.Substring(fileStorageDirNameLength);
+                        String relFileName = Path.GetRelativePath(storageDirectory, fullFileName);
                         relFileName = relFileName.Replace("\\", "/");
                         matchedFiles[i] = relFileName;
                     }
