@@ -365,8 +365,15 @@ namespace eaSie.Tests
             LogIn();
             SetSwitches(("EnableAnalysisView", true));
             var marker = Guid.NewGuid().ToString("N");
-            TinyIoCContainer.Current.Resolve<ILoggerFactory>().CreateLogger("PageTests").LogWarning("APP-ANALYSIS {Marker}", marker);
-            Assert.Contains("[WRN] APP-ANALYSIS " + marker, phone.Open(AppResources.Analysis));
+            var logger = TinyIoCContainer.Current.Resolve<ILoggerFactory>().CreateLogger("PageTests");
+            logger.LogWarning("APP-ANALYSIS {Marker}", marker);
+
+            // A line longer than two of the page's blocks (8192 characters each) shows whole, over the blocks it spans.
+            var line = string.Concat(Enumerable.Repeat(marker, 600));
+            logger.LogWarning("APP-ANALYSIS {Line}", line);
+            var page = phone.Open(AppResources.Analysis);
+            Assert.Contains("[WRN] APP-ANALYSIS " + marker, page);
+            Assert.Contains(line, page.Replace("\n  - ", string.Empty, StringComparison.Ordinal));
             SetSwitches(("EnableAnalysisView", false));
         }
 

@@ -68,6 +68,11 @@ namespace eaSie.ViewModels
                             FlushToCurrentBlock(loadedBlocksQueue, currentBlockSb, buffer, numCharsRead);
                         }
                         while (numCharsRead == BLOCK_SIZE);
+
+                        if (currentBlockSb.Length > 0)
+                        {
+                            loadedBlocksQueue.Enqueue(currentBlockSb.ToString());
+                        }
                     }
                 }
                 catch (Exception ex) when (ex is ArgumentException || ex is ObjectDisposedException || ex is InvalidOperationException)
@@ -114,10 +119,10 @@ namespace eaSie.ViewModels
 
             for (int i = numCharsRead - 1; i >= 0; i--)
             {
-                index = i;
                 char ch = buffer[i];
                 if (ch == '\n' || ch == '\r')
                 {
+                    index = i;
                     s = sb.ToString();
                     break;
                 }
