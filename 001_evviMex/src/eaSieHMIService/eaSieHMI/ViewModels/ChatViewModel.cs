@@ -415,7 +415,7 @@ namespace eaSie.ViewModels
             bool iOS = Device.RuntimePlatform == Device.iOS;
             if (iOS && this.displayInfo != null && height.HasValue && height > 0)
             {
-                double? dHeight = this.displayInfo.Density * height;
+                double? dHeight = height;
                 var actualHeight = this.displayInfo.Height / this.displayInfo.Density;
                 var availableHeightForChat = (actualHeight - dHeight) * 0.8;
                 chatAreaHeight = new GridLength(availableHeightForChat.Value);
@@ -716,7 +716,7 @@ namespace eaSie.ViewModels
 
             if (this._serializeAddingNewMessageTask != null)
             {
-                _ = this._serializeAddingNewMessageTask.ContinueWith(task => synchronizedFunc.Invoke());
+                this._serializeAddingNewMessageTask = this._serializeAddingNewMessageTask.ContinueWith(task => synchronizedFunc.Invoke()).Unwrap();
             }
             else
             {
