@@ -13,15 +13,15 @@ namespace eaSie.Views.CustomElements
         public static readonly BindableProperty NavigationBarHeightProperty =
             BindableProperty.Create("NavigationBarHeight", typeof(double), typeof(CustomPage), null, BindingMode.TwoWay);
 
-        public string NavigationBarHeight
+        public double NavigationBarHeight
         {
-            get => (string)GetValue(NavigationBarHeightProperty);
+            get => (double)GetValue(NavigationBarHeightProperty);
             set => SetValue(NavigationBarHeightProperty, value);
         }
 
-        public string NavigationBarWidth
+        public double NavigationBarWidth
         {
-            get => (string)GetValue(NavigationBarWidthProperty);
+            get => (double)GetValue(NavigationBarWidthProperty);
             set => SetValue(NavigationBarWidthProperty, value);
         }
 
