@@ -59,8 +59,7 @@ namespace eaSie.Services
 
             if (IsNfcEnabled)
             {
-                CrossNFC.Current.OnMessageReceived += Current_OnMessageReceived;
-                _onMessageReceivedSubscribed = true;
+                StartMessageListeners();
                 CrossNFC.Current.OnNfcStatusChanged += Current_OnNfcStatusChanged;
                 CrossNFC.Current.OnTagDiscovered += Current_OnTagDiscovered;
                 CrossNFC.Current.OnMessagePublished += Current_OnMessagePublished;
@@ -78,7 +77,7 @@ namespace eaSie.Services
         /// </summary>
         public void StopServiceListeners()
         {
-            if (IsNfcEnabled)
+            if (_nfcEventsAreSubscribed)
             {
                 CrossNFC.Current.OnMessageReceived -= Current_OnMessageReceived;
                 _onMessageReceivedSubscribed = false;
