@@ -22,7 +22,7 @@ namespace eaSie.Services
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var converter = new ResourceNameToColorConverter();
-            var color = converter.Convert(value, targetType, parameter, culture) as Color?;
+            var color = converter.Convert(value, typeof(Color), parameter, culture) as Color?;
             Brush result = Brush.Black;
             if (color != null)
             {
@@ -90,7 +90,7 @@ namespace eaSie.Services
                 return (Color)Application.Current.Resources[ResourceKeys.DefaultButtonBackground];
             }
 
-            return new System.NotSupportedException();
+            throw new System.NotSupportedException();
         }
 
         /// <summary>
