@@ -71,6 +71,7 @@ namespace eaSie.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 IsPushNotificationSupported = permissionsSrv != null && permissionsSrv.GetNotificationPermission();
+                OnPropertyChanged(nameof(IsPushNotificationSupported));
             });
 
             OnAppearing = true;
