@@ -82,7 +82,7 @@ namespace eaSie.Services
             lock (s_CollisionLock)
             {
                 var query = _database.Table<MessageDb>().Where(msg => msg.User == userName);
-                return query.AsEnumerable();
+                return query.ToList();
             }
         }
 
