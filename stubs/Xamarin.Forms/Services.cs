@@ -170,6 +170,11 @@ namespace Xamarin.Forms
             Remove(subscriber, message, typeof(TSender), typeof(TArgs));
         }
 
+        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
+        {
+            Remove(subscriber, message, typeof(TSender), null);
+        }
+
         private static void Add(Subscription subscription)
         {
             lock (subscriptions)

@@ -209,24 +209,24 @@ namespace eaSie.Views
                 _debounceScrollToMessageTask = null;
             }
 
-            _debounceTaskCancellationSource = new CancellationTokenSource();
+            var cancellationSource = _debounceTaskCancellationSource = new CancellationTokenSource();
 
-            _debounceScrollToMessageTask = Task.Delay(300, _debounceTaskCancellationSource.Token).ContinueWith(
+            _debounceScrollToMessageTask = Task.Delay(300, cancellationSource.Token).ContinueWith(
                 task =>
                 {
                     // only perform the function when the task has not been cancelled,
                     // meaning 300 ms elapsed without scrolling cancellation being set
-                    if (!_debounceTaskCancellationSource.IsCancellationRequested)
+                    if (!cancellationSource.IsCancellationRequested)
                     {
                         viewModel.RunInSyncWithMessageCollection(() =>
                         {
                             ScrollToMessageInt(e);
                             return Task.CompletedTask;
                         });
+                        _debounceScrollToMessageTask = null;
                     }
 
-                    _debounceScrollToMessageTask = null;
-                    _debounceTaskCancellationSource.Dispose();
+                    cancellationSource.Dispose();
                 });
         }
 
@@ -595,6 +595,8 @@ namespace eaSie.Views
                     catch (MicNotFoundException ex)
                     {
                         _logger?.LogError("Failed to start speech recognition. Details: {0}", ex);
+                        viewModel.IsMicrophoneRecordingMode = false;
+                        _speechFinished = true;
                     }
                 }
             }
@@ -632,7 +634,7 @@ namespace eaSie.Views
                     return;
                 }
 
-                _logger?.LogDebug($"set IsMicrophoneInputMode to false as NewTextValue.Length is {0}", e.NewTextValue.Length);
+                _logger?.LogDebug("set IsMicrophoneInputMode to false as NewTextValue.Length is {0}", e.NewTextValue.Length);
                 viewModel.IsMicrophoneInputMode = false;
             }
             else
@@ -790,7 +792,9 @@ namespace eaSie.Views
             viewModel.NewActionButtonsAvailable -= HandleActionButtons;
             viewModel.AccessTokenExpired -= ViewModelOnAccessTokenExpired;
             MessagesListView.ItemTapped -= MessagesListView_ItemTappedAsync;
+            viewModel.DetachedListeners -= ViewModelDetachedListeners;
             MessagingCenter.Unsubscribe<ISpeechRecognition, string>(this, "STT");
+            MessagingCenter.Unsubscribe<ISpeechRecognition>(this, "Final");
             MessagingCenter.Unsubscribe<IMessageSender, string>(this, "STT");
             MessagingCenter.Unsubscribe<object, string>(this, "ScrollToLastMessage");
 
