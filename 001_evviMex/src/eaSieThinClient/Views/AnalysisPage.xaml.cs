@@ -27,18 +27,20 @@ namespace eaSie.Views
             vm.LogFileBlocks?.Clear();
             Device.StartTimer(TimeSpan.FromSeconds(0.1), () =>
             {
-                try
+                var task = Task.Run(async () =>
                 {
-                    var task = Task.Run(async () =>
+                    try
                     {
                         var result = await vm.LoadContentAsync();
                         return result;
-                    });
-                }
-                catch (ArgumentNullException)
-                {
-                    //This is a rare case - AnalysisPViewModel has no available content when our proceeding Task is executed already 
-                }
+                    }
+                    catch (ArgumentNullException)
+                    {
+                        //This is a rare case - AnalysisPViewModel has no available content when our proceeding Task is executed already 
+                        vm.IsLoadingLogFileBlocks = false;
+                        return 0;
+                    }
+                });
                 return false;
             });
         }
