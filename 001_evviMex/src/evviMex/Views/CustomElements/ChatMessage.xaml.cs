@@ -34,7 +34,7 @@ namespace eaSie.Views.CustomElements
             get
             {
                 var t = _displayTimestamp.ToLocalTime(); // UTC to local time
-                return t.ToString(System.DateTime.UtcNow.Date == _displayTimestamp.Date ? "T" : "G", AppResources.Culture);
+                return t.ToString(System.DateTime.Today == t.Date ? "T" : "G", AppResources.Culture);
             }
             set => SetTimestamp(System.DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
         }
