@@ -7,6 +7,8 @@ namespace Plugin.Settings.Abstractions
         string GetValueOrDefault(string key, string defaultValue);
 
         bool AddOrUpdateValue(string key, string value);
+
+        void Remove(string key);
     }
 }
 
@@ -49,10 +51,26 @@ namespace Plugin.Settings
                     }
 
                     values[key] = value;
-                    Directory.CreateDirectory(Path.GetDirectoryName(loadedFrom));
-                    File.WriteAllText(loadedFrom, JsonSerializer.Serialize(values));
+                    Save();
                     return true;
                 }
+            }
+
+            public void Remove(string key)
+            {
+                lock (gate)
+                {
+                    if (Values().Remove(key))
+                    {
+                        Save();
+                    }
+                }
+            }
+
+            private void Save()
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(loadedFrom));
+                File.WriteAllText(loadedFrom, JsonSerializer.Serialize(values));
             }
 
             private Dictionary<string, string> Values()

@@ -101,6 +101,9 @@ namespace eaSie.Tests
         public void APP_REMEMBER_the_restarted_phone_shows_the_last_server_and_signs_the_last_user_in()
         {
             LogIn(server.Port);
+            // the user's password is remembered apart from the preferences
+            TinyIoC.TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings.Password = "pass phrase";
+            Assert.DoesNotContain("pass phrase", File.ReadAllText(Path.Combine(AndroidPhone.AppFolder, "shared_prefs", "settings.json")));
 
             using var restarted = new LauncherProcess(AndroidPhone.UserDataFolder);
             var first = restarted.FirstScreen;

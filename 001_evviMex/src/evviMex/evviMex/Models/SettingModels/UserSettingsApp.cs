@@ -5,6 +5,7 @@ using eaSieAppPlatforms.Interfaces;
 using eaSieAppPlatforms.Services;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
+using Xamarin.Essentials;
 
 namespace eaSie.Models.SettingModels
 {
@@ -54,7 +55,7 @@ namespace eaSie.Models.SettingModels
                 {
                     var credLang = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
                     var credLocale = CultureInfo.CurrentCulture.Name;
-                    var pwd = AppSettings.GetValueOrDefault(PasswordString, string.Empty);
+                    var pwd = SecureStorage.GetAsync(PasswordString).Result ?? string.Empty;
 
                     return new UserSettingsApp(id, pwd, credLang, credLocale);
                 }
@@ -65,8 +66,19 @@ namespace eaSie.Models.SettingModels
 
         public override void ValueSetVirtual(string key, object value)
         {
-            if (value != null)
+            // the password is kept in the device's secure storage, never in the preferences
+            if (key == PasswordString)
+            {
+                AppSettings.Remove(key);
+                if (value != null)
+                    SecureStorage.SetAsync(key, value.ToString()).Wait();
+                else
+                    SecureStorage.Remove(key);
+            }
+            else if (value != null)
                 AppSettings.AddOrUpdateValue(key, value.ToString());
+            else
+                AppSettings.Remove(key);
 
             base.ValueSetVirtual(key, value);
         }
