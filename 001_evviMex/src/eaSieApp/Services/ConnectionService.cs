@@ -93,7 +93,8 @@ namespace eaSie.Services
                     }
                     else
                     {
-                        await CheckConnectionStatus(false);
+                        await CheckConnectionStatus(false, token);
+                        token.ThrowIfCancellationRequested();
                     }
                     OnConnectionStateChanged(connectionCode, string.Empty);
                     return true;
@@ -115,10 +116,12 @@ namespace eaSie.Services
 
         private async Task<bool> ConnectInternal(CancellationToken token)
         {
+            var locked = false;
             try
             {
                 var cancellationTokenSource = new CancellationTokenSource(500);
                 await mutex.WaitAsync(cancellationTokenSource.Token);
+                locked = true;
             }
             catch (TaskCanceledException)
             {
@@ -128,13 +131,22 @@ namespace eaSie.Services
             }
             finally
             {
-                if (await CreateChatSessionIfNotPresent(_chatSession, token))
+                // another connect holds the lock and creates the session: this one leaves it to that one
+                if (locked)
                 {
-                    OpenSseStream();
-                    _connectionEstablished = true;
+                    try
+                    {
+                        if (await CreateChatSessionIfNotPresent(_chatSession, token))
+                        {
+                            OpenSseStream();
+                            _connectionEstablished = true;
+                        }
+                    }
+                    finally
+                    {
+                        mutex.Release();
+                    }
                 }
-
-                mutex.Release();
             }
 
             return _connectionEstablished;
@@ -217,7 +229,7 @@ namespace eaSie.Services
             }
         }
         
-        private async Task CheckConnectionStatus(bool useConnectionStateReconnectPeriod)
+        private async Task CheckConnectionStatus(bool useConnectionStateReconnectPeriod, CancellationToken token = default)
         {
             var checkBasicPrerequisitesForReconnect = allowReconnect;
             if (useConnectionStateReconnectPeriod)
@@ -232,7 +244,8 @@ namespace eaSie.Services
             
                 _connectionEstablished = false;
 
-                await ReconnectToApi(sseStreamCancellationToken.Token);
+                using var reconnectCancellation = CancellationTokenSource.CreateLinkedTokenSource(sseStreamCancellationToken.Token, token);
+                await ReconnectToApi(reconnectCancellation.Token);
             }
 
         }
