@@ -139,20 +139,28 @@ namespace eaSie
                 }
             }
 
-            MessagingCenter.Subscribe<object, string>(this, "Notification", (sender, args) =>
+            // on the desktop the subscription made in OnStart stays
+            if (!EaSiePlatformSupport.IsDesktopAppBehavior)
             {
-                Device.BeginInvokeOnMainThread(() =>
+                MessagingCenter.Subscribe<object, string>(this, "Notification", (sender, args) =>
                 {
-                    Notify(args);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Notify(args);
+                    });
                 });
-            });
+            }
 
             IsBackground = true;
         }
 
         protected override async void OnResume()
         {
-            MessagingCenter.Unsubscribe<object, string>(this, "Notification");
+            if (!EaSiePlatformSupport.IsDesktopAppBehavior)
+            {
+                MessagingCenter.Unsubscribe<object, string>(this, "Notification");
+            }
+
             var loginProvider = DependencyService.Resolve<ILoginProvider>();
             if (loginProvider != null && loginProvider.IsLoggedIn)
             {
