@@ -283,9 +283,10 @@ namespace eaSie.Services
                             return eaSieConnectionService;
                         });
 
+                    // a platform container replaces this with its own service provider
                     var eaSieServices =
                         new Lazy<IEasieServiceProvider>(
-                            () => c.Resolve<IEasieServiceProvider>());
+                            () => new EasieServiceProvider(selnoVik.LogBuilder.GetBuilder, null, null, null));
 
                     var eaSieBackendOperationFactory =
                         new Lazy<IBackendOperationFactory>(
