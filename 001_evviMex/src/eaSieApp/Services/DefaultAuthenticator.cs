@@ -121,7 +121,15 @@ namespace eaSie.Services
                         await _oidcAuthService.LogoutAsync(AuthenticationCredentials.IdentityToken,
                                                            OnLogoutStart,
                                                            CancellationToken.None);
-                    OnLoggedOut();
+                    if(logoutResult.IsError)
+                    {
+                        logger?.LogError("Failed to connect to IdentityServer. Details: " + logoutResult.Error);
+                        OnLogOutError();
+                    }
+                    else
+                    {
+                        OnLoggedOut();
+                    }
                 }
 
                 AuthenticationCredentials = null;

@@ -405,6 +405,7 @@ namespace eaSie.ViewModels
         private void AuthEngineOnLogOutError(object sender, EventArgs args)
         {
             this.ShowAuthSucceededLabel = false;
+            this.ShowLogoutInProgressLabel = false;
             this.ShowLogoutFailedLabel = true;
         }
 
