@@ -91,7 +91,7 @@ namespace eaSie.Services
                 SignIn?.Invoke(this, new SignInEventArgs(userSettings.Name));
             }
 
-            return hasValidLogin;
+            return success;
         }
 
         private void OnSignOut()
@@ -113,6 +113,7 @@ namespace eaSie.Services
 
         private void AuthEngOnAborted(object sender, EventArgs e)
         {
+            hasValidLogin = false;
             OnSignOut();
         }
 
