@@ -34,7 +34,7 @@ namespace eaSie.Services
             {
                 return new BrowserResult
                 {
-                    ResultType = BrowserResultType.UnknownError,
+                    ResultType = BrowserResultType.UserCancel,
                     Error = ex.ToString()
                 };
             }
@@ -42,7 +42,7 @@ namespace eaSie.Services
 
         private string ToRawIdentityResponse(string redirectPath, WebAuthenticatorResult result)
         {
-            var parameters = result.Properties.Select(pair => pair.Key + "=" + pair.Value);
+            var parameters = result.Properties.Select(pair => pair.Key + "=" + Uri.EscapeDataString(pair.Value));
             string parameterStr = string.Join("&", parameters);
 
             return redirectPath + "#" + parameterStr;
