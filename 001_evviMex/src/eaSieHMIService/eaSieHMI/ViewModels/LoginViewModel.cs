@@ -50,7 +50,14 @@ namespace eaSie.ViewModels
                 {
                     try
                     {
-                        Task.Run(async () => await this.OnSubmit());
+                        // a failure outside OnSubmit's own catch comes back with the task
+                        Task.Run(async () => await this.OnSubmit()).ContinueWith(
+                            task =>
+                            {
+                                this.logger?.LogError(task.Exception, nameof(this.OnSubmit));
+                                this.OnLoginFailedEvent(this, new ReportAppStateEventArgs(ConnectionCodeEnum.Disconnected, AppResources.ChatbotNotAvailable, task.Exception.GetBaseException().Message));
+                            },
+                            TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception exc) when (exc is InvalidOperationException || exc is NullReferenceException || exc is AggregateException)
                     {
@@ -175,6 +182,7 @@ namespace eaSie.ViewModels
             }
 
             this.IsBusy = true;
+            this.cts?.Dispose();
             this.cts = new CancellationTokenSource();
             try
             {
