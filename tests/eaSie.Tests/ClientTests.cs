@@ -304,6 +304,22 @@ namespace eaSie.Tests
             Assert.Equal(new[] { "wire1", "PDF", "AQID" }, telegram["Slots"].Skip(1).Take(3).Select(s => (string)s["Value"]));
         }
 
+        [Theory]
+        [InlineData("wire1.v2.pdf", "wire1.v2", EaSieSupportedFileFormats.PDF)]
+        [InlineData("manual", "", EaSieSupportedFileFormats.INVALIDFILEFORMAT)]
+        [InlineData("wire1.docx", "", EaSieSupportedFileFormats.INVALIDFILEFORMAT)]
+        public void DocumentTakesTheEndingAfterTheLastDotAndRefusesAMissingOrUnsupportedOne(string name, string filename, EaSieSupportedFileFormats ending)
+        {
+            var path = Path.Combine(temporaryDirectory, name);
+            File.WriteAllBytes(path, new byte[] { 1 });
+            var document = new DocumentRepresentation();
+
+            var error = Record.Exception(() => document.SetFile(path));
+
+            Assert.Equal(ending == EaSieSupportedFileFormats.INVALIDFILEFORMAT, error is EaSieFileException);
+            Assert.Equal((filename, ending), (document.Filename, document.FileEnding));
+        }
+
         [Fact]
         public void CommandTelegramCarriesContentAndTheHashedPasswordAndMessageTelegramItsQualitySlot()
         {

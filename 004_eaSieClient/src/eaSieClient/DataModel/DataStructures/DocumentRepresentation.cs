@@ -115,9 +115,9 @@ namespace Siemens.eaSieClient.DataModel.DataStructures
                     FileInfo fileInfo = new FileInfo(filepath);
 
                     // e.g. darf.pdf -> darf + pdf
-                    string[] filename = fileInfo.Name.Split(new char[] { '.' }, 2);
+                    string filename = Path.GetFileNameWithoutExtension(fileInfo.Name);
 
-                    SetFile(filename[0], filepath);
+                    SetFile(filename, filepath);
                 }
                 catch (ArgumentOutOfRangeException exception)
                 {
@@ -159,14 +159,18 @@ namespace Siemens.eaSieClient.DataModel.DataStructures
                 {
                     Filename = filename;
 
-                    // cast and remove first .
+                    // cast and remove last .
                     FileInfo fileInfo = new FileInfo(filepath);
-                    string[] filenameAndExtension = fileInfo.Name.Split(new char[] { '.' }, 2);
+                    string extension = fileInfo.Extension.TrimStart('.').ToUpperInvariant();
 
-                    // is there a valid ending?
-                    if (Enum.TryParse(filenameAndExtension[1].ToUpperInvariant(), out EaSieSupportedFileFormats fileFormat))
+                    // is there a valid ending? (its name, not a number)
+                    if (Enum.IsDefined(typeof(EaSieSupportedFileFormats), extension) && Enum.TryParse(extension, out EaSieSupportedFileFormats fileFormat))
                     {
                         FileEnding = fileFormat;
+                    }
+                    else
+                    {
+                        throw new ArgumentOutOfRangeException(nameof(filepath), extension, "No valid file format");
                     }
 
                     RawFileData = FileManager.ReadAllBytes(filepath);
