@@ -211,6 +211,7 @@ namespace Siemens.eaSieClient.DataModel.DataStructures
         private void ResetPropertiesInternal()
         {
             Filename = string.Empty;
+            FilenameWithEnding = string.Empty;
             RawFileData = new byte[0];
             FileEnding = EaSieSupportedFileFormats.INVALIDFILEFORMAT;
         }
