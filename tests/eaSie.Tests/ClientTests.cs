@@ -30,6 +30,7 @@ namespace eaSie.Tests
     using Siemens.evviMex.ClientServices.Contracts;
     using Siemens.Welrator.eaSie.Core;
     using Siemens.Welrator.eaSie.Core.Contracts;
+    using Siemens.Welrator.eaSie.Rest;
     using Siemens.Welrator.eaSie.XamarinRESTServiceClient;
     using Siemens.Welrator.eaSie.XamarinRESTServiceClient.Contracts;
 
@@ -230,6 +231,18 @@ namespace eaSie.Tests
 
             Assert.Equal(expectedStatus, result.StatusCode);
             Assert.Equal(expectedCalls, handler.Calls);
+            Assert.Equal("Bearer token", handler.Authorization);
+        }
+
+        [Fact]
+        public async Task BaseClientTakesItsTokenBeforeItsAddressAndSendsItWithAGet()
+        {
+            var handler = new ScriptedHandler(HttpStatusCode.OK);
+            var client = new GettingClient(server.ApiClient("token", new ScriptedClientFactory(handler)).HttpHelperFactory) { AccessToken = "token" };
+            client.BaseApiAddress = server.BaseAddress;
+
+            await client.Get("api/chat/sessions");
+
             Assert.Equal("Bearer token", handler.Authorization);
         }
 
@@ -560,6 +573,15 @@ namespace eaSie.Tests
                     ? new HttpResponseMessage(firstStatus)
                     : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent($"{{\"id\":\"{Guid.NewGuid()}\"}}") });
             }
+        }
+
+        private sealed class GettingClient : BaseClient
+        {
+            public GettingClient(IHttpHelperFactory httpHelperFactory) : base(httpHelperFactory, NullLogger.Instance)
+            {
+            }
+
+            public Task<HttpResponseMessage> Get(string request) => GetAsync(request);
         }
 
         private sealed class ScriptedClientFactory : IEasieHttpClientFactory

@@ -31,7 +31,7 @@ public class BaseClient : IDisposable
         set
         {
             accessToken = value;
-            AuthorizationHeaderExtensions.SetBearerToken(client, accessToken!);
+            client?.SetBearerToken(accessToken!);
         }
     }
 
@@ -59,6 +59,7 @@ public class BaseClient : IDisposable
 
             await HttpHelperFactory.GetHttpRetryInvoker.ExecuteAsync(async () =>
             {
+                client.SetBearerToken(accessToken!);
                 Uri requestUrl = new(client.BaseAddress!, request);
                 result = await client.GetAsync(requestUrl).ConfigureAwait(false);
                 return result!;
