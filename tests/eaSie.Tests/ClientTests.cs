@@ -300,6 +300,16 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public async Task StreamWriteToAClosedConnectionFails()
+        {
+            var connection = new MemoryStream();
+            var writing = new SseContext<ChatCommandAnswer>(new StreamWriter(connection), null);
+            connection.Dispose();
+
+            await Assert.ThrowsAsync<ObjectDisposedException>(() => writing.Stream(new ChatCommandAnswer { ChatText = "lost" }));
+        }
+
+        [Fact]
         public void CL_TELEGRAM_MessageTelegramCarriesAnAttachedDocumentInItsSlots()
         {
             var path = Path.Combine(temporaryDirectory, "wire1.pdf");

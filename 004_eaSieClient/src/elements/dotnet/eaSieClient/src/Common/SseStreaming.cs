@@ -117,7 +117,7 @@ namespace Siemens.eaSieClient.Common
         {
             return sseContext
                 .WriteAsync(sb.ToString())
-                .ContinueWith(t => sb.Length);
+                .ContinueWith(t => { t.GetAwaiter().GetResult(); return sb.Length; });
         }
     }
 }
