@@ -362,7 +362,8 @@ namespace eaSie.Tests
         public async Task CL_IPC_ClientAndServerExchangeMessagesTwiceInARow()
         {
             var channel = "eaSieTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using var ipcServer = new IpcServer(channel) { MessageHandler = message => Task.FromResult("echo " + new IpcMessage(message).Message) };
+            var received = new ConcurrentQueue<string>();
+            using var ipcServer = new IpcServer(channel) { MessageHandler = message => { received.Enqueue(message); return Task.FromResult("echo " + new IpcMessage(message).Message); } };
             ipcServer.Listen();
 
             var first = await SendOverPipe(channel, "one");
@@ -370,6 +371,7 @@ namespace eaSie.Tests
 
             Assert.Equal("echo one", first);
             Assert.Equal("echo two", second);
+            Assert.Equal(new[] { "one", "two" }.Select(text => new IpcMessage { MessageType = 1, Message = text }.ToString()), received);
         }
 
         [Fact]
@@ -489,7 +491,7 @@ namespace eaSie.Tests
                 }
                 else
                 {
-                    response.TrySetResult(message.TrimEnd('\0'));
+                    response.TrySetResult(message);
                 }
             }));
             return await response.Task.WaitAsync(Patience);

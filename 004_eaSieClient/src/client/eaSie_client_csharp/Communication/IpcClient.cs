@@ -75,8 +75,8 @@ namespace Siemens.eaSieClient.Communication
                 if (responseHandler != null)
                 {
                     byte[] buffer = new byte[BufferSize];
-                    _ = client.Read(buffer, 0, BufferSize);
-                    responseHandler.Invoke(Encoding.UTF8.GetString(buffer, 0, buffer.Length), null);
+                    int bytesRead = client.Read(buffer, 0, BufferSize);
+                    responseHandler.Invoke(Encoding.UTF8.GetString(buffer, 0, bytesRead), null);
                 }
 
                 client.Flush();

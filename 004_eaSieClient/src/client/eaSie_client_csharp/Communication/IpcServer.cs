@@ -105,8 +105,8 @@ namespace Siemens.eaSieClient.Communication
                 pipeStream.EndWaitForConnection(result);
 
                 byte[] buffer = new byte[PipeBufferSize];
-                _ = pipeStream.Read(buffer, 0, PipeBufferSize);
-                string message = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                int bytesRead = pipeStream.Read(buffer, 0, PipeBufferSize);
+                string message = Encoding.UTF8.GetString(buffer, 0, bytesRead);
 
                 string response = await MessageHandler(message).ConfigureAwait(false);
                 var responseInBytes = Encoding.UTF8.GetBytes(response.ToString(CultureInfo.InvariantCulture));
