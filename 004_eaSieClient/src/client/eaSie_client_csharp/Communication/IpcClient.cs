@@ -40,11 +40,12 @@ namespace Siemens.eaSieClient.Communication
         /// <param name="messageValue">custom message</param>
         public void Send(IpcMessageType message, string messageValue, Action<string, Exception> responseHandler)
         {
+            NamedPipeClientStream client = null;
             try
             {
                 lock (lockObj)
                 {
-                    var client = new NamedPipeClientStream(
+                    client = new NamedPipeClientStream(
                                        ".",
                                        channelName,
                                        PipeDirection.InOut,
@@ -61,6 +62,7 @@ namespace Siemens.eaSieClient.Communication
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
                 logger?.LogCritical(ex.Message, ex);
+                client?.Dispose();
                 responseHandler?.Invoke(string.Empty, new IpcException(ex.Message, ex));
             }
         }
@@ -86,6 +88,7 @@ namespace Siemens.eaSieClient.Communication
             catch (Exception ex) when (ex is ArgumentNullException || !(ex is ArgumentNullException))
             {
                 logger?.LogCritical(ex.Message, ex);
+                client.Dispose();
                 responseHandler?.Invoke(string.Empty, new IpcException(ex.Message, ex));
             }
         }
