@@ -108,7 +108,8 @@ namespace Siemens.eaSieClient.Common
 
         public async Task<string> RetrieveAuthTokenAsync()
         {
-            return await GetAuthTokenProvider?.RetrieveAuthTokenAsync();
+            return await (GetAuthTokenProvider?.RetrieveAuthTokenAsync()
+                ?? throw new InvalidOperationException("No auth token provider: this factory was built without an auth retriever factory."));
         }
 
         public async Task<T> ConvertAsync<T>(HttpResponseMessage httpResponseMessage)
