@@ -46,7 +46,7 @@ static class AuthHelper
 
             var tokenClient = new ClientCredentialsTokenRequest
             {
-                Address = $"{v.BaseAddress}{GetTokenAPI}",
+                Address = $"{conf.Authority}{GetTokenAPI}",
                 ClientId = secConf.ApiName,
                 ClientSecret = new System.Net.NetworkCredential(string.Empty, secConf.ApiClientSecret).Password,
                 Scope = secConf.ApiScope
