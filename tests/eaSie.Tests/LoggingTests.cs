@@ -114,6 +114,19 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public void FormatArgumentsAreWrittenAsStructuredPropertiesAndAStateWithoutThemHasNone()
+        {
+            var sink = new CollectingSink();
+            using (var factory = new SerilogLoggerFactory(new LoggerConfiguration().WriteTo.Sink(sink).CreateLogger(), true))
+            {
+                factory.CreateLogger("Chat").LogInformation(new EvviMexLogState("sent", args: new object[] { 3, "hello" }));
+            }
+
+            Assert.Equal("sent [(\"arg0\": 3), (\"arg1\": \"hello\")]", Render(sink.Events[0], "{Message:l}"));
+            Assert.Null(new EvviMexLogState("slow", LogCategory.Performance).Properties);
+        }
+
+        [Fact]
         public void LOG_ENRICH_AddsUtcTimestampAndSourceLocation()
         {
             var sink = new CollectingSink();

@@ -190,9 +190,11 @@ namespace selnoVik {
 		/// </summary>
 		/// <param name="logMessage">The log message.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState([Optional]string logMessage, [CallerMemberName]string memberName = "") :
+		/// <param name="args">The format arguments, kept as the structured properties arg0, arg1, ...</param>
+		public EvviMexLogState([Optional]string logMessage, [CallerMemberName]string memberName = "", params object[] args) :
 			this(logMessage, LogCategory.Diagnostic, LogSequenceType.Default, memberName) {
 
+			Arguments = args;
 			var i = 0;
 			var values = new Dictionary<string, object>();
 
@@ -207,8 +209,8 @@ namespace selnoVik {
 
 			if (Properties.Count > 0)
 				SetPropertyInternal("{OriginalFormat}", _messageTemplate);
-
-			SetPropertyInternal("{OriginalFormat}", _messageTemplateWithoutArgs);
+			else
+				SetPropertyInternal("{OriginalFormat}", _messageTemplateWithoutArgs);
 		}
 
 		void SetPropertyInternal<T>(string propName, T value) where T : class {
@@ -218,7 +220,7 @@ namespace selnoVik {
 
 		T GetPropertyInternal<T>(string propName) where T : class {
 
-			return internalState[propName] as T;
+			return internalState.TryGetValue(propName, out var value) ? value as T : null;
 		}
 
 		V SetValueTypeInternal<V>(string propName, V value) where V : struct {
