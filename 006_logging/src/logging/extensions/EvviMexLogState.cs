@@ -299,7 +299,7 @@ namespace selnoVik {
 		/// <returns>true if <paramref name="item"/> is found in the <see cref="internalState"/>; otherwise, false.</returns>
 		public bool Contains(KeyValuePair<string, object> item) {
 
-			return (internalState.ContainsKey(item.Key) && internalState[item.Key] == item.Value);
+			return (internalState.ContainsKey(item.Key) && Equals(internalState[item.Key], item.Value));
 		}
 
         /// <summary>
