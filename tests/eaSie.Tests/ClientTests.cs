@@ -30,6 +30,7 @@ namespace eaSie.Tests
     using Siemens.evviMex.ClientServices.Contracts;
     using Siemens.Welrator.eaSie.Core;
     using Siemens.Welrator.eaSie.Core.Contracts;
+    using Siemens.Welrator.eaSie.Rest;
     using Siemens.Welrator.eaSie.XamarinRESTServiceClient;
     using Siemens.Welrator.eaSie.XamarinRESTServiceClient.Contracts;
 
@@ -234,6 +235,18 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public async Task BaseClientTakesItsTokenBeforeItsAddressAndSendsItWithAGet()
+        {
+            var handler = new ScriptedHandler(HttpStatusCode.OK);
+            var client = new GettingClient(server.ApiClient("token", new ScriptedClientFactory(handler)).HttpHelperFactory) { AccessToken = "token" };
+            client.BaseApiAddress = server.BaseAddress;
+
+            await client.Get("api/chat/sessions");
+
+            Assert.Equal("Bearer token", handler.Authorization);
+        }
+
+        [Fact]
         public async Task CL_TOKEN_ClientCredentialsTokenFromConnectTokenIsAcceptedByTheChatApi()
         {
             var token = await server.TokenProvider(server.ClientSecret).RetrieveAuthTokenAsync();
@@ -287,6 +300,16 @@ namespace eaSie.Tests
         }
 
         [Fact]
+        public async Task StreamWriteToAClosedConnectionFails()
+        {
+            var connection = new MemoryStream();
+            var writing = new SseContext<ChatCommandAnswer>(new StreamWriter(connection), null);
+            connection.Dispose();
+
+            await Assert.ThrowsAsync<ObjectDisposedException>(() => writing.Stream(new ChatCommandAnswer { ChatText = "lost" }));
+        }
+
+        [Fact]
         public void CL_TELEGRAM_MessageTelegramCarriesAnAttachedDocumentInItsSlots()
         {
             var path = Path.Combine(temporaryDirectory, "wire1.pdf");
@@ -302,6 +325,22 @@ namespace eaSie.Tests
             Assert.Equal("operator", (string)telegram["ComponentUser"]);
             Assert.Equal("RuntimeMessageTelegram", (string)telegram["TelegramType"]);
             Assert.Equal(new[] { "wire1", "PDF", "AQID" }, telegram["Slots"].Skip(1).Take(3).Select(s => (string)s["Value"]));
+        }
+
+        [Theory]
+        [InlineData("wire1.v2.pdf", "wire1.v2", EaSieSupportedFileFormats.PDF)]
+        [InlineData("manual", "", EaSieSupportedFileFormats.INVALIDFILEFORMAT)]
+        [InlineData("wire1.docx", "", EaSieSupportedFileFormats.INVALIDFILEFORMAT)]
+        public void DocumentTakesTheEndingAfterTheLastDotAndRefusesAMissingOrUnsupportedOne(string name, string filename, EaSieSupportedFileFormats ending)
+        {
+            var path = Path.Combine(temporaryDirectory, name);
+            File.WriteAllBytes(path, new byte[] { 1 });
+            var document = new DocumentRepresentation();
+
+            var error = Record.Exception(() => document.SetFile(path));
+
+            Assert.Equal(ending == EaSieSupportedFileFormats.INVALIDFILEFORMAT, error is EaSieFileException);
+            Assert.Equal((filename, ending), (document.Filename, document.FileEnding));
         }
 
         [Fact]
@@ -323,7 +362,8 @@ namespace eaSie.Tests
         public async Task CL_IPC_ClientAndServerExchangeMessagesTwiceInARow()
         {
             var channel = "eaSieTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using var ipcServer = new IpcServer(channel) { MessageHandler = message => Task.FromResult("echo " + new IpcMessage(message).Message) };
+            var received = new ConcurrentQueue<string>();
+            using var ipcServer = new IpcServer(channel) { MessageHandler = message => { received.Enqueue(message); return Task.FromResult("echo " + new IpcMessage(message).Message); } };
             ipcServer.Listen();
 
             var first = await SendOverPipe(channel, "one");
@@ -331,6 +371,7 @@ namespace eaSie.Tests
 
             Assert.Equal("echo one", first);
             Assert.Equal("echo two", second);
+            Assert.Equal(new[] { "one", "two" }.Select(text => new IpcMessage { MessageType = 1, Message = text }.ToString()), received);
         }
 
         [Fact]
@@ -450,7 +491,7 @@ namespace eaSie.Tests
                 }
                 else
                 {
-                    response.TrySetResult(message.TrimEnd('\0'));
+                    response.TrySetResult(message);
                 }
             }));
             return await response.Task.WaitAsync(Patience);
@@ -544,6 +585,15 @@ namespace eaSie.Tests
                     ? new HttpResponseMessage(firstStatus)
                     : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent($"{{\"id\":\"{Guid.NewGuid()}\"}}") });
             }
+        }
+
+        private sealed class GettingClient : BaseClient
+        {
+            public GettingClient(IHttpHelperFactory httpHelperFactory) : base(httpHelperFactory, NullLogger.Instance)
+            {
+            }
+
+            public Task<HttpResponseMessage> Get(string request) => GetAsync(request);
         }
 
         private sealed class ScriptedClientFactory : IEasieHttpClientFactory
