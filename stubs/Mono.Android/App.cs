@@ -308,6 +308,7 @@ namespace Android.App
         CancelCurrent = 0x10000000,
         UpdateCurrent = 0x08000000,
         Immutable = 0x04000000,
+        Mutable = 0x02000000,
     }
 
     public class PendingIntent : Java.Lang.Object
@@ -319,6 +320,10 @@ namespace Android.App
 
         public Intent Intent { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+        /// <summary>From Android 12 on, an app that targets it (eaSie targets 13) must say whether the pending intent is mutable.</summary>
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+            Build.VERSION.SdkInt >= BuildVersionCodes.S && (flags & (PendingIntentFlags.Immutable | PendingIntentFlags.Mutable)) == 0
+                ? throw new ArgumentException("Targeting S+ (version 31 and above) requires that one of FLAG_IMMUTABLE or FLAG_MUTABLE be specified when creating a PendingIntent.")
+                : new PendingIntent(intent);
     }
 }

@@ -47,8 +47,8 @@ namespace Android.OS
     {
         public static class VERSION
         {
-            /// <summary>The phone runs Android 11.</summary>
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.R;
+            /// <summary>The Android version the phone runs (Android.StandIn.Phone.Version).</summary>
+            public static BuildVersionCodes SdkInt => Android.StandIn.Phone.Version;
 
             public static string Release => "11";
         }

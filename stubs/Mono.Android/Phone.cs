@@ -92,6 +92,9 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>The Android version the phone runs (default Android 11).</summary>
+        public static BuildVersionCodes Version { get; set; } = BuildVersionCodes.R;
+
         /// <summary>What the phone has (PackageManager.HasSystemFeature).</summary>
         public static ISet<string> Features { get; } = new HashSet<string>
         {

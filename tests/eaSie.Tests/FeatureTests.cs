@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using Android.OS;
 using eaSie.Resources;
 using eaSieAppPlatforms.Interfaces;
 using EaSieServer;
@@ -100,6 +101,7 @@ namespace eaSie.Tests
         public void APP_NOTIFY_a_bot_notification_in_the_background_and_a_failed_download_are_notified_and_cleared_on_resume()
         {
             ToggleSetting("EnablePushNotificationToggle");
+            AndroidPhone.Version = BuildVersionCodes.S; // Android 12 wants a pending intent's mutability said
             try
             {
                 phone.Execute("type chatTextInput notify me later");
@@ -113,6 +115,7 @@ namespace eaSie.Tests
             }
             finally
             {
+                AndroidPhone.Version = BuildVersionCodes.R;
                 ToggleSetting("EnablePushNotificationToggle");
             }
 

@@ -211,7 +211,7 @@ namespace eaSie.Droid
             var logger = lazyLogger.Value;
             logger?.LogDebug("NOTIFY; NOTIFICATION NUMBER #" + _count);
             Intent resultIntent = new Intent(this, typeof(MainActivity));
-            PendingIntentFlags flags = PendingIntentFlags.UpdateCurrent;
+            PendingIntentFlags flags = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
             PendingIntent resultPendingIntent = PendingIntent.GetActivity(this, 0, resultIntent, flags);
 
             NotificationCompat.Builder builder = new NotificationCompat.Builder(this, CHANNEL_ID)
