@@ -357,6 +357,7 @@ namespace eaSie.Tests
 
             var imprint = Opening("tap ImprintButton", "eaSie_imprint.html");
             Assert.Equal(Resource("eaSie.Resources.Imprint.imprint.html"), File.ReadAllBytes(imprint));
+            Assert.True(TinyIoCContainer.Current.Resolve<IFileAccess>().OpenAsync(imprint).GetAwaiter().GetResult());
         }
 
         [Fact]

@@ -109,7 +109,7 @@ namespace briteTor
             });
 
             await openFileResult.ConfigureAwait(false);
-            return openFileResult.IsFaulted;
+            return !openFileResult.IsFaulted;
         }
 
         /// <summary>
