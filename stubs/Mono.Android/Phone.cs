@@ -37,7 +37,7 @@ namespace Android.StandIn
         private static readonly List<(Activity Activity, int RequestCode)> pendingRequests = new List<(Activity, int)>();
         private static readonly Queue<string> heardSpeech = new Queue<string>();
         private static readonly List<Notification> notifications = new List<Notification>();
-        private static readonly List<string> spoken = new List<string>();
+        private static readonly List<(string Text, Locale Language)> spoken = new List<(string, Locale)>();
         private static readonly List<string> opened = new List<string>();
         private static readonly List<Exception> crashes = new List<Exception>();
         private static HashSet<string> declaredPermissions;
@@ -120,8 +120,8 @@ namespace Android.StandIn
         /// <summary>The notifications in the status bar, in the order they came.</summary>
         public static IReadOnlyList<Notification> Notifications => Snapshot(notifications);
 
-        /// <summary>What text to speech said.</summary>
-        public static IReadOnlyList<string> Spoken => Snapshot(spoken);
+        /// <summary>What text to speech said, and in which language.</summary>
+        public static IReadOnlyList<(string Text, Locale Language)> Spoken => Snapshot(spoken);
 
         /// <summary>What the phone opened for the app: URIs, files, settings screens.</summary>
         public static IReadOnlyList<string> Opened => Snapshot(opened);
@@ -428,7 +428,7 @@ namespace Android.StandIn
 
         internal static void Speak(string text, Locale locale)
         {
-            Add(spoken, text);
+            Add(spoken, (text, locale));
             Print($"says ({locale.ToLanguageTag()}): {text}");
         }
 

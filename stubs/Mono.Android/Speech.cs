@@ -58,12 +58,17 @@ namespace Android.Speech.Tts
     public class TextToSpeech : Java.Lang.Object
     {
         private const int EngineBindMilliseconds = 100;
+        private bool bound;
 
         public TextToSpeech(Context context, IOnInitListener listener)
         {
             Voice = new Voice(Locale.Default);
             // The engine binds asynchronously, which takes a moment, and reports on the main thread.
-            _ = System.Threading.Tasks.Task.Delay(EngineBindMilliseconds).ContinueWith(_ => Phone.Post(() => listener?.OnInit(OperationResult.Success)));
+            _ = System.Threading.Tasks.Task.Delay(EngineBindMilliseconds).ContinueWith(_ => Phone.Post(() =>
+            {
+                bound = true;
+                listener?.OnInit(OperationResult.Success);
+            }));
         }
 
         public interface IOnInitListener
@@ -78,6 +83,12 @@ namespace Android.Speech.Tts
 
         public LanguageAvailableResult SetLanguage(Locale locale)
         {
+            if (!bound)
+            {
+                // Not bound to the engine (before OnInit): the language stays as it was.
+                return LanguageAvailableResult.LanguageNotSupported;
+            }
+
             if (Phone.Voices.Contains(locale))
             {
                 Voice = new Voice(locale);

@@ -141,21 +141,30 @@ namespace eaSie.Tests
         }
 
         [Fact]
-        public void APP_SPEAK_with_speech_output_on_the_replies_are_spoken()
+        public void APP_SPEAK_with_speech_output_on_the_replies_are_spoken_in_the_apps_language()
         {
             ToggleSetting("EnableSpeechToggle");
             try
             {
                 Send("speak to me");
-                WaitUntil(() => AndroidPhone.Spoken.FirstOrDefault(spoken => spoken == "You said: speak to me"));
+                WaitUntil(() => AndroidPhone.Spoken.Any(spoken => spoken.Text == "You said: speak to me") ? "spoken" : null);
+
+                phone.Open("Settings");
+                phone.Execute("type LanguagePicker Deutsch");
+                phone.Open("Chat");
+                phone.Execute("type chatTextInput sprich deutsch");
+                phone.Execute("tap send_button.png");
+                WaitUntil(() => AndroidPhone.Spoken.Any(spoken => spoken.Text == "Du hast gesagt: sprich deutsch" && spoken.Language.Language == "de") ? "spoken" : null);
             }
             finally
             {
+                phone.Open("Settings");
+                phone.Execute("type LanguagePicker English");
                 ToggleSetting("EnableSpeechToggle");
             }
 
             Send("stay silent");
-            Assert.DoesNotContain("You said: stay silent", AndroidPhone.Spoken);
+            Assert.DoesNotContain(AndroidPhone.Spoken, spoken => spoken.Text == "You said: stay silent");
         }
 
         [Fact]

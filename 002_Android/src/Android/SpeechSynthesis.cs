@@ -36,20 +36,6 @@ namespace eaSie.Droid
             {
                 this.m_registeredLanguage = this.m_settings.CurUserSettings.Language;
                 this.m_speaker = new TextToSpeech(MainActivity.Instance, this);
-                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
-                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
-             
-                if (result == LanguageAvailableResult.LanguageMissingData ||
-                           result == LanguageAvailableResult.LanguageNotSupported)
-                {
-                    this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
-                    System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
-                    foreach(var locales in this.m_speaker.AvailableLanguages)
-                    {
-                        strBuild.Append(locales.ToLanguageTag());
-                    }
-                    this.m_logger.LogInformation(strBuild.ToString());
-                }
             }
             else
             {
@@ -65,6 +51,20 @@ namespace eaSie.Droid
         {
             if (status.Equals(OperationResult.Success))
             {
+                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
+                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
+             
+                if (result == LanguageAvailableResult.LanguageMissingData ||
+                           result == LanguageAvailableResult.LanguageNotSupported)
+                {
+                    this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
+                    System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
+                    foreach(var locales in this.m_speaker.AvailableLanguages)
+                    {
+                        strBuild.Append(locales.ToLanguageTag());
+                    }
+                    this.m_logger.LogInformation(strBuild.ToString());
+                }
                 this.m_logger.LogInformation($"TTS Engine initialized with language {this.m_speaker.Voice.Locale}");
                 this.m_speaker.Speak(this.m_toSpeak, QueueMode.Flush, null, null);
             }
