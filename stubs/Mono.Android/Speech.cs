@@ -59,6 +59,7 @@ namespace Android.Speech.Tts
     {
         private const int EngineBindMilliseconds = 100;
         private bool bound;
+        private bool shutDown;
 
         public TextToSpeech(Context context, IOnInitListener listener)
         {
@@ -66,8 +67,11 @@ namespace Android.Speech.Tts
             // The engine binds asynchronously, which takes a moment, and reports on the main thread.
             _ = System.Threading.Tasks.Task.Delay(EngineBindMilliseconds).ContinueWith(_ => Phone.Post(() =>
             {
-                bound = true;
-                listener?.OnInit(OperationResult.Success);
+                if (!shutDown)
+                {
+                    bound = true;
+                    listener?.OnInit(OperationResult.Success);
+                }
             }));
         }
 
@@ -85,7 +89,7 @@ namespace Android.Speech.Tts
         {
             if (!bound)
             {
-                // Not bound to the engine (before OnInit): the language stays as it was.
+                // Not bound to the engine (before OnInit, or shut down): the language stays as it was.
                 return LanguageAvailableResult.LanguageNotSupported;
             }
 
@@ -109,6 +113,13 @@ namespace Android.Speech.Tts
         {
             Phone.Speak(text, Voice.Locale);
             return OperationResult.Success;
+        }
+
+        /// <summary>Unbinds the engine; one still binding reports nothing.</summary>
+        public void Shutdown()
+        {
+            shutDown = true;
+            bound = false;
         }
     }
 }

@@ -35,6 +35,7 @@ namespace eaSie.Droid
             if (this.m_speaker == null || !this.m_settings.CurUserSettings.Language.Equals(this.m_registeredLanguage, StringComparison.OrdinalIgnoreCase))
             {
                 this.m_registeredLanguage = this.m_settings.CurUserSettings.Language;
+                this.m_speaker?.Shutdown();
                 this.m_speaker = new TextToSpeech(MainActivity.Instance, this);
             }
             else
