@@ -39,7 +39,7 @@ namespace eaSie.Droid
                 var asset = new FileInfo(customWebView.Uri);
                 if (asset.Exists)
                 {
-                    Control.LoadUrl($"file:///android_asset/pdfjs/web/viewer.html?file={string.Format(CultureInfo.InvariantCulture, customWebView.Uri)}");
+                    Control.LoadUrl($"file:///android_asset/pdfjs/web/viewer.html?file={string.Format(CultureInfo.InvariantCulture, "{0}", customWebView.Uri)}");
                 }
             }
         }
