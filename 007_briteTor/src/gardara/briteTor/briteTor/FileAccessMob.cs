@@ -48,7 +48,8 @@ namespace briteTor
         /// <returns>actual place where the file is copied and its path. </returns>
         public async Task<string> GetAsync(string resourceName, string fileName)
         {
-            var fileBytes = ToByteArray(GetResourceStream(resourceName));
+            using var resourceStream = GetResourceStream(resourceName);
+            var fileBytes = ToByteArray(resourceStream);
             var filePath = await SaveAsync(fileBytes, fileName);
             return filePath;
         }
