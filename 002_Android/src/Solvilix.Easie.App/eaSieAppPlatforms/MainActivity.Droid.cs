@@ -135,6 +135,10 @@ namespace eaSie.Droid
         protected override async void OnDestroy()
         {
             base.OnDestroy();
+            MessagingCenter.Unsubscribe<object, string>(this, "LocalNotification");
+            MessagingCenter.Unsubscribe<object, string>(this, "ClearNotifications");
+            MessagingCenter.Unsubscribe<object, string>(this, AppResources.CameraPermission);
+            MessagingCenter.Unsubscribe<object, string>(this, AppResources.StoragePermission);
             var logger = lazyLogger.Value;
             logger?.LogInformation("WELRATOR eaSie app-event 'onDestroy'");
             await CloseConnection().ConfigureAwait(false);
