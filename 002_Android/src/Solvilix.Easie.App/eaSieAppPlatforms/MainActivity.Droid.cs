@@ -116,6 +116,7 @@ namespace eaSie.Droid
             {
                 var logger = lazyLogger.Value;
                 logger?.LogError(ex, "OnCreate");
+                throw;
             }
         }
 
