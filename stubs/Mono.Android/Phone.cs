@@ -286,14 +286,14 @@ namespace Android.StandIn
         }
 
         /// <summary>
-        /// Hands the app an intent from outside (a tag held to the phone, a browser's redirect): the app's activity
-        /// whose intent filter takes it gets it (a running single-instance activity through OnNewIntent). False when
-        /// no activity of the app takes it.
+        /// Hands the app an intent from outside (a tag held to the phone, a browser's redirect): the app's exported
+        /// activity whose intent filter takes it gets it (a running single-instance activity through OnNewIntent).
+        /// False when no exported activity of the app takes it.
         /// </summary>
         public static bool Dispatch(Intent intent)
         {
             var target = FindActivity(intent);
-            if (target == null)
+            if (target == null || target.GetCustomAttribute<ActivityAttribute>()?.Exported != true)
             {
                 return false;
             }

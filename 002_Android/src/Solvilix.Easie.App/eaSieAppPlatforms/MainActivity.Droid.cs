@@ -24,7 +24,7 @@ using selnoVik;
 
 namespace eaSie.Droid
 {
-    [Activity(Label = "eaSie", Icon = "@drawable/icon", MainLauncher = false, Theme = "@style/MainTheme", LaunchMode = LaunchMode.SingleInstance, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize, Exported = false)]
+    [Activity(Label = "eaSie", Icon = "@drawable/icon", MainLauncher = false, Theme = "@style/MainTheme", LaunchMode = LaunchMode.SingleInstance, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize, Exported = true)]
     [IntentFilter(new string[] { "android.nfc.action.NDEF_DISCOVERED" }, DataMimeType = "application/com.siemens.easie", Categories = new string[] { "android.intent.category.DEFAULT" })]
     [IntentFilter(new string[] { "android.nfc.action.TAG_DISCOVERED" }, DataMimeType = "application/com.siemens.easie", Categories = new string[] { "android.intent.category.DEFAULT" })]
 
