@@ -37,7 +37,7 @@ namespace Android.StandIn
         private static readonly List<(Activity Activity, int RequestCode)> pendingRequests = new List<(Activity, int)>();
         private static readonly Queue<string> heardSpeech = new Queue<string>();
         private static readonly List<Notification> notifications = new List<Notification>();
-        private static readonly List<string> spoken = new List<string>();
+        private static readonly List<(string Text, Locale Language)> spoken = new List<(string, Locale)>();
         private static readonly List<string> opened = new List<string>();
         private static readonly List<Exception> crashes = new List<Exception>();
         private static HashSet<string> declaredPermissions;
@@ -92,6 +92,9 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>The Android version the phone runs (default Android 11).</summary>
+        public static BuildVersionCodes Version { get; set; } = BuildVersionCodes.R;
+
         /// <summary>What the phone has (PackageManager.HasSystemFeature).</summary>
         public static ISet<string> Features { get; } = new HashSet<string>
         {
@@ -117,8 +120,8 @@ namespace Android.StandIn
         /// <summary>The notifications in the status bar, in the order they came.</summary>
         public static IReadOnlyList<Notification> Notifications => Snapshot(notifications);
 
-        /// <summary>What text to speech said.</summary>
-        public static IReadOnlyList<string> Spoken => Snapshot(spoken);
+        /// <summary>What text to speech said, and in which language.</summary>
+        public static IReadOnlyList<(string Text, Locale Language)> Spoken => Snapshot(spoken);
 
         /// <summary>What the phone opened for the app: URIs, files, settings screens.</summary>
         public static IReadOnlyList<string> Opened => Snapshot(opened);
@@ -283,14 +286,14 @@ namespace Android.StandIn
         }
 
         /// <summary>
-        /// Hands the app an intent from outside (a tag held to the phone, a browser's redirect): the app's activity
-        /// whose intent filter takes it gets it (a running single-instance activity through OnNewIntent). False when
-        /// no activity of the app takes it.
+        /// Hands the app an intent from outside (a tag held to the phone, a browser's redirect): the app's exported
+        /// activity whose intent filter takes it gets it (a running single-instance activity through OnNewIntent).
+        /// False when no exported activity of the app takes it.
         /// </summary>
         public static bool Dispatch(Intent intent)
         {
             var target = FindActivity(intent);
-            if (target == null)
+            if (target == null || target.GetCustomAttribute<ActivityAttribute>()?.Exported != true)
             {
                 return false;
             }
@@ -425,7 +428,7 @@ namespace Android.StandIn
 
         internal static void Speak(string text, Locale locale)
         {
-            Add(spoken, text);
+            Add(spoken, (text, locale));
             Print($"says ({locale.ToLanguageTag()}): {text}");
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using Android.OS;
 using eaSie.Resources;
 using eaSieAppPlatforms.Interfaces;
 using EaSieServer;
@@ -100,6 +101,7 @@ namespace eaSie.Tests
         public void APP_NOTIFY_a_bot_notification_in_the_background_and_a_failed_download_are_notified_and_cleared_on_resume()
         {
             ToggleSetting("EnablePushNotificationToggle");
+            AndroidPhone.Version = BuildVersionCodes.S; // Android 12 wants a pending intent's mutability said
             try
             {
                 phone.Execute("type chatTextInput notify me later");
@@ -113,6 +115,7 @@ namespace eaSie.Tests
             }
             finally
             {
+                AndroidPhone.Version = BuildVersionCodes.R;
                 ToggleSetting("EnablePushNotificationToggle");
             }
 
@@ -138,21 +141,30 @@ namespace eaSie.Tests
         }
 
         [Fact]
-        public void APP_SPEAK_with_speech_output_on_the_replies_are_spoken()
+        public void APP_SPEAK_with_speech_output_on_the_replies_are_spoken_in_the_apps_language()
         {
             ToggleSetting("EnableSpeechToggle");
             try
             {
                 Send("speak to me");
-                WaitUntil(() => AndroidPhone.Spoken.FirstOrDefault(spoken => spoken == "You said: speak to me"));
+                WaitUntil(() => AndroidPhone.Spoken.Any(spoken => spoken.Text == "You said: speak to me") ? "spoken" : null);
+
+                phone.Open("Settings");
+                phone.Execute("type LanguagePicker Deutsch");
+                phone.Open("Chat");
+                phone.Execute("type chatTextInput sprich deutsch");
+                phone.Execute("tap send_button.png");
+                WaitUntil(() => AndroidPhone.Spoken.Any(spoken => spoken.Text == "Du hast gesagt: sprich deutsch" && spoken.Language.Language == "de") ? "spoken" : null);
             }
             finally
             {
+                phone.Open("Settings");
+                phone.Execute("type LanguagePicker English");
                 ToggleSetting("EnableSpeechToggle");
             }
 
             Send("stay silent");
-            Assert.DoesNotContain("You said: stay silent", AndroidPhone.Spoken);
+            Assert.DoesNotContain(AndroidPhone.Spoken, spoken => spoken.Text == "You said: stay silent");
         }
 
         [Fact]

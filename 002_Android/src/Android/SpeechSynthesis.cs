@@ -35,21 +35,8 @@ namespace eaSie.Droid
             if (this.m_speaker == null || !this.m_settings.CurUserSettings.Language.Equals(this.m_registeredLanguage, StringComparison.OrdinalIgnoreCase))
             {
                 this.m_registeredLanguage = this.m_settings.CurUserSettings.Language;
+                this.m_speaker?.Shutdown();
                 this.m_speaker = new TextToSpeech(MainActivity.Instance, this);
-                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
-                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
-             
-                if (result == LanguageAvailableResult.LanguageMissingData ||
-                           result == LanguageAvailableResult.LanguageNotSupported)
-                {
-                    this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
-                    System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
-                    foreach(var locales in this.m_speaker.AvailableLanguages)
-                    {
-                        strBuild.Append(locales.ToLanguageTag());
-                    }
-                    this.m_logger.LogInformation(strBuild.ToString());
-                }
             }
             else
             {
@@ -65,6 +52,20 @@ namespace eaSie.Droid
         {
             if (status.Equals(OperationResult.Success))
             {
+                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
+                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
+             
+                if (result == LanguageAvailableResult.LanguageMissingData ||
+                           result == LanguageAvailableResult.LanguageNotSupported)
+                {
+                    this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
+                    System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
+                    foreach(var locales in this.m_speaker.AvailableLanguages)
+                    {
+                        strBuild.Append(locales.ToLanguageTag());
+                    }
+                    this.m_logger.LogInformation(strBuild.ToString());
+                }
                 this.m_logger.LogInformation($"TTS Engine initialized with language {this.m_speaker.Voice.Locale}");
                 this.m_speaker.Speak(this.m_toSpeak, QueueMode.Flush, null, null);
             }

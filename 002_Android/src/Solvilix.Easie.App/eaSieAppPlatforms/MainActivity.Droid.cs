@@ -24,7 +24,7 @@ using selnoVik;
 
 namespace eaSie.Droid
 {
-    [Activity(Label = "eaSie", Icon = "@drawable/icon", MainLauncher = false, Theme = "@style/MainTheme", LaunchMode = LaunchMode.SingleInstance, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize, Exported = false)]
+    [Activity(Label = "eaSie", Icon = "@drawable/icon", MainLauncher = false, Theme = "@style/MainTheme", LaunchMode = LaunchMode.SingleInstance, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize, Exported = true)]
     [IntentFilter(new string[] { "android.nfc.action.NDEF_DISCOVERED" }, DataMimeType = "application/com.siemens.easie", Categories = new string[] { "android.intent.category.DEFAULT" })]
     [IntentFilter(new string[] { "android.nfc.action.TAG_DISCOVERED" }, DataMimeType = "application/com.siemens.easie", Categories = new string[] { "android.intent.category.DEFAULT" })]
 
@@ -116,6 +116,7 @@ namespace eaSie.Droid
             {
                 var logger = lazyLogger.Value;
                 logger?.LogError(ex, "OnCreate");
+                throw;
             }
         }
 
@@ -135,6 +136,10 @@ namespace eaSie.Droid
         protected override async void OnDestroy()
         {
             base.OnDestroy();
+            MessagingCenter.Unsubscribe<object, string>(this, "LocalNotification");
+            MessagingCenter.Unsubscribe<object, string>(this, "ClearNotifications");
+            MessagingCenter.Unsubscribe<object, string>(this, AppResources.CameraPermission);
+            MessagingCenter.Unsubscribe<object, string>(this, AppResources.StoragePermission);
             var logger = lazyLogger.Value;
             logger?.LogInformation("WELRATOR eaSie app-event 'onDestroy'");
             await CloseConnection().ConfigureAwait(false);
@@ -211,7 +216,7 @@ namespace eaSie.Droid
             var logger = lazyLogger.Value;
             logger?.LogDebug("NOTIFY; NOTIFICATION NUMBER #" + _count);
             Intent resultIntent = new Intent(this, typeof(MainActivity));
-            PendingIntentFlags flags = PendingIntentFlags.UpdateCurrent;
+            PendingIntentFlags flags = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
             PendingIntent resultPendingIntent = PendingIntent.GetActivity(this, 0, resultIntent, flags);
 
             NotificationCompat.Builder builder = new NotificationCompat.Builder(this, CHANNEL_ID)
