@@ -101,9 +101,12 @@ namespace eaSie.Tests
         public void APP_REMEMBER_the_restarted_phone_shows_the_last_server_and_signs_the_last_user_in()
         {
             LogIn(server.Port);
-            // the user's password is remembered apart from the preferences
-            TinyIoC.TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings.Password = "pass phrase";
+            // the user's password is remembered apart from the preferences and the database
+            var user = TinyIoC.TinyIoCContainer.Current.Resolve<IEaSieSettings>().CurUserSettings;
+            user.Password = "pass phrase";
+            Xamarin.Forms.DependencyService.Resolve<IAppStateService>().SaveUser(user, false);
             Assert.DoesNotContain("pass phrase", File.ReadAllText(Path.Combine(AndroidPhone.AppFolder, "shared_prefs", "settings.json")));
+            Assert.DoesNotContain("pass phrase", File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "eaSieDb.db3")));
 
             using var restarted = new LauncherProcess(AndroidPhone.UserDataFolder);
             var first = restarted.FirstScreen;

@@ -50,6 +50,8 @@ namespace eaSie.Models
             }
         }
 
+        // the password is kept in the device's secure storage, not in the database
+        [Ignore]
         public string Password
         {
             get => _password;
