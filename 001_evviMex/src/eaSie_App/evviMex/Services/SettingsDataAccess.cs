@@ -97,7 +97,7 @@ namespace eaSie.Services
                 return null;
             }
 
-            var userSettings = userFac.CreateUserSettings(dbUserSettings.Username, Xamarin.Essentials.SecureStorage.GetAsync(UserSettings.PasswordString).Result, dbUserSettings.Language, dbUserSettings.Locale);
+            var userSettings = userFac.CreateUserSettings(dbUserSettings.Username, UserSettingsApp.StoredPassword, dbUserSettings.Language, dbUserSettings.Locale);
             userSettings.ClientGuid = dbUserSettings.Guid;
             userSettings.LoggedIn = dbUserSettings.LoggedIn;
             userSettings.NotificationEnabled = dbUserSettings.NotificationEnabled;

@@ -17,6 +17,9 @@ namespace eaSie.Models.SettingModels
 
         private static ISettings AppSettings => CrossSettings.Current;
 
+        /// <summary>The password kept in the device's secure storage, empty when none is kept.</summary>
+        internal static string StoredPassword => SecureStorage.GetAsync(PasswordString).Result ?? string.Empty;
+
         public UserSettingsApp(string clientId, string id, string password, string language, string locale)
             :base(clientId, id ,password, language, locale)
         {
@@ -55,9 +58,7 @@ namespace eaSie.Models.SettingModels
                 {
                     var credLang = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
                     var credLocale = CultureInfo.CurrentCulture.Name;
-                    var pwd = SecureStorage.GetAsync(PasswordString).Result ?? string.Empty;
-
-                    return new UserSettingsApp(id, pwd, credLang, credLocale);
+                    return new UserSettingsApp(id, StoredPassword, credLang, credLocale);
                 }
             }
 
