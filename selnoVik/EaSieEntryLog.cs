@@ -2,9 +2,9 @@ namespace selnoVik {
 	using System.Runtime.CompilerServices;
 	using System.Runtime.InteropServices;
 
-	public class EvviMexEntryLog : EvviMexLogState {
+	public class EaSieEntryLog : EaSieLogState {
 
-		public EvviMexEntryLog([Optional]string logMessage, [CallerMemberName]string memberName = "") : base(logMessage, memberName) {
+		public EaSieEntryLog([Optional]string logMessage, [CallerMemberName]string memberName = "") : base(logMessage, memberName) {
 
 			LogSequence = LogSequenceType.Entry;
 		}

@@ -2,9 +2,9 @@ namespace selnoVik {
 	using System.Runtime.CompilerServices;
 	using System.Runtime.InteropServices;
 
-	public class EvviMexExitLog : EvviMexLogState {
+	public class EaSieExitLog : EaSieLogState {
 
-		public EvviMexExitLog([Optional] string logMessage, [CallerMemberName]string memberName = "") : base(logMessage, memberName) {
+		public EaSieExitLog([Optional] string logMessage, [CallerMemberName]string memberName = "") : base(logMessage, memberName) {
 
 			LogSequence = LogSequenceType.Exit;
 		}

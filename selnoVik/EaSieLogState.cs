@@ -8,7 +8,7 @@ namespace selnoVik {
 	/// <summary>
 	/// Represents a logging state.
 	/// </summary>
-	public class EvviMexLogState : IDictionary<string, object> {
+	public class EaSieLogState : IDictionary<string, object> {
 
 		private const string _messageTemplate = "{Message} {@Properties}";
 		private const string _messageTemplateWithoutArgs = "{Message}";
@@ -110,13 +110,13 @@ namespace selnoVik {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="logMessage">The log message.</param>
 		/// <param name="category">The category.</param>
 		/// <param name="squenceType">Type of the squence.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(string logMessage, LogCategory category, LogSequenceType squenceType, [CallerMemberName] string memberName = "") {
+		public EaSieLogState(string logMessage, LogCategory category, LogSequenceType squenceType, [CallerMemberName] string memberName = "") {
 
 			LogSequence = squenceType;
 			Category = category;
@@ -126,59 +126,59 @@ namespace selnoVik {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="category">The category.</param>
 		/// <param name="squenceType">Type of the squence.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(LogCategory category, LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(LogCategory category, LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
 							 this(string.Empty, category, squenceType, memberName) {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="squenceType">Type of the squence.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
 							 this(string.Empty, LogCategory.Diagnostic, squenceType, memberName) {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="logMessage">The log message.</param>
 		/// <param name="category">The category.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(string logMessage, LogCategory category, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(string logMessage, LogCategory category, [CallerMemberName] string memberName = "") :
 					 this(logMessage, category, LogSequenceType.Default, memberName) {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="logMessage">The log message.</param>
 		/// <param name="squenceType">Type of the squence.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(string logMessage, LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(string logMessage, LogSequenceType squenceType, [CallerMemberName] string memberName = "") :
 					 this(logMessage, LogCategory.Diagnostic, squenceType, memberName) {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="category">The category.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(LogCategory category, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(LogCategory category, [CallerMemberName] string memberName = "") :
 					 this(string.Empty, category, LogSequenceType.Default, memberName) {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState"/> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState"/> class.
 		/// </summary>
 		/// <param name="ex">The exception whose message is logged.</param>
 		/// <param name="memberName">Name of the member.</param>
-		public EvviMexLogState(Exception ex, [CallerMemberName] string memberName = "") :
+		public EaSieLogState(Exception ex, [CallerMemberName] string memberName = "") :
 			this(string.Empty, LogCategory.Exception, LogSequenceType.Default, memberName) {
 
 			if (ex != null)
@@ -186,12 +186,12 @@ namespace selnoVik {
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="EvviMexLogState" /> class.
+		/// Initializes a new instance of the <see cref="EaSieLogState" /> class.
 		/// </summary>
 		/// <param name="logMessage">The log message.</param>
 		/// <param name="memberName">Name of the member.</param>
 		/// <param name="args">The format arguments, kept as the structured properties arg0, arg1, ...</param>
-		public EvviMexLogState([Optional]string logMessage, [CallerMemberName]string memberName = "", params object[] args) :
+		public EaSieLogState([Optional]string logMessage, [CallerMemberName]string memberName = "", params object[] args) :
 			this(logMessage, LogCategory.Diagnostic, LogSequenceType.Default, memberName) {
 
 			Arguments = args;

@@ -40,10 +40,10 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes a debug log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
-		public static void LogDebug<TState>(this ILogger logger, TState state) where TState : EvviMexLogState {
+		public static void LogDebug<TState>(this ILogger logger, TState state) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Debug, default(EventId), state, null, default(Func<TState, Exception, string>));
 		}
@@ -51,11 +51,11 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes a debug log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
 		/// <param name="ex">The exception related to this debug.</param>
-		public static void LogDebug<TState>(this ILogger logger, TState state, Exception ex) where TState : EvviMexLogState {
+		public static void LogDebug<TState>(this ILogger logger, TState state, Exception ex) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Debug, default(EventId), state, ex, default(Func<TState, Exception, string>));
 		}
@@ -64,22 +64,22 @@ namespace selnoVik {
 
 			if (logger != null && ex != null) {
 
-				logger.Log(LogLevel.Debug, default(EventId), new EvviMexLogState(ex.Message, memberName), ex, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Debug, default(EventId), new EaSieLogState(ex.Message, memberName), ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
 		public static void LogDebug(this ILogger logger, string message, [CallerMemberName]string memberName = "") {
 
 			if (logger != null)
-				logger.Log(LogLevel.Debug, default(EventId), new EvviMexLogState(message, memberName), null, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Debug, default(EventId), new EaSieLogState(message, memberName), null, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogDebug(this ILogger logger, LogCategory category, string message, [CallerMemberName]string method = "") {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Debug, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Debug, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -87,8 +87,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Debug, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Debug, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -96,8 +96,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Debug, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Debug, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -105,8 +105,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Debug, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Debug, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -117,10 +117,10 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes an information log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
-		public static void LogInformation<TState>(this ILogger logger, TState state) where TState : EvviMexLogState {
+		public static void LogInformation<TState>(this ILogger logger, TState state) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Information, default(EventId), state, null, default(Func<TState, Exception, string>));
 		}
@@ -128,17 +128,17 @@ namespace selnoVik {
 		public static void LogInformation(this ILogger logger, Exception ex, [CallerMemberName]string memberName = "") {
 
 			if (logger != null && ex != null)
-				logger.Log(LogLevel.Information, default(EventId), new EvviMexLogState(ex.Message, memberName), ex, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Information, default(EventId), new EaSieLogState(ex.Message, memberName), ex, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		/// <summary>
 		/// Formats and writes an information log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
 		/// <param name="ex">The exception related to this information.</param>
-		public static void LogInformation<TState>(this ILogger logger, TState state, Exception ex) where TState : EvviMexLogState {
+		public static void LogInformation<TState>(this ILogger logger, TState state, Exception ex) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Information, default(EventId), state, ex, default(Func<TState, Exception, string>));
 		}
@@ -146,15 +146,15 @@ namespace selnoVik {
 		public static void LogInformation(this ILogger logger, string message, [CallerMemberName]string memberName = "") {
 
 			if (logger != null)
-				logger.Log(LogLevel.Information, default(EventId), new EvviMexLogState(message, memberName), null, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Information, default(EventId), new EaSieLogState(message, memberName), null, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogInformation(this ILogger logger, LogCategory category, string message, [CallerMemberName]string method = "") {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Information, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Information, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -162,8 +162,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Information, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Information, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -171,8 +171,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Information, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Information, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -180,8 +180,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Information, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Information, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -192,10 +192,10 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes a warning log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
-		public static void LogWarning<TState>(this ILogger logger, TState state) where TState : EvviMexLogState {
+		public static void LogWarning<TState>(this ILogger logger, TState state) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Warning, default(EventId), state, null, default(Func<TState, Exception, string>));
 		}
@@ -203,11 +203,11 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes a warning log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
 		/// <param name="ex">The exception related to this warning.</param>
-		public static void LogWarning<TState>(this ILogger logger, TState state, Exception ex) where TState : EvviMexLogState {
+		public static void LogWarning<TState>(this ILogger logger, TState state, Exception ex) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Warning, default(EventId), state, ex, default(Func<TState, Exception, string>));
 		}
@@ -215,21 +215,21 @@ namespace selnoVik {
 		public static void LogWarning(this ILogger logger, Exception ex, [CallerMemberName]string memberName = "") {
 
 			if (logger != null && ex != null)
-				logger.Log(LogLevel.Warning, default(EventId), new EvviMexLogState(ex.Message, memberName), ex, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Warning, default(EventId), new EaSieLogState(ex.Message, memberName), ex, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogWarning(this ILogger logger, string message, [CallerMemberName]string memberName = "") {
 
 			if (logger != null)
-				logger.Log(LogLevel.Warning, default(EventId), new EvviMexLogState(message, memberName), null, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Warning, default(EventId), new EaSieLogState(message, memberName), null, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogWarning(this ILogger logger, LogCategory category, string message, [CallerMemberName]string method = "") {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Warning, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Warning, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -237,8 +237,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Warning, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Warning, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -246,8 +246,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Warning, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Warning, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -255,8 +255,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Warning, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Warning, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -267,10 +267,10 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes an error log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
-		public static void LogError<TState>(this ILogger logger, TState state) where TState : EvviMexLogState {
+		public static void LogError<TState>(this ILogger logger, TState state) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Error, default(EventId), state, null, default(Func<TState, Exception, string>));
 		}
@@ -278,11 +278,11 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes an error log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
 		/// <param name="ex">The exception related to this error.</param>
-		public static void LogError<TState>(this ILogger logger, TState state, Exception ex) where TState : EvviMexLogState {
+		public static void LogError<TState>(this ILogger logger, TState state, Exception ex) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Error, default(EventId), state, ex, default(Func<TState, Exception, string>));
 		}
@@ -290,15 +290,15 @@ namespace selnoVik {
 		public static void LogError(this ILogger logger, string message, [CallerMemberName]string memberName = "") {
 
 			if (logger != null)
-				logger.Log(LogLevel.Error, default(EventId), new EvviMexLogState(message, LogCategory.Exception, memberName), null, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Error, default(EventId), new EaSieLogState(message, LogCategory.Exception, memberName), null, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogError(this ILogger logger, LogCategory category, [CallerMemberName]string method = "") {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Error, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Error, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -306,8 +306,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Error, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Error, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -315,8 +315,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -324,8 +324,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -333,8 +333,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(ex, method);
-				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(ex, method);
+				logger.Log(LogLevel.Error, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -345,7 +345,7 @@ namespace selnoVik {
 		public static void LogException(this ILogger logger, Exception ex, [CallerMemberName]string method = "") {
 
 			if (logger != null && ex != null)
-				logger.Log(LogLevel.Error, default(EventId), new EvviMexLogState(ex.Message, LogCategory.Exception, method), ex, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Error, default(EventId), new EaSieLogState(ex.Message, LogCategory.Exception, method), ex, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		#endregion
@@ -355,10 +355,10 @@ namespace selnoVik {
 		/// <summary>
 		/// Formats and writes a critical log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
-		public static void LogCritical<TState>(this ILogger logger, TState state) where TState : EvviMexLogState {
+		public static void LogCritical<TState>(this ILogger logger, TState state) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Critical, default(EventId), state, null, default(Func<TState, Exception, string>));
 		}
@@ -366,17 +366,17 @@ namespace selnoVik {
 		public static void LogCritical(this ILogger logger, Exception ex, [CallerMemberName]string memberName = "") {
 
 			if (logger != null && ex != null)
-				logger.Log(LogLevel.Critical, default(EventId), new EvviMexLogState(ex.Message, memberName), ex, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Critical, default(EventId), new EaSieLogState(ex.Message, memberName), ex, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		/// <summary>
 		/// Formats and writes a critical log message.
 		/// </summary>
-		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EvviMexLogState"/>.</typeparam>
+		/// <typeparam name="TState">The type of the state. Must be of type <seealso cref = "EaSieLogState"/>.</typeparam>
 		/// <param name="logger">The logger.</param>
 		/// <param name="state">The log state.</param>
 		/// <param name="ex">The exception related to this critical.</param>
-		public static void LogCritical<TState>(this ILogger logger, TState state, Exception ex) where TState : EvviMexLogState {
+		public static void LogCritical<TState>(this ILogger logger, TState state, Exception ex) where TState : EaSieLogState {
 
 			logger?.Log(LogLevel.Critical, default(EventId), state, ex, default(Func<TState, Exception, string>));
 		}
@@ -384,15 +384,15 @@ namespace selnoVik {
 		public static void LogCritical(this ILogger logger, string message, [CallerMemberName]string memberName = "") {
 
 			if (logger != null)
-				logger.Log(LogLevel.Critical, default(EventId), new EvviMexLogState(message, memberName), null, default(Func<EvviMexLogState, Exception, string>));
+				logger.Log(LogLevel.Critical, default(EventId), new EaSieLogState(message, memberName), null, default(Func<EaSieLogState, Exception, string>));
 		}
 
 		public static void LogCritical(this ILogger logger, LogCategory category, string message, [CallerMemberName]string method = "") {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Critical, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Critical, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -400,8 +400,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Critical, default(EventId), state, null, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Critical, default(EventId), state, null, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -409,8 +409,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(message, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Critical, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(message, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Critical, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 
@@ -418,8 +418,8 @@ namespace selnoVik {
 
 			if (logger != null) {
 
-				var state = new EvviMexLogState(string.Empty, method) { Category = category, Method = method };
-				logger.Log(LogLevel.Critical, default(EventId), state, ex, default(Func<EvviMexLogState, Exception, string>));
+				var state = new EaSieLogState(string.Empty, method) { Category = category, Method = method };
+				logger.Log(LogLevel.Critical, default(EventId), state, ex, default(Func<EaSieLogState, Exception, string>));
 			}
 		}
 

@@ -14,7 +14,6 @@ using eaSieAppPlatforms.Interfaces;
 using eaSieAppPlatforms.Services;
 using Siemens.eaSieClient.Exceptions;
 using selnoVik;
-using EaSieLogState = selnoVik.EvviMexLogState;
 using Microsoft.Extensions.Logging;
 using Siemens.evviMex.ClientServices.Contracts;
 using Siemens.evviMex.ClientServices.EventArguments;

@@ -1,7 +1,6 @@
 using eaSieAppPlatforms;
 using eaSieAppPlatforms.Interfaces;
 using selnoVik;
-using EaSieLogState = selnoVik.EvviMexLogState;
 using Microsoft.Extensions.Logging;
 using Plugin.NFC;
 using System;

@@ -122,8 +122,8 @@ namespace eaSie.Tests
                 Assert.NotNull(DependencyResolver.Resolve<ILoggerFactory>());
                 Assert.NotNull(DependencyResolver.Resolve<IOptions<LoggerFilterOptions>>());
                 Assert.Same(DependencyResolver.Resolve<IGreeter>(), DependencyResolver.Resolve<IGreeter>());
-                DependencyResolver.Resolve<ILogger<CoreTests>>().LogInformation(new EvviMexLogState("resolved through LightInject"));
-                DependencyResolver.Resolve<ILogger<CoreTests>>().LogDebug(new EvviMexLogState("below the minimum level"));
+                DependencyResolver.Resolve<ILogger<CoreTests>>().LogInformation(new EaSieLogState("resolved through LightInject"));
+                DependencyResolver.Resolve<ILogger<CoreTests>>().LogDebug(new EaSieLogState("below the minimum level"));
 
                 DependencyResolver.ServiceContainer.Dispose();
                 var written = File.ReadAllText(logFile);

@@ -55,8 +55,8 @@ namespace eaSie.Tests
                 using (var provider = new ServiceCollection().AddLogging(LogBuilder.GetBuilder(configuration)).BuildServiceProvider())
                 {
                     var logger = provider.GetRequiredService<ILogger<LoggingTests>>();
-                    logger.LogWarning(new EvviMexLogState("disk almost full", LogCategory.Telemetry));
-                    logger.LogInformation(new EvviMexLogState("below the minimum level", LogCategory.Telemetry));
+                    logger.LogWarning(new EaSieLogState("disk almost full", LogCategory.Telemetry));
+                    logger.LogInformation(new EaSieLogState("below the minimum level", LogCategory.Telemetry));
                 }
 
                 var written = File.ReadAllText(logFile);
@@ -78,9 +78,9 @@ namespace eaSie.Tests
                 .AddSingleton<ILoggingAdapterFactory>(new selnoVik.LoggerFactory((factory, category) => new LoggingAdapter(factory, category)));
             using (var provider = services.BuildServiceProvider())
             {
-                provider.GetLogger<LoggingTests>().LogInformation(new EvviMexLogState("by type"));
-                provider.GetLogger("Chat").LogInformation(new EvviMexLogState("by category"));
-                new LoggingAdapter<LoggingTests>(provider.GetRequiredService<ILoggerFactory>()).LogInformation(new EvviMexLogState("by adapter"));
+                provider.GetLogger<LoggingTests>().LogInformation(new EaSieLogState("by type"));
+                provider.GetLogger("Chat").LogInformation(new EaSieLogState("by category"));
+                new LoggingAdapter<LoggingTests>(provider.GetRequiredService<ILoggerFactory>()).LogInformation(new EaSieLogState("by adapter"));
             }
 
             Assert.Equal(
@@ -95,9 +95,9 @@ namespace eaSie.Tests
             using (var factory = new SerilogLoggerFactory(new LoggerConfiguration().MinimumLevel.Debug().WriteTo.Sink(sink).CreateLogger(), true))
             {
                 ILogger logger = factory.CreateLogger("Chat");
-                logger.LogDebug(new EvviMexEntryLog("send"));
-                logger.LogWarning(new EvviMexLogState("slow", LogCategory.Performance));
-                logger.LogDebug(new EvviMexExitLog("sent"));
+                logger.LogDebug(new EaSieEntryLog("send"));
+                logger.LogWarning(new EaSieLogState("slow", LogCategory.Performance));
+                logger.LogDebug(new EaSieExitLog("sent"));
                 logger.LogException(new InvalidOperationException("broken"));
             }
 
@@ -119,11 +119,11 @@ namespace eaSie.Tests
             var sink = new CollectingSink();
             using (var factory = new SerilogLoggerFactory(new LoggerConfiguration().WriteTo.Sink(sink).CreateLogger(), true))
             {
-                factory.CreateLogger("Chat").LogInformation(new EvviMexLogState("sent", args: new object[] { 3, "hello" }));
+                factory.CreateLogger("Chat").LogInformation(new EaSieLogState("sent", args: new object[] { 3, "hello" }));
             }
 
             Assert.Equal("sent [(\"arg0\": 3), (\"arg1\": \"hello\")]", Render(sink.Events[0], "{Message:l}"));
-            Assert.Null(new EvviMexLogState("slow", LogCategory.Performance).Properties);
+            Assert.Null(new EaSieLogState("slow", LogCategory.Performance).Properties);
         }
 
         [Fact]
@@ -133,7 +133,7 @@ namespace eaSie.Tests
             var serilogLogger = new LoggerConfiguration().Enrich.WithUtcTimestamp().Enrich.WithSourceLocation().WriteTo.Sink(sink).CreateLogger();
             using (var factory = new SerilogLoggerFactory(serilogLogger, true))
             {
-                factory.CreateLogger("Chat").LogInformation(new EvviMexLogState("enriched"));
+                factory.CreateLogger("Chat").LogInformation(new EaSieLogState("enriched"));
                 serilogLogger.Information("plain");
             }
 
