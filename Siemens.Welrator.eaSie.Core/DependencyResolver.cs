@@ -148,7 +148,7 @@ namespace Siemens.Welrator.eaSie.Core
 
             if (typeof(T) == typeof(IServiceProvider))
             {
-                return (T)(object)easieServiceProvider.ServiceProvider;
+                return (T)easieServiceProvider.ServiceProvider;
             }
 
             // In this case we assume that we always resolve a service from service provider.
