@@ -57,9 +57,9 @@ namespace Siemens.Welrator.eaSie.Core.Extensions
         {
             try
             {
-                String roundPath = isf.GetIdentityRootDirectory();
-                if (Directory.Exists(roundPath))
-                    Directory.Delete(roundPath, true);
+                String rootPath = isf.GetIdentityRootDirectory();
+                if (Directory.Exists(rootPath))
+                    Directory.Delete(rootPath, true);
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
