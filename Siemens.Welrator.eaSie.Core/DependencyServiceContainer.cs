@@ -30,7 +30,7 @@ namespace Siemens.Welrator.eaSie.Core
             ServiceCollection = srvCollection;
             Configuration = configuration;
 
-            // Create dependency service container using lighInject container.
+            // Create dependency service container using LightInject container.
             var opt = ContainerOptionsExtensions.WithMicrosoftSettings(ContainerOptions.Default);
             container = new ServiceContainer(opt);
         }

@@ -32,7 +32,7 @@ namespace Siemens.Welrator.eaSie.Core
 
         private void CreateServiceContainerInternal(IConfiguration config)
         {
-            // Create dependency service container using lighInject container.
+            // Create dependency service container using LightInject container.
             SetDependencyServiceContainer(config, serviceCollection);
 
             lazySrvProvider = new Lazy<IServiceProvider>(() =>
@@ -128,7 +128,7 @@ namespace Siemens.Welrator.eaSie.Core
 
         private void SetDependencyServiceContainer(IConfiguration config, IServiceCollection serviceCollection)
         {
-            // Create dependency service container using lighInject container.
+            // Create dependency service container using LightInject container.
             dependencyServiceContainer = new DependencyServiceContainer(serviceCollection, config);
         }
     }
