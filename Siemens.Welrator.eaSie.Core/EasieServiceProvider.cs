@@ -63,7 +63,7 @@ namespace Siemens.Welrator.eaSie.Core
 
         public void CreateServiceProvider()
         {
-            var srvProvider = lazySrvProvider.Value;
+            _ = lazySrvProvider.Value;
         }
 
         public void Clear()
