@@ -42,7 +42,7 @@ static class AuthHelper
         {
             log.LogDebug($"connecting to identity server {conf.Authority}");
 
-            var v = _sHttpClientFac!.Value;
+            var httpClient = _sHttpClientFac!.Value;
 
             var tokenClient = new ClientCredentialsTokenRequest
             {
@@ -52,7 +52,7 @@ static class AuthHelper
                 Scope = secConf.ApiScope
             };
 
-            var tokenResponse = await v.RequestClientCredentialsTokenAsync(tokenClient).ConfigureAwait(false);
+            var tokenResponse = await httpClient.RequestClientCredentialsTokenAsync(tokenClient).ConfigureAwait(false);
 
             if (tokenResponse.IsError)
             {
