@@ -99,16 +99,16 @@ namespace Siemens.eaSieClient.eaSieClient.eaSieCryptoHandler
         {
             if (tokenWithTimeStamp != null && tokenWithTimeStamp.Length > 0)
             {
-                DateTime now;
+                DateTime timeStamp;
                 try
                 {
-                    now = DateTime.FromBinary(BitConverter.ToInt64(tokenWithTimeStamp, 0));
+                    timeStamp = DateTime.FromBinary(BitConverter.ToInt64(tokenWithTimeStamp, 0));
                 }
                 catch (ArgumentException)
                 {
-                    now = new DateTime();
+                    timeStamp = new DateTime();
                 }
-                return now;
+                return timeStamp;
             }
             return new DateTime();
         }
