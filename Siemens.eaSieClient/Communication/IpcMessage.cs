@@ -22,9 +22,9 @@ namespace Siemens.eaSieClient.Communication
         /// </summary>
         public IpcMessage(string message)
         {
-            IpcMessage m = JsonConvert.DeserializeObject<IpcMessage>(message);
-            MessageType = m.MessageType;
-            Message = m.Message;
+            IpcMessage parsed = JsonConvert.DeserializeObject<IpcMessage>(message);
+            MessageType = parsed.MessageType;
+            Message = parsed.Message;
         }
 
         /// <summary>
