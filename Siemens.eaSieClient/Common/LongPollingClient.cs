@@ -31,7 +31,6 @@ namespace Siemens.eaSieClient.Common
         {
             _accessToken = accessToken;
             _logger = logger;
-            _longPollingAction = null;
             _longPollingAction = new LongPollingAction(
                 async streamReader =>
                 {
