@@ -31,8 +31,7 @@ namespace eaSieAppPlatforms.Services
             // call a dependency service
             try
             {
-                var s2 = resourceFileAccess.GetResourceStream(this.Name);
-                return s2;
+                return resourceFileAccess.GetResourceStream(this.Name);
             }
             catch (FileNotFoundException)
             {
