@@ -13,12 +13,12 @@ namespace briteTor
     /// </summary>
     public abstract class FileAccessMob : IFileAccess
     {
-        private const string EvviMexDocumentsSubDirDefault = "evviMexDocuments";
+        private const string EaSieDocumentsSubDirDefault = "evviMexDocuments";
 
         /// <summary>
         /// Subdirectory under which the downloaded files reside.
         /// </summary>
-        public string EvviMexDocumentsSubDir { get; set; }
+        public string EaSieDocumentsSubDir { get; set; }
 
         /// <summary>
         /// Test if the path exists.
@@ -35,7 +35,7 @@ namespace briteTor
         /// </summary>
         protected FileAccessMob()
         {
-            EvviMexDocumentsSubDir = EvviMexDocumentsSubDirDefault;
+            EaSieDocumentsSubDir = EaSieDocumentsSubDirDefault;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace briteTor
         {
             if (string.IsNullOrEmpty(subDir))
             {
-                subDir = EvviMexDocumentsSubDir;
+                subDir = EaSieDocumentsSubDir;
             }
 
             var downloadPath = GetDownloadPath(subDir);

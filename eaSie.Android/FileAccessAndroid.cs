@@ -29,7 +29,7 @@ namespace eaSie.Droid
                 return string.Empty;
             }
 
-            var filename = await base.StoreFile(bytes, fileName, GetDownloadPath(this.EvviMexDocumentsSubDir)).ConfigureAwait(false);
+            var filename = await base.StoreFile(bytes, fileName, GetDownloadPath(this.EaSieDocumentsSubDir)).ConfigureAwait(false);
             return filename;
         }
 
