@@ -29,8 +29,7 @@ namespace eaSie.Droid
                 return string.Empty;
             }
 
-            var filename = await base.StoreFile(bytes, fileName, GetDownloadPath(this.EaSieDocumentsSubDir)).ConfigureAwait(false);
-            return filename;
+            return await base.StoreFile(bytes, fileName, GetDownloadPath(this.EaSieDocumentsSubDir)).ConfigureAwait(false);
         }
 
 
