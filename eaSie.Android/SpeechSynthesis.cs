@@ -52,8 +52,8 @@ namespace eaSie.Droid
         {
             if (status.Equals(OperationResult.Success))
             {
-                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
-                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
+                (string language, string country) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
+                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(language, country));
              
                 if (result == LanguageAvailableResult.LanguageMissingData ||
                            result == LanguageAvailableResult.LanguageNotSupported)
