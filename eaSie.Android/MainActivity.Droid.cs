@@ -38,7 +38,7 @@ namespace eaSie.Droid
         /// </summary>
         internal static MainActivity Instance { get; private set; }
 
-        readonly int VOICE = 10;
+        internal const int VOICE = 10;
         private readonly Lazy<ILogger> lazyLogger;
 
         public MainActivity()

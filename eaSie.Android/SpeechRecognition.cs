@@ -40,7 +40,7 @@ namespace eaSie.Droid
                 voiceIntent.PutExtra("android.speech.extras.SPEECH_INPUT_MINIMUM_LENGTH_MILLIS", 15000);
                 voiceIntent.PutExtra(RecognizerIntent.ExtraMaxResults, 1);
                 voiceIntent.PutExtra(global::Android.Speech.RecognizerIntent.ExtraLanguage, Locale.Default.ToLanguageTag());
-                this._activity.StartActivityForResult(voiceIntent, 10);
+                this._activity.StartActivityForResult(voiceIntent, MainActivity.VOICE);
             }
             else
             {
