@@ -15,11 +15,11 @@ namespace eaSie.Droid
             SetContentView(Resource.Layout.SplashScreen);
             timer = new System.Timers.Timer();
             timer.Interval = 1500;
-            timer.Elapsed += t_Elapsed;
+            timer.Elapsed += Timer_Elapsed;
             timer.Start();
         }
 
-        private void t_Elapsed(object sender, ElapsedEventArgs e)
+        private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             timer.Stop();
             this.StartActivity(typeof(MainActivity));
