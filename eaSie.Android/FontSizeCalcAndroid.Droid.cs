@@ -24,11 +24,11 @@ namespace eaSie.Droid
             }
 
             // Get the width of label
-            var tmp = new TextView(Android.App.Application.Context);
-            tmp.SetText(text, TextView.BufferType.Normal);
-            tmp.SetTextSize(ComplexUnitType.Px, (float)fontSize);
+            var label = new TextView(Android.App.Application.Context);
+            label.SetText(text, TextView.BufferType.Normal);
+            label.SetTextSize(ComplexUnitType.Px, (float)fontSize);
 
-            var width = tmp.Paint.MeasureText(text);
+            var width = label.Paint.MeasureText(text);
 
             return width;
         }
