@@ -60,9 +60,9 @@ namespace eaSie.Droid
                 {
                     this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
                     System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
-                    foreach(var locales in this.m_speaker.AvailableLanguages)
+                    foreach(var locale in this.m_speaker.AvailableLanguages)
                     {
-                        strBuild.Append(locales.ToLanguageTag());
+                        strBuild.Append(locale.ToLanguageTag());
                     }
                     this.m_logger.LogInformation(strBuild.ToString());
                 }
