@@ -52,17 +52,17 @@ namespace eaSie.Droid
         {
             if (status.Equals(OperationResult.Success))
             {
-                (string loc, string lang) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
-                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(loc, lang));
+                (string language, string country) = this.m_settings.CurUserSettings.Locale.GetLocaleParts();
+                LanguageAvailableResult result = this.m_speaker.SetLanguage(new Java.Util.Locale(language, country));
              
                 if (result == LanguageAvailableResult.LanguageMissingData ||
                            result == LanguageAvailableResult.LanguageNotSupported)
                 {
                     this.m_logger.LogWarning($"Language {this.m_registeredLanguage} is not supported for TextToSpeech synthesis.");
                     System.Text.StringBuilder strBuild = new System.Text.StringBuilder("Available languages are: ");
-                    foreach(var locales in this.m_speaker.AvailableLanguages)
+                    foreach(var locale in this.m_speaker.AvailableLanguages)
                     {
-                        strBuild.Append(locales.ToLanguageTag());
+                        strBuild.Append(locale.ToLanguageTag());
                     }
                     this.m_logger.LogInformation(strBuild.ToString());
                 }
