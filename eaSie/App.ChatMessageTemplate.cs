@@ -8,10 +8,10 @@ namespace eaSie
         #region DataProviders
         private static object LoadChatMessageTemplate()
         {
-            return new j().LoadDataTemplate();
+            return new ChatMessageTemplate().LoadDataTemplate();
         }
 
-        private sealed partial class j
+        private sealed partial class ChatMessageTemplate
         {
             internal object LoadDataTemplate()
             {
