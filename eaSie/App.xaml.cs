@@ -186,10 +186,10 @@ namespace eaSie
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Models.Settings.SetCurrentUser();
-                    var chatViewModel = lazyAppNavPages.Value;
-                    chatViewModel.SwitchToChatView();
+                    var appEntryPages = lazyAppNavPages.Value;
+                    appEntryPages.SwitchToChatView();
 
-                    UpdateMainPage(chatViewModel);
+                    UpdateMainPage(appEntryPages);
                 });
             };
 
@@ -205,8 +205,8 @@ namespace eaSie
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var chatViewModel = lazyAppNavPages.Value;
-                    chatViewModel.RemoveChatView();
+                    var appEntryPages = lazyAppNavPages.Value;
+                    appEntryPages.RemoveChatView();
                     Models.Settings.RemoveUser();
                     UpdateMainPage(lazyLoginPage.Value);
                     lazyLoginPage.Value.Navigation.PopAsync(true).ConfigureAwait(false);
