@@ -5,23 +5,23 @@ namespace eaSie.Models
 {
     public class FixedSizedQueue<T>
     {
-        private readonly ConcurrentQueue<T> q = new ConcurrentQueue<T>();
+        private readonly ConcurrentQueue<T> queue = new ConcurrentQueue<T>();
         private readonly object lockObject = new object();
 
         public int Limit { get; set; }
 
-        public int CurrentLength => q.Count;
+        public int CurrentLength => queue.Count;
 
         public IEnumerable<T> AsList()
         {
-            return q.ToArray();
+            return queue.ToArray();
         }
 
         public bool HasEntry(T obj)
         {
             lock (lockObject)
             {
-                foreach (T e in q)
+                foreach (T e in queue)
                 {
                     if (e.Equals(obj))
                     {
@@ -34,12 +34,12 @@ namespace eaSie.Models
 
         public T Enqueue(T obj)
         {
-            q.Enqueue(obj);
+            queue.Enqueue(obj);
             lock (lockObject)
             {
                 T overflow = default(T);
                 T overFlowMsg;
-                while (q.Count > Limit && q.TryDequeue(out overFlowMsg))
+                while (queue.Count > Limit && queue.TryDequeue(out overFlowMsg))
                 {
                     overflow = overFlowMsg;
                 }
