@@ -53,11 +53,11 @@ namespace eaSie.Services
             {
                 if (this.settingsStorage.Value != null)
                 {
-                    var s = this.settingsStorage.Value.ReadUserSettings(id, this);
-                    if (s != null)
+                    var userSettings = this.settingsStorage.Value.ReadUserSettings(id, this);
+                    if (userSettings != null)
                     {
-                        s.AutoLogInEnabled = isAutoLogin;
-                        return s;
+                        userSettings.AutoLogInEnabled = isAutoLogin;
+                        return userSettings;
                     }
 
                     return UserSettingsApp.ReadSettings();
