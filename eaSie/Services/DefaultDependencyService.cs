@@ -101,7 +101,7 @@ namespace eaSie.Services
                     {
                         var configuration = c.Resolve<IConfiguration>();
 
-                        var idpSettings =
+                        var browser =
                             DependencyService.Resolve<IBrowser>();
                         var options = Options.Create(
                             new OidcIdentityConnectionOptions
@@ -126,7 +126,7 @@ namespace eaSie.Services
 
                         var srv = new OidcIdentityService(
                             options,
-                            idpSettings,
+                            browser,
                             CreateNamedLogger(nameof(OidcIdentityService)));
                         return srv;
                     });
@@ -190,7 +190,7 @@ namespace eaSie.Services
                             () => new eaSie.Models.Message(CreateNamedLogger(nameof(Message)))
                             );
 
-                    var httpRetrieveInvoker = new Lazy<IEasieHttpRetryInvoker>(
+                    var httpRetryInvoker = new Lazy<IEasieHttpRetryInvoker>(
                         () =>
                     {
                         var easieHttpRetryMechanism = new EasieHttpRetryMechanism(
@@ -316,7 +316,7 @@ namespace eaSie.Services
                     c.Register<SettingsViewModel>((cont, p) => settingsVM.Value);
                     c.Register<IHttpHelperFactory>((cont, p) => httpHelperFactory());
                     c.Register<IEasieServiceProvider>((cont, p) => eaSieServices.Value);
-                    c.Register<IEasieHttpRetryInvoker>((cont, p) => httpRetrieveInvoker.Value);
+                    c.Register<IEasieHttpRetryInvoker>((cont, p) => httpRetryInvoker.Value);
                     c.Register<AuthenticationViewModel>((cont, p) => lazyAuthViewModel.Value);
                     c.Register<IAuthenticatorEngine>((cont, p) => authenticatorEng.Value);
                     c.Register<IBackendOperationFactory>((cont, p) => eaSieBackendOperationFactory.Value);
