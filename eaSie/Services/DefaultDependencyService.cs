@@ -124,11 +124,10 @@ namespace eaSie.Services
                                     .Value
                             });
 
-                        var srv = new OidcIdentityService(
+                        return new OidcIdentityService(
                             options,
                             browser,
                             CreateNamedLogger(nameof(OidcIdentityService)));
-                        return srv;
                     });
 
                     var authenticatorEng = new Lazy<IAuthenticatorEngine>(
@@ -146,12 +145,10 @@ namespace eaSie.Services
                     var loginProviderFac = new Lazy<ILoginProvider>(
                         () =>
                         {
-                            var loginProvider = new LoginProvider(
+                            return new LoginProvider(
                                 c.Resolve<IConnectionService>(),
                                 c.Resolve<IAuthenticatorEngine>(),
                                 CreateNamedLogger(nameof(LoginProvider)));
-
-                            return loginProvider;
                         });
 
                     var settingsRepo = new Lazy<ISettingsRepository>(()
@@ -213,10 +210,8 @@ namespace eaSie.Services
                             var authenticatorEngine =
                                 c.Resolve<IAuthenticatorEngine>();
 
-                            var hndlr = new AuthenticationViewModel(
+                            return new AuthenticationViewModel(
                                 authenticatorEngine);
-
-                            return hndlr;
                         });
 
                     var settingsVM = new Lazy<SettingsViewModel>(()
@@ -390,7 +385,7 @@ namespace eaSie.Services
                 }
             }
 
-            var config2 = Options.Create(
+            return Options.Create(
                 new ConnectionOptions
                 {
                     InfrastructureIp = serverIp,
@@ -398,8 +393,6 @@ namespace eaSie.Services
                     InfrastructurePathPrefix =
                         config.GetSection("EaSieRouting:ChatBotPathPrefix").Value
                 });
-
-            return config2;
         }
 
         private static DependencyFetchTarget ConvertFetchTarget(FetchTarget fetchTarget)
