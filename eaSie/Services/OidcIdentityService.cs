@@ -141,8 +141,7 @@ namespace eaSie.Services
 
             callback.Invoke();
 
-            var logoutResult = await oidcClient.LogoutAsync(logoutReq, cancellationToken);
-            return logoutResult;
+            return await oidcClient.LogoutAsync(logoutReq, cancellationToken);
         }
 
         /// <summary>
@@ -167,14 +166,12 @@ namespace eaSie.Services
             {
                 var startUrl = await oidcClient.PrepareLogoutAsync(logoutReq, cancellationToken);
                 callback(startUrl);
-                var logoutResult = await oidcClient.LogoutAsync(logoutReq, cancellationToken);
-                return logoutResult;
+                return await oidcClient.LogoutAsync(logoutReq, cancellationToken);
             }
             catch (InvalidOperationException ex)
             {
                 // when default browser is not available this is a workaround to provide a webview (using callback) and let it work
-                var logoutResult = new LogoutResult(ex.Message);
-                return logoutResult;
+                return new LogoutResult(ex.Message);
             }
         }
 
@@ -201,8 +198,7 @@ namespace eaSie.Services
             options.Policy.Discovery.ValidateIssuerName = false;
             options.Policy.Discovery.ValidateEndpoints = false;
 
-            var oidcClient = new OidcClient(options);
-            return oidcClient;
+            return new OidcClient(options);
         }
 
         /// <summary>
