@@ -59,8 +59,7 @@ namespace eaSie.Services
                                    connectionSettings?.ServerAddress,
                                    connectionSettings?.Port);
 
-            var isSignedIn = await AttemptConnection(userSettings, ctx, token);
-            return isSignedIn;
+            return await AttemptConnection(userSettings, ctx, token);
         }
 
         /// <inheritdoc />
