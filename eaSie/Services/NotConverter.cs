@@ -10,12 +10,10 @@ namespace eaSie.Services
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-            object result = value;
-
-			if (result == null)
+			if (value == null)
 				return false;
 
-			return !((bool)result);
+			return !((bool)value);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
