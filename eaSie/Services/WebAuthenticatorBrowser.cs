@@ -22,12 +22,10 @@ namespace eaSie.Services
             {
                 var authResult = await Device.InvokeOnMainThreadAsync(async () =>
                                  await WebAuthenticator.AuthenticateAsync(url, callbackUrl));
-                
-                var url2 = ToRawIdentityResponse(options?.EndUrl, authResult);
 
                 return new BrowserResult
                 {
-                    Response = url2,
+                    Response = ToRawIdentityResponse(options?.EndUrl, authResult),
                 };
             }
             catch (Exception ex) when (ex is TaskCanceledException || ex is OperationCanceledException)
