@@ -364,7 +364,7 @@ namespace eaSie.Services
         private IOptions<ConnectionOptions> CreateHttpConnectionConfig(IConfiguration config, Lazy<IEaSieSettings> eaSieSettings)
         {
             var serverIp = "localhost";
-            var port = 443;
+            var port = ConnectionSettings.DefaultHttpsPort;
 
             var infrastrUri = config.GetSection("EaSieRouting:ChatBotUri").Value;
             if (!string.IsNullOrEmpty(infrastrUri))
