@@ -263,7 +263,7 @@ namespace eaSie.Services
             try
             {
                 logger.LogDebug($"TagDiscoverd: Write {NfcText} to Tag");
-                var record = new NFCNdefRecord { TypeFormat = NFCNdefTypeFormat.Mime, MimeType = "application/com.siemens.easie" };
+                var record = new NFCNdefRecord { TypeFormat = NFCNdefTypeFormat.Mime, MimeType = App.MIME_TYPE };
                 if (!string.IsNullOrEmpty(NfcText))
                 {
                     record.Payload = NFCUtils.EncodeToByteArray(NfcText);
