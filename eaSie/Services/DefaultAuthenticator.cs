@@ -139,7 +139,7 @@ namespace eaSie.Services
         public Credentials? AuthenticationCredentials { get; set; }
         public Uri? AuthenticationUrl { get; set; }
 
-        public bool UseManualOidcClientMode => (Device.RuntimePlatform == "WPF");
+        public bool UseManualOidcClientMode => (Device.RuntimePlatform == Device.WPF);
 
         public void Abort()
         {
