@@ -101,7 +101,7 @@ namespace eaSie.Services
                     {
                         var configuration = c.Resolve<IConfiguration>();
 
-                        var idpSettings =
+                        var browser =
                             DependencyService.Resolve<IBrowser>();
                         var options = Options.Create(
                             new OidcIdentityConnectionOptions
@@ -124,11 +124,10 @@ namespace eaSie.Services
                                     .Value
                             });
 
-                        var srv = new OidcIdentityService(
+                        return new OidcIdentityService(
                             options,
-                            idpSettings,
+                            browser,
                             CreateNamedLogger(nameof(OidcIdentityService)));
-                        return srv;
                     });
 
                     var authenticatorEng = new Lazy<IAuthenticatorEngine>(
@@ -146,12 +145,10 @@ namespace eaSie.Services
                     var loginProviderFac = new Lazy<ILoginProvider>(
                         () =>
                         {
-                            var loginProvider = new LoginProvider(
+                            return new LoginProvider(
                                 c.Resolve<IConnectionService>(),
                                 c.Resolve<IAuthenticatorEngine>(),
                                 CreateNamedLogger(nameof(LoginProvider)));
-
-                            return loginProvider;
                         });
 
                     var settingsRepo = new Lazy<ISettingsRepository>(()
@@ -190,7 +187,7 @@ namespace eaSie.Services
                             () => new eaSie.Models.Message(CreateNamedLogger(nameof(Message)))
                             );
 
-                    var httpRetrieveInvoker = new Lazy<IEasieHttpRetryInvoker>(
+                    var httpRetryInvoker = new Lazy<IEasieHttpRetryInvoker>(
                         () =>
                     {
                         var easieHttpRetryMechanism = new EasieHttpRetryMechanism(
@@ -213,10 +210,8 @@ namespace eaSie.Services
                             var authenticatorEngine =
                                 c.Resolve<IAuthenticatorEngine>();
 
-                            var hndlr = new AuthenticationViewModel(
+                            return new AuthenticationViewModel(
                                 authenticatorEngine);
-
-                            return hndlr;
                         });
 
                     var settingsVM = new Lazy<SettingsViewModel>(()
@@ -316,7 +311,7 @@ namespace eaSie.Services
                     c.Register<SettingsViewModel>((cont, p) => settingsVM.Value);
                     c.Register<IHttpHelperFactory>((cont, p) => httpHelperFactory());
                     c.Register<IEasieServiceProvider>((cont, p) => eaSieServices.Value);
-                    c.Register<IEasieHttpRetryInvoker>((cont, p) => httpRetrieveInvoker.Value);
+                    c.Register<IEasieHttpRetryInvoker>((cont, p) => httpRetryInvoker.Value);
                     c.Register<AuthenticationViewModel>((cont, p) => lazyAuthViewModel.Value);
                     c.Register<IAuthenticatorEngine>((cont, p) => authenticatorEng.Value);
                     c.Register<IBackendOperationFactory>((cont, p) => eaSieBackendOperationFactory.Value);
@@ -369,7 +364,7 @@ namespace eaSie.Services
         private IOptions<ConnectionOptions> CreateHttpConnectionConfig(IConfiguration config, Lazy<IEaSieSettings> eaSieSettings)
         {
             var serverIp = "localhost";
-            var port = 443;
+            var port = ConnectionSettings.DefaultHttpsPort;
 
             var infrastrUri = config.GetSection("EaSieRouting:ChatBotUri").Value;
             if (!string.IsNullOrEmpty(infrastrUri))
@@ -390,7 +385,7 @@ namespace eaSie.Services
                 }
             }
 
-            var config2 = Options.Create(
+            return Options.Create(
                 new ConnectionOptions
                 {
                     InfrastructureIp = serverIp,
@@ -398,8 +393,6 @@ namespace eaSie.Services
                     InfrastructurePathPrefix =
                         config.GetSection("EaSieRouting:ChatBotPathPrefix").Value
                 });
-
-            return config2;
         }
 
         private static DependencyFetchTarget ConvertFetchTarget(FetchTarget fetchTarget)
