@@ -6,7 +6,7 @@ namespace eaSie.Views.CustomElements
     public class EaSieIconButton : View
     {
 
-        public static readonly BindableProperty TintColorPropertyProperty =
+        public static readonly BindableProperty TintColorProperty =
             BindableProperty.Create("TintColor", typeof(Color), typeof(EaSieIconButton), default(Color), BindingMode.TwoWay);
 
 
@@ -17,10 +17,10 @@ namespace eaSie.Views.CustomElements
 
         public Color TintColor
         {
-            get => (Color)GetValue(TintColorPropertyProperty);
+            get => (Color)GetValue(TintColorProperty);
             set
             {
-                SetValue(TintColorPropertyProperty, value);
+                SetValue(TintColorProperty, value);
 #pragma warning disable VSTHRD103 // Call async methods when in an async method
                 OnPropertyChanged(nameof(TintColor));
 #pragma warning restore VSTHRD103
