@@ -99,8 +99,8 @@ namespace eaSie.ViewModels
             var fileContent = GetFileContent(fileName);
             if (string.IsNullOrEmpty(fileContent))
             {
-                var dependencyService = DependencyService.Resolve<ILoggerFactory>();
-                var logger = dependencyService.CreateLogger("ReadmeViewModel");
+                var loggerFactory = DependencyService.Resolve<ILoggerFactory>();
+                var logger = loggerFactory.CreateLogger("ReadmeViewModel");
                 logger.LogError($"could not find resource stream `{fileName}`");
             }
 
