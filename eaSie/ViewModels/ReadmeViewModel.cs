@@ -104,8 +104,7 @@ namespace eaSie.ViewModels
                 logger.LogError($"could not find resource stream `{fileName}`");
             }
 
-            var page = new HtmlWebViewSource {Html = fileContent};
-            return page;
+            return new HtmlWebViewSource {Html = fileContent};
         }
 
         [NotifyPropertyChangedInvocator]
