@@ -31,8 +31,7 @@ namespace eaSie.Views
                 {
                     try
                     {
-                        var result = await vm.LoadContentAsync();
-                        return result;
+                        return await vm.LoadContentAsync();
                     }
                     catch (ArgumentNullException)
                     {
