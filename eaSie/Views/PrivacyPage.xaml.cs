@@ -121,8 +121,7 @@ namespace eaSie.Views
             {
                 var task = Task.Run(async () =>
                 {
-                    var uri = await this.fileAccess.GetAsync(resourceName, fileName);
-                    return uri;
+                    return await this.fileAccess.GetAsync(resourceName, fileName);
                 });
 
                 task.ConfigureAwait(false);
