@@ -13,7 +13,7 @@ namespace eaSie.Views
             var txtColor = Application.Current.Resources[ResourceKeys.DefaultLabelTextColor];
             var textColor = txtColor as Color? ?? Color.Black;
 
-            var standardPageLabel = new Label
+            return new Label
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontFamily = ResourceKeys.FontFamilyBold,
@@ -22,7 +22,6 @@ namespace eaSie.Views
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 FontSize = 18
             };
-            return standardPageLabel;
         }
     }
 }
