@@ -53,10 +53,9 @@ namespace eaSie.Views {
           menuItemLabel.SetBinding(Label.TextProperty, "Title");
           grid.Children.Add(menuItemLabel, 1, 0);
 
-          var itemViewCell = new ViewCell() {
+          return new ViewCell() {
             View = grid,
           };
-          return itemViewCell;
         }),
         SeparatorVisibility = SeparatorVisibility.None,
         IsPullToRefreshEnabled = false,
