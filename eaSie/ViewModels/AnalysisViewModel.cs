@@ -79,9 +79,7 @@ namespace eaSie.ViewModels
                 { }
                 finally
                 {
-                    ObservableCollection<string> NeuBlocks = new ObservableCollection<string>(loadedBlocksQueue.AsList());
-
-                    LogFileBlocks = NeuBlocks;
+                    LogFileBlocks = new ObservableCollection<string>(loadedBlocksQueue.AsList());
                     IsLoadingLogFileBlocks = false;
                     
                     IsLogViewVisible = true;
