@@ -415,9 +415,8 @@ namespace eaSie.ViewModels
             bool iOS = Device.RuntimePlatform == Device.iOS;
             if (iOS && this.displayInfo != null && height.HasValue && height > 0)
             {
-                double? dHeight = height;
                 var actualHeight = this.displayInfo.Height / this.displayInfo.Density;
-                var availableHeightForChat = (actualHeight - dHeight) * 0.8;
+                var availableHeightForChat = (actualHeight - height) * 0.8;
                 chatAreaHeight = new GridLength(availableHeightForChat.Value);
             }
 
