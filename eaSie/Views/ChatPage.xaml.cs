@@ -394,7 +394,7 @@ namespace eaSie.Views
                 return;
             }
 
-            Buttons.HeightRequest = Device.RuntimePlatform == "WPF" ? wpfButtonHeight : allPlatformButtonHeight;
+            Buttons.HeightRequest = Device.RuntimePlatform == Device.WPF ? wpfButtonHeight : allPlatformButtonHeight;
             AddActionButtons(args);
         }
 
@@ -430,7 +430,7 @@ namespace eaSie.Views
                 };
 
                 int buttonFontSize = 12;
-                if (Device.RuntimePlatform == "WPF")
+                if (Device.RuntimePlatform == Device.WPF)
                 {
                     buttonFontSize = (int)Device.GetNamedSize(NamedSize.Micro, outerButton);
                     outerButton.Padding = new Thickness(5, 10);
@@ -629,7 +629,7 @@ namespace eaSie.Views
                 this.hasTypedSth = true;
 
                 //To stop the appearing of a seperate entry window after pressing the last letter of the STT command
-                if (Device.RuntimePlatform == "iOS" && !_speechFinished)
+                if (Device.RuntimePlatform == Device.iOS && !_speechFinished)
                 {
                     return;
                 }
@@ -710,7 +710,7 @@ namespace eaSie.Views
                     SendUserInputAndClearInputField(textToSend, textToSend);
                 }
 
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     _logger?.LogTrace("set IsMicrophoneInputMode to true as SpeechRecognition received Final and Platform is iOS");
                     viewModel.IsMicrophoneRecordingMode = false;
