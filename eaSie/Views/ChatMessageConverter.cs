@@ -8,7 +8,7 @@ namespace eaSie.Views
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (Device.RuntimePlatform == "WPF")
+            if (Device.RuntimePlatform == Device.WPF)
                 return value;
             
             bool useMic = true;
