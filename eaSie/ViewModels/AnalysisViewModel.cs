@@ -109,11 +109,11 @@ namespace eaSie.ViewModels
             currentBlockSB.Append(rest);
         }
 
-        static int CutAtLineBreak(char[] buffer, int numCharsRead, out string s)
+        static int CutAtLineBreak(char[] buffer, int numCharsRead, out string rest)
         {
             StringBuilder sb = new StringBuilder();
             int index = numCharsRead;
-            s = "";
+            rest = "";
 
             for (int i = numCharsRead - 1; i >= 0; i--)
             {
@@ -121,7 +121,7 @@ namespace eaSie.ViewModels
                 if (ch == '\n' || ch == '\r')
                 {
                     index = i;
-                    s = sb.ToString();
+                    rest = sb.ToString();
                     break;
                 }
                 else
